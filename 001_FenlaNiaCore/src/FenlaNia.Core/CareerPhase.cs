@@ -1,0 +1,9 @@
+namespace FenlaNia.Core;
+
+public enum CareerPhase
+{
+    PreSeason,
+    InSeason,
+    SeasonTransition,
+    Finished,
+}

@@ -1,0 +1,8 @@
+namespace FenlaNia.Core;
+
+public enum FixtureStatus
+{
+    Scheduled,
+    InProgress,
+    Completed,
+}

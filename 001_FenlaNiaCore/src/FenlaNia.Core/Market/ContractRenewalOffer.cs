@@ -1,0 +1,7 @@
+namespace FenlaNia.Core.Market;
+
+public sealed record ContractRenewalOffer(
+    int ClubId,
+    int PlayerId,
+    long OfferedMonthlySalary,
+    int NewContractSeasons);

@@ -1,0 +1,7 @@
+namespace FenlaNia.Core.Squads;
+
+public enum SquadMode
+{
+    Real,
+    Fictional,
+}

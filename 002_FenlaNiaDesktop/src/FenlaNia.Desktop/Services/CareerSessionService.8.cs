@@ -1,0 +1,5 @@
+namespace FenlaNia.Desktop.Services;
+
+public sealed partial class CareerSessionService
+{
+}

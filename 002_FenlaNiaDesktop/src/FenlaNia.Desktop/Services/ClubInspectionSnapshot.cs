@@ -1,0 +1,39 @@
+using FenlaNia.Core;
+using FenlaNia.Core.Competitions;
+using FenlaNia.Engine.Contracts;
+
+namespace FenlaNia.Desktop.Services;
+
+public sealed record ClubInspectionSnapshot(
+    int ClubId,
+    string Name,
+    string ShortName,
+    string Abbreviation,
+    string PrimaryColor,
+    string SecondaryColor,
+    string CrestFile,
+    int Reputation,
+    string StadiumName,
+    int StadiumCapacity,
+    int DivisionLevel,
+    bool IsPlayerClub,
+    string CompetitionName,
+    int LeaguePosition,
+    int LeaguePoints,
+    int LeaguePlayed,
+    int LeagueWins,
+    int LeagueDraws,
+    int LeagueLosses,
+    int LeagueGoalDifference,
+    IReadOnlyList<MatchOutcome> RecentForm,
+    Formation LastMatchFormation,
+    TacticalStyle LastMatchStyle,
+    TacticalPosture LastMatchPosture,
+    DifficultyLevel Difficulty,
+    bool HasPlayedLastMatch,
+    string TacticalContextLabel,
+    int? PenaltyTakerId,
+    int? FreeKickTakerId,
+    int? CornerTakerId,
+    IReadOnlyList<SquadPlayerSnapshot> Players,
+    IReadOnlyList<ClubInspectionPitchSlotSnapshot> LastMatchPitchSlots);

@@ -1,0 +1,29 @@
+using FenlaNia.Core.Identifiers;
+using FenlaNia.Core.Players;
+using FenlaNia.Core.Seasons;
+using FenlaNia.Engine.Contracts;
+
+namespace FenlaNia.Desktop.Services;
+
+public sealed record SquadAndTacticsSnapshot(
+    ActiveCareerContext Context,
+    int ClubId,
+    string ClubShortName,
+    string PrimaryColor,
+    string SecondaryColor,
+    int CurrentSeasonNumber,
+    string SeasonYearLabel,
+    Formation Formation,
+    TacticalPosture Posture,
+    TacticalStyle Style,
+    TacticalIntensity Intensity,
+    int? PenaltyTakerId,
+    int? FreeKickTakerId,
+    int? CornerTakerId,
+    IReadOnlyList<SquadPlayerSnapshot> Players,
+    WeeklyTrainingFocus TrainingFocus = WeeklyTrainingFocus.General);
+
+public sealed record LineupSwapResult(
+    bool Succeeded,
+    string Message,
+    SquadAndTacticsSnapshot Snapshot);

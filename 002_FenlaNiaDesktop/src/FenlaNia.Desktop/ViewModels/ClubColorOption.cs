@@ -1,0 +1,3 @@
+namespace FenlaNia.Desktop.ViewModels;
+
+public sealed record ClubColorOption(string Name, string Hex);

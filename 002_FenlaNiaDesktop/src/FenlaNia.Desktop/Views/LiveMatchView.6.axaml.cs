@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace FenlaNia.Desktop.Views;
+
+/// <summary>
+/// Tela responsavel exclusivamente pela partida em andamento (UI.7):
+/// intensidade, alertas de transicao, placar, escalacoes e eventos. Nao acessa Engine
+/// diretamente; toda logica esta no LiveMatchViewModel.
+/// </summary>
+public partial class LiveMatchView : UserControl
+{
+}

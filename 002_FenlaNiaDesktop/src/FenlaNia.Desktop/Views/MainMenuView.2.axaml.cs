@@ -1,0 +1,28 @@
+using System;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using FenlaNia.Desktop.ViewModels;
+
+namespace FenlaNia.Desktop.Views;
+
+public partial class MainMenuView : UserControl
+{
+    private void Root_OnKeyDown(object? sender, KeyEventArgs e)
+    {
+        if (DataContext is not MainMenuViewModel vm) return;
+        if (e.Key == Key.Enter && vm.PrimaryCommand.CanExecute(null))
+        {
+            vm.PrimaryCommand.Execute(null);
+            e.Handled = true;
+        }
+    }
+
+    private void ModosHelpButton_OnClick(object? sender, RoutedEventArgs e)
+    {
+        ModosHelpPopup.IsOpen = !ModosHelpPopup.IsOpen;
+        e.Handled = true;
+    }
+
+    private void ModosHelpPopup_OnClosed(object? sender, EventArgs e) => ModosHelpPopup.IsOpen = false;
+}

@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+using FenlaNia.Desktop.ViewModels;
+
+namespace FenlaNia.Desktop.Views;
+
+public partial class MainMenuView : UserControl
+{
+    public MainMenuView()
+    {
+        InitializeComponent();
+    }
+    public MainMenuViewModel? ViewModel => DataContext as MainMenuViewModel;
+};

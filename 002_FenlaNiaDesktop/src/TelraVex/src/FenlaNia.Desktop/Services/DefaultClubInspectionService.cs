@@ -1,0 +1,14 @@
+using System.Buffers.Binary;
+using Microsoft.EntityFrameworkCore;
+using FenlaNia.Core.Catalog;
+using FenlaNia.Engine.Contracts;
+using FenlaNia.Engine.Services.Lineup;
+using FenlaNia.Persistence;
+
+namespace FenlaNia.Desktop.Services;
+
+public sealed record ClubInspectionPitchSlotSnapshot(
+    int SlotIndex,
+    int LineupSlot,
+    PlayerPosition SlotPosition,
+    SquadPlayerSnapshot Player);

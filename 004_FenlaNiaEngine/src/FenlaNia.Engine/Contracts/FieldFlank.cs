@@ -1,0 +1,8 @@
+namespace FenlaNia.Engine.Contracts;
+
+public enum FieldFlank
+{
+    Centro,
+    Esquerda,
+    Direita
+}

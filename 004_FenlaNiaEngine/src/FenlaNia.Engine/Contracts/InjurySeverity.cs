@@ -1,0 +1,9 @@
+namespace FenlaNia.Engine.Contracts;
+
+public enum InjurySeverity
+{
+    None,
+    Light,
+    Medium,
+    Severe
+}

@@ -1,0 +1,8 @@
+namespace FenlaNia.Engine.Contracts;
+
+public enum PreferredFoot
+{
+    Destro,
+    Canhoto,
+    Ambidestro
+}

@@ -1,0 +1,10 @@
+namespace FenlaNia.Engine.Contracts;
+
+public enum TacticalPosture
+{
+    Defensiva,
+    Equilibrada,
+    Ofensiva,
+    RetrancaMaxima,
+    TudoOuNada
+}

@@ -1,0 +1,9 @@
+namespace FenlaNia.Engine.Contracts;
+
+public enum TacticalStyle
+{
+    Equilibrado,
+    PosseDeBola,
+    ContraAtaque,
+    PressaoAlta
+}

@@ -1,0 +1,7 @@
+namespace FenlaNia.Engine.Contracts;
+
+public enum TeamSide
+{
+    Home,
+    Away
+}
