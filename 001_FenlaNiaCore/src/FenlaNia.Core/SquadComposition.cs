@@ -23,25 +23,25 @@ public static class SquadComposition
         var roll = Math.Clamp(rollZeroToNinetyNine, 0, 99);
         return position switch
         {
-            Position.LE when roll >= 74 && roll < 90 => PreferredFoot.Both,
-            Position.LE when roll >= 90 => PreferredFoot.Right,
-            Position.LE => PreferredFoot.Left,
+            Position.LE when roll >= 74 && roll < 90 => PreferredFoot.Ambidestro,
+            Position.LE when roll >= 90 => PreferredFoot.Destro,
+            Position.LE => PreferredFoot.Canhoto,
 
-            Position.LD when roll >= 80 && roll < 95 => PreferredFoot.Both,
-            Position.LD when roll >= 95 => PreferredFoot.Left,
-            Position.LD => PreferredFoot.Right,
+            Position.LD when roll >= 80 && roll < 95 => PreferredFoot.Ambidestro,
+            Position.LD when roll >= 95 => PreferredFoot.Canhoto,
+            Position.LD => PreferredFoot.Destro,
 
-            Position.GOL when roll >= 80 && roll < 94 => PreferredFoot.Left,
-            Position.GOL when roll >= 94 => PreferredFoot.Both,
-            Position.GOL => PreferredFoot.Right,
+            Position.GOL when roll >= 80 && roll < 94 => PreferredFoot.Canhoto,
+            Position.GOL when roll >= 94 => PreferredFoot.Ambidestro,
+            Position.GOL => PreferredFoot.Destro,
 
-            Position.ZAG or Position.VOL when roll >= 74 && roll < 92 => PreferredFoot.Left,
-            Position.ZAG or Position.VOL when roll >= 92 => PreferredFoot.Both,
-            Position.ZAG or Position.VOL => PreferredFoot.Right,
+            Position.ZAG or Position.VOL when roll >= 74 && roll < 92 => PreferredFoot.Canhoto,
+            Position.ZAG or Position.VOL when roll >= 92 => PreferredFoot.Ambidestro,
+            Position.ZAG or Position.VOL => PreferredFoot.Destro,
 
-            _ when roll >= 68 && roll < 88 => PreferredFoot.Left,
-            _ when roll >= 88 => PreferredFoot.Both,
-            _ => PreferredFoot.Right
+            _ when roll >= 68 && roll < 88 => PreferredFoot.Canhoto,
+            _ when roll >= 88 => PreferredFoot.Ambidestro,
+            _ => PreferredFoot.Destro
         };
     }
 

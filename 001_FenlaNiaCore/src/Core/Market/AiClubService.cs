@@ -20,18 +20,17 @@ public static class AiClubService
             .Where(p => !p.IsRetired)
             .Select(p => new LineupCandidate(
                 PlayerId: p.Id,
-                PlayerName: p.Name,
+                Name: p.Name,
                 PrimaryPosition: p.PrimaryPosition,
                 SecondaryPosition: p.SecondaryPosition,
                 Overall: p.Overall,
-                FormScore: 100.0,
-                PhysicalScore: 50.0,
-                YellowCardsOnCard: 0,
+                Energy: 100.0,
+                Morale: 50.0,
                 SuspendedRounds: 0,
-                IsInjured: false))
+                InjuryRounds: 0))
             .ToList();
 
-        return AutoLineupSelector.SelectBestLineup(candidates, club.Formation, benchSize: 7);
+        return AutoLineupSelector.SelectBestLineup(candidates, club.Formation, maxBench: 7);
     }
 
     public static HashSet<int> IdentifyStarterIds(MarketClubSnapshot club)
@@ -81,10 +80,10 @@ public static class AiClubService
                 needs.Add(new ClubSquadNeed(
                     Position: position,
                     CurrentCount: count,
-                    QuotaCount: quota,
+                    IdealCount: quota,
                     NumericDeficit: numericDeficit,
                     WeakestStarterOverall: weakest,
-                    AverageStarterOverall: avgStarterOvr,
+                    TeamAverageStarterOverall: avgStarterOvr,
                     IsCritical: needsNeed,
                     PriorityScore: priority));
             }
@@ -249,17 +248,17 @@ public static class AiClubService
             var contractLength = ChooseContractLength(listed.Age);
 
             offers.Add(new IncomingTransferOffer(
-                OffererClubId: chosen.Club.Id,
-                OffererClubShortName: chosen.Club.ShortName,
-                PlayerClubId: playerClub.Id,
+                BuyerClubId: chosen.Club.Id,
+                BuyerClubName: chosen.Club.ShortName,
+                SellerClubId: playerClub.Id,
                 PlayerId: listed.Id,
                 PlayerName: listed.Name,
-                PlayerPrimaryPosition: listed.PrimaryPosition,
+                PlayerPosition: listed.PrimaryPosition,
                 PlayerOverall: listed.Overall,
-                ProposedTransferFee: proposedFee,
-                ProposedMonthlySalary: proposedSalary,
-                ProposedContractLengthSeasons: contractLength,
-                BasePlayerValue: fairValue,
+                OfferedFee: proposedFee,
+                OfferedMonthlySalary: proposedSalary,
+                ContractSeasons: contractLength,
+                FairValue: fairValue,
                 RoundNumber: roundNumber));
 
             usedBuyerIds.Add(chosen.Club.Id);
@@ -392,7 +391,7 @@ public static class AiClubService
             var offerSalary = TransferMarketService.CalculateMinimumAcceptableSalary(candidate, buyerSnapshot, true, difficulty);
             var contractYears = ChooseContractLength(candidate.Age);
             var offer = new TransferOffer(buyerSnapshot.Id, null, candidate.Id, 0, offerSalary, contractYears);
-            var evaluation = TransferMarketService.EvaluateOffer(offer, buyerSnapshot, null, candidate, seasonNumber, windowRound, false, difficulty);
+            var evaluation = TransferMarketService.EvaluateOffer(offer, buyerSnapshot, null, candidate, seasonNumber, windowRound, false, difficulty, false);
 
             if (evaluation.Accepted)
             {

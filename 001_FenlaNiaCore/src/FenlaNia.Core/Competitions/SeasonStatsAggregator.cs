@@ -145,9 +145,9 @@ public sealed class SeasonStatsAggregator
                 continue;
             }
 
-            if (evt.EventType != FenlaNia.Engine.Contracts.MatchEventType.GoalScored &&
-                evt.EventType != FenlaNia.Engine.Contracts.MatchEventType.PenaltyGoal &&
-                evt.EventType != FenlaNia.Engine.Contracts.MatchEventType.FreeKickGoal)
+            if (evt.Phase == FenlaNia.Engine.Contracts.MatchPhase.PenaltyShootout ||
+                (evt.EventType != FenlaNia.Engine.Contracts.MatchEventType.Goal &&
+                evt.EventType != FenlaNia.Engine.Contracts.MatchEventType.PenaltyScored))
             {
                 continue;
             }
@@ -155,12 +155,12 @@ public sealed class SeasonStatsAggregator
             goalsByPlayer.TryGetValue(playerId, out var origins);
             switch (evt.GoalOrigin)
             {
-                case FenlaNia.Engine.Contracts.GoalOrigin.Header:
-                case FenlaNia.Engine.Contracts.GoalOrigin.HeaderFromCorner:
-                case FenlaNia.Engine.Contracts.GoalOrigin.HeaderFromCross:
+                case FenlaNia.Engine.Contracts.GoalOrigin.CrossHeader:
+                case FenlaNia.Engine.Contracts.GoalOrigin.CornerHeader:
+                case FenlaNia.Engine.Contracts.GoalOrigin.IndirectFreeKickHeader:
                     origins.Header++;
                     break;
-                case FenlaNia.Engine.Contracts.GoalOrigin.FreeKick:
+                case FenlaNia.Engine.Contracts.GoalOrigin.DirectFreeKick:
                     origins.FreeKick++;
                     break;
                 case FenlaNia.Engine.Contracts.GoalOrigin.Penalty:

@@ -310,10 +310,10 @@ public static class FinancialEngine
         return new MonthlyClosingResult(
             ClubId: input.ClubId,
             PeriodFactor: input.PeriodFactor,
-            Sponsor: sponsor,
-            TvRights: tvRights,
-            Wages: wages,
-            Maintenance: maintenance);
+            SponsorshipRevenue: sponsor,
+            TvRightsRevenue: tvRights,
+            WagesExpense: wages,
+            MaintenanceExpense: maintenance);
     }
 
     /// <summary>

@@ -38,8 +38,8 @@ public static class AutoLineupSelector
                 formation,
                 Array.Empty<LineupSlotAssignment>(),
                 Array.Empty<LineupCandidate>(),
-                IsComplete: false,
-                GkPresent: false);
+                HasFullEleven: false,
+                HasGoalkeeperInGoal: false);
         }
 
         var assigned = AssignInitialSlots(available, slotPositions, starterCount);

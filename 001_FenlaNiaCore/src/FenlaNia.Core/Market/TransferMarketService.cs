@@ -1,7 +1,4 @@
-using FenlaNia.Core.Common;
-using FenlaNia.Core.Entities;
 using FenlaNia.Core.Finance;
-using FenlaNia.Core.Formations;
 using FenlaNia.Core.News;
 
 namespace FenlaNia.Core.Market;
@@ -51,7 +48,8 @@ public static class TransferMarketService
             leagueRound,
             clubOpen,
             freeAgentOpen,
-            status);
+            status,
+            null);
     }
 
     /// <summary>
@@ -744,7 +742,7 @@ public static class TransferMarketService
                 counter = new LoanCounterOffer(counterFee, counterWage, attemptsLeft, counterExceedsCash, counterExceedsNote);
             }
 
-            TransferRejectionReason reason = feeFailed ? TransferRejectionReason.LoanFeeTooLow : TransferRejectionReason.LoanWageShareTooLow;
+            TransferRejectionReason reason = feeFailed ? TransferRejectionReason.FeeTooLow : TransferRejectionReason.WageShareTooLow;
             string message = feeFailed
                 ? $"{origin.ShortName} recusou a taxa de empréstimo de {FinancialEngine.FormatCurrency(offer.LoanFee)} por {player.Name}."
                 : $"{origin.ShortName} recusou a divisão salarial de {offer.WageSharePercent}% (mínimo esperado: {minimumWageSharePercent}%).";
@@ -771,7 +769,7 @@ public static class TransferMarketService
         ArgumentNullException.ThrowIfNull(seller);
         ArgumentNullException.ThrowIfNull(player);
 
-        long expansionCeiling = Math.Min(buyer.Balance, AiClubService.ComputeMaxSingleSigningBudget(buyer, isCoinvest: false));
+        long expansionCeiling = Math.Min(buyer.Balance, AiClubService.ComputeMaxSingleSigningBudget(buyer, isCriticalNeed: false));
         expansionCeiling = Math.Max(originalOffer.OfferedFee, Math.Min(buyer.Balance, expansionCeiling));
 
         if (counterFee <= 0)

@@ -1,4 +1,3 @@
-using FenlaNia.Domain.Career;
 using FenlaNia.Engine.Random;
 
 namespace FenlaNia.Core.Seasons;
@@ -44,34 +43,34 @@ public static class BoardObjectiveService
         {
             BoardObjectiveType.Title => new BoardObjective(
                 BoardObjectiveType.Title,
-                targetMaxPosition: 1,
-                tolerancePosition: 3,
-                targetZoneLabel: "Título da competição",
-                description: "Conquistar o título (tolerância até 3º lugar)"),
+                TargetMaxPosition: 1,
+                TolerancePosition: 3,
+                Title: "Título da competição",
+                Description: "Conquistar o título (tolerância até 3º lugar)"),
             BoardObjectiveType.Promotion => new BoardObjective(
                 BoardObjectiveType.Promotion,
-                targetMaxPosition: Math.Min(4, size),
-                tolerancePosition: Math.Min(6, size),
-                targetZoneLabel: "Acesso à Série A",
-                description: "Terminar no G4 para conquistar o acesso"),
+                TargetMaxPosition: Math.Min(4, size),
+                TolerancePosition: Math.Min(6, size),
+                Title: "Acesso à Série A",
+                Description: "Terminar no G4 para conquistar o acesso"),
             BoardObjectiveType.TopFour => new BoardObjective(
                 BoardObjectiveType.TopFour,
-                targetMaxPosition: Math.Min(4, size),
-                tolerancePosition: Math.Min(7, size),
-                targetZoneLabel: "Vaga no G4",
-                description: "Terminar entre os 4 primeiros (G4)"),
+                TargetMaxPosition: Math.Min(4, size),
+                TolerancePosition: Math.Min(7, size),
+                Title: "Vaga no G4",
+                Description: "Terminar entre os 4 primeiros (G4)"),
             BoardObjectiveType.TopHalf => new BoardObjective(
                 BoardObjectiveType.TopHalf,
-                targetMaxPosition: Math.Max(4, size / 2),
-                tolerancePosition: Math.Min(size - 2, Math.Max(4, size / 2) + 3),
-                targetZoneLabel: "Metade superior",
-                description: $"Terminar até o {Math.Max(4, size / 2)}º lugar na tabela"),
+                TargetMaxPosition: Math.Max(4, size / 2),
+                TolerancePosition: Math.Min(size - 2, Math.Max(4, size / 2) + 3),
+                Title: "Metade superior",
+                Description: $"Terminar até o {Math.Max(4, size / 2)}º lugar na tabela"),
             _ => new BoardObjective(
                 BoardObjectiveType.AvoidRelegation,
-                targetMaxPosition: Math.Max(4, size - 4),
-                tolerancePosition: Math.Max(4, size - 2),
-                targetZoneLabel: "Permanência na divisão",
-                description: $"Evitar o rebaixamento (terminar até {Math.Max(4, size - 4)}º)")
+                TargetMaxPosition: Math.Max(4, size - 4),
+                TolerancePosition: Math.Max(4, size - 2),
+                Title: "Permanência na divisão",
+                Description: $"Evitar o rebaixamento (terminar até {Math.Max(4, size - 4)}º)")
         };
     }
 
@@ -123,11 +122,11 @@ public static class BoardObjectiveService
         var label = GetConfidenceStatusLabel(updated, allowSacking);
 
         return new BoardConfidenceEvaluation(
-            UpdatedConfidence: updated,
-            DeltaApplied: normalized,
+            NewConfidence: updated,
+            ConfidenceDelta: normalized,
             StatusLabel: label,
-            OnTrackLastRound: onTrack,
-            WarningTriggered: warning,
+            IsMeetingObjective: onTrack,
+            SackingRisk: warning,
             ShouldSack: sacking);
     }
 
@@ -231,14 +230,14 @@ public static class BoardObjectiveService
             return new ClubJobOffer(
                 ClubId: c.ClubId,
                 ClubName: c.ClubName,
-                ShortName: c.ClubShortName,
+                ClubShortName: c.ClubShortName,
                 Abbreviation: c.Abbreviation,
                 PrimaryColor: c.PrimaryColor,
                 SecondaryColor: c.SecondaryColor,
                 DivisionLevel: c.DivisionLevel,
                 Reputation: c.Reputation,
-                FinanceLimit: c.MonthlyWageBudget,
-                ProposedObjective: objective.Description,
+                MonthlyWageBudget: c.MonthlyWageBudget,
+                ObjectiveDescription: objective.Description,
                 Reason: reason);
         }).ToList();
     }

@@ -1,5 +1,3 @@
-using FenlaNia.Core.Data;
-using FenlaNia.Core.Entities;
 using FenlaNia.Core.Squads;
 using FenlaNia.Core.Finance;
 using FenlaNia.Engine.Calculations;
@@ -82,8 +80,8 @@ public static class SeasonDevelopmentEngine
         {
             return new PlayerDevelopmentOutcome(
                 input.PlayerId, input.Name, input.ClubId, input.PrimaryPosition, input.Age, newAge,
-                IsRetired: true,
-                OldOverall: input.Overall, NewOverall: input.Overall, Delta: 0,
+                IsRetiring: true,
+                OldOverall: input.Overall, NewOverall: input.Overall, OverallDelta: 0,
                 Velocity: input.Velocity, Finishing: input.Finishing, Passing: input.Passing,
                 Technique: input.Technique, Defense: input.Defense, Strength: input.Strength,
                 Stamina: input.Stamina, Goalkeeping: input.Goalkeeping,
@@ -100,7 +98,7 @@ public static class SeasonDevelopmentEngine
         var goalkeeping = input.Goalkeeping;
 
         var isGoalkeeper = input.PrimaryPosition == Position.GOL;
-        var profile = PositionWeights.GetProfile(input.PrimaryPosition);
+        var profile = PositionWeights.GetProfile((PlayerPosition)input.PrimaryPosition);
         var targetDelta = ComputeTargetOverallDelta(input, newAge, isGoalkeeper, rng);
 
         if (newAge <= 23)
@@ -223,8 +221,8 @@ public static class SeasonDevelopmentEngine
 
         return new PlayerDevelopmentOutcome(
             input.PlayerId, input.Name, input.ClubId, input.PrimaryPosition, input.Age, newAge,
-            IsRetired: false,
-            OldOverall: input.Overall, NewOverall: newOverall, Delta: newOverall - input.Overall,
+            IsRetiring: false,
+            OldOverall: input.Overall, NewOverall: newOverall, OverallDelta: newOverall - input.Overall,
             velocity, finishing, passing, technique, defense, strength, stamina, goalkeeping,
             newPotential);
     }
@@ -330,13 +328,13 @@ public static class SeasonDevelopmentEngine
                 Goalkeeping: goalkeeping,
                 Overall: overall,
                 Potential: potential,
-                Stars: GetPotentialStars(potential),
+                PotentialStars: GetPotentialStars(potential),
                 IsWonderkid: isWonderkid,
                 MonthlySalary: monthlySalary,
                 MarketValue: marketValue,
                 ContractEndSeason: contractEndSeason,
                 PreferredFoot: preferredFoot,
-                ShortName: shortName));
+                FullName: shortName));
         }
 
         return results;
@@ -356,7 +354,7 @@ public static class SeasonDevelopmentEngine
     {
         var attributes = new PlayerAttributes(
             velocity, finishing, passing, technique, defense, strength, stamina, goalkeeping);
-        var rating = PlayerPerformanceCalculator.CalculatePositionBaseRating(attributes, heightCm, primaryPosition, null);
+        var rating = PlayerPerformanceCalculator.CalculatePositionBaseRating(attributes, heightCm, (PlayerPosition)primaryPosition, null);
         return Math.Clamp((int)Math.Round(rating, MidpointRounding.AwayFromZero), 40, 99);
     }
 
@@ -564,7 +562,7 @@ public static class SeasonDevelopmentEngine
         int overall,
         Xoshiro256StarStar rng)
     {
-        var profile = PositionWeights.GetProfile(position);
+        var profile = PositionWeights.GetProfile((PlayerPosition)position);
         var isKeeper = position == Position.GOL;
 
         if (isKeeper)

@@ -87,7 +87,7 @@ public static class TrainingEngine
             WeeklyTrainingFocus.Tecnico => cycleIndex % 2 == 0 ? "Passing" : "Technique",
             WeeklyTrainingFocus.Ofensivo => cycleIndex % 2 == 0 ? "Finishing" : "Velocity",
             WeeklyTrainingFocus.Defensivo => cycleIndex % 2 == 0 ? "Defense" : "Strength",
-            _ => cycleIndex % 4 switch
+            _ => (cycleIndex % 4) switch
             {
                 0 => "Passing",
                 1 => "Stamina",

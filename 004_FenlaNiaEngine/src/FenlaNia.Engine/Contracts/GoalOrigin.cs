@@ -13,5 +13,7 @@ public enum GoalOrigin
     DirectFreeKick,
     Penalty,
     PenaltyRebound,
-    PossessionErrorSteal
+    PossessionErrorSteal,
+    FullBackFoul,
+    Corner
 }

@@ -35,11 +35,10 @@ public static class PlayerRatingCalculator
     /// Indica se a posição é elegível para o bônus de cartão limpo (goleiros e defensores).
     /// </summary>
     public static bool IsCleanSheetEligiblePosition(PlayerPosition position)
-        => position is PlayerPosition.GK
-                    or PlayerPosition.CB
-                    or PlayerPosition.RB
-                    or PlayerPosition.LB
-                    or PlayerPosition.RWB;
+        => position is PlayerPosition.GOL
+                    or PlayerPosition.ZAG
+                    or PlayerPosition.LD
+                    or PlayerPosition.LE;
 
     /// <summary>
     /// Calcula a nota de um jogador com base nas estatísticas de partida.

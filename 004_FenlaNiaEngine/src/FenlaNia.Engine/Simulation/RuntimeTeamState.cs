@@ -156,7 +156,7 @@ internal sealed class RuntimeTeamState
         var players = new List<RuntimePlayerState>(OnPitch.Count);
         foreach (var player in OnPitch)
         {
-            if (player.IsActiveOnPitch && player.SlotPosition != PlayerPosition.GK)
+            if (player.IsActiveOnPitch && player.SlotPosition != PlayerPosition.GOL)
             {
                 players.Add(player);
             }
@@ -169,7 +169,7 @@ internal sealed class RuntimeTeamState
     {
         foreach (var player in OnPitch)
         {
-            if (player.IsActiveOnPitch && player.SlotPosition == PlayerPosition.GK)
+            if (player.IsActiveOnPitch && player.SlotPosition == PlayerPosition.GOL)
             {
                 return player;
             }

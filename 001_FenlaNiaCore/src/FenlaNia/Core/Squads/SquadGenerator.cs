@@ -127,7 +127,7 @@ public sealed class SquadGenerator
         var slots = BuildSlots(club, rng);
 
         // 2) Sobrepõe, por posição, os jogadores reais nos primeiros slots dessa posição.
-        var merged = new List<(Player Player, BrazilianNameCandidate? Generated)>(SquadComposition.TotalSquadSize);
+        var merged = new List<(Player Player, BrazilianNameCandidate? Generated)>(SquadComposition.SquadSize);
         foreach (var position in SquadComposition.Quota.Keys)
         {
             var realOnes = realPlayers.Where(p => p.Position == position).ToList();
@@ -325,14 +325,14 @@ public sealed class SquadGenerator
     /// </summary>
     private static List<(Player Player, BrazilianNameCandidate Generated)> BuildSlots(ClubDefinition club, DeterministicRng rng)
     {
-        var slots = new List<(Player, BrazilianNameCandidate)>(SquadComposition.TotalSquadSize);
-        var offsets = new List<int>(SquadComposition.TotalSquadSize);
+        var slots = new List<(Player, BrazilianNameCandidate)>(SquadComposition.SquadSize);
+        var offsets = new List<int>(SquadComposition.SquadSize);
         foreach (var (position, quota) in SquadComposition.Quota)
         {
             var (minHeight, maxHeight) = SquadComposition.HeightRange(position);
             for (var k = 0; k < quota; k++)
             {
-                var age = 18 + rng.Next(0, 8) + rng.Next(0, 8) + (position == Position.GK ? rng.Next(0, 3) : 0);
+                var age = 18 + rng.Next(0, 8) + rng.Next(0, 8) + (position == Position.GOL ? rng.Next(0, 3) : 0);
                 var height = (rng.Next(minHeight, maxHeight) + rng.Next(minHeight, maxHeight)) / 2;
                 var foot = SquadComposition.RollPreferredFoot(position, rng.Next(0, 99));
                 var nameSeed = rng.NextULong();
@@ -370,7 +370,7 @@ public sealed class SquadGenerator
 
     private static List<Position> BuildFreeAgentPositions(int count, Xoshiro256StarStar rng)
     {
-        var positionsPerCycle = new List<Position>(SquadComposition.TotalSquadSize);
+        var positionsPerCycle = new List<Position>(SquadComposition.SquadSize);
         foreach (var position in SquadComposition.Quota.Keys)
             positionsPerCycle.Add(position);
         foreach (var (position, quota) in SquadComposition.Quota)
@@ -398,7 +398,7 @@ public sealed class SquadGenerator
         if (roll < 48)
             return rng.NextIntInclusive(29, 33);
         if (roll < 78)
-            return rng.NextIntInclusive(34, position == Position.GK ? 37 : 36);
+            return rng.NextIntInclusive(34, position == Position.GOL ? 37 : 36);
         if (roll < 93)
             return rng.NextIntInclusive(24, 28);
         return rng.NextIntInclusive(19, 23);

@@ -1,5 +1,4 @@
 using FenlaNia.Engine;
-using FenlaNia.Engine.Domain;
 
 namespace FenlaNia.Core.Market;
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using FenlaNia.Core.Domain.Clubs;
-using FenlaNia.Core.Domain.Players;
 
 namespace FenlaNia.Core.Packs;
 

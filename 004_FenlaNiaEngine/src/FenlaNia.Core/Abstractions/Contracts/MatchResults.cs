@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using FenlaNia.Engine.Matches;
 
 namespace FenlaNia.Engine.Contracts;
 

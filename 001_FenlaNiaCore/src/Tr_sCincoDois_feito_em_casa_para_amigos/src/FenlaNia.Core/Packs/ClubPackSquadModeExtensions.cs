@@ -11,7 +11,7 @@ public static class ClubPackSquadModeExtensions
     {
         ArgumentNullException.ThrowIfNull(pack);
 
-        if (mode == SquadMode.Full)
+        if (mode == SquadMode.Real)
         {
             return pack;
         }

@@ -254,7 +254,7 @@ public sealed class MatchSession
                 RemapLineupToFormation(team, newFormation);
                 generatedEvent = EmitEvent(
                     command.Side,
-                    MatchEventType.TacticalAdjustment,
+                    MatchEventType.TacticalChange,
                     GoalOrigin.None,
                     null,
                     null,
@@ -269,7 +269,7 @@ public sealed class MatchSession
                 team.Tactics = team.Tactics with { Posture = newPosture };
                 generatedEvent = EmitEvent(
                     command.Side,
-                    MatchEventType.TacticalAdjustment,
+                    MatchEventType.TacticalChange,
                     GoalOrigin.None,
                     null,
                     null,
@@ -284,7 +284,7 @@ public sealed class MatchSession
                 team.Tactics = team.Tactics with { Style = newStyle };
                 generatedEvent = EmitEvent(
                     command.Side,
-                    MatchEventType.TacticalAdjustment,
+                    MatchEventType.TacticalChange,
                     GoalOrigin.None,
                     null,
                     null,
@@ -299,7 +299,7 @@ public sealed class MatchSession
                 team.Tactics = team.Tactics with { Intensity = newIntensity };
                 generatedEvent = EmitEvent(
                     command.Side,
-                    MatchEventType.TacticalAdjustment,
+                    MatchEventType.TacticalChange,
                     GoalOrigin.None,
                     null,
                     null,
@@ -315,7 +315,7 @@ public sealed class MatchSession
                 team.Tactics = team.Tactics with { SetPieceTakers = newSetTakers };
                 generatedEvent = EmitEvent(
                     command.Side,
-                    MatchEventType.TacticalAdjustment,
+                    MatchEventType.TacticalChange,
                     GoalOrigin.None,
                     null,
                     null,
@@ -430,7 +430,7 @@ public sealed class MatchSession
                     {
                         _postGoalCooldown.Reset();
                         Phase = MatchPhase.HalfTime;
-                        EmitEvent(null, MatchEventType.HalfTimeWhistle, narrative: _narrator.HalfTime(_home.Setup.ClubName, _home.Goals, _away.Setup.ClubName, _away.Goals));
+                        EmitEvent(null, MatchEventType.HalfTime, narrative: _narrator.HalfTime(_home.Setup.ClubName, _home.Goals, _away.Setup.ClubName, _away.Goals));
                         // Comandos cujo minuto coincide com o intervalo (ex.:
                         // substituição pré-programada para a virada) são
                         // efetivados antes da simulação do segundo tempo.
@@ -441,7 +441,7 @@ public sealed class MatchSession
                 {
                     _postGoalCooldown.Reset();
                     Phase = MatchPhase.HalfTime;
-                    EmitEvent(null, MatchEventType.HalfTimeWhistle, narrative: _narrator.HalfTime(_home.Setup.ClubName, _home.Goals, _away.Setup.ClubName, _away.Goals));
+                    EmitEvent(null, MatchEventType.HalfTime, narrative: _narrator.HalfTime(_home.Setup.ClubName, _home.Goals, _away.Setup.ClubName, _away.Goals));
                     ApplyScheduledCommandsForMinute(45);
                 }
                 break;
@@ -481,7 +481,7 @@ public sealed class MatchSession
             case MatchPhase.PenaltyShootout:
                 ResolvePenaltyShootout();
                 Phase = MatchPhase.FullTime;
-                EmitEvent(null, MatchEventType.FullTimeWhistle, narrative: _narrator.FullTimeAfterShootout(_home.Setup.ClubName, _home.Goals, HomePenaltyShootoutGoals!.Value, _away.Setup.ClubName, _away.Goals, AwayPenaltyShootoutGoals!.Value));
+                EmitEvent(null, MatchEventType.FullTime, narrative: _narrator.FullTimeAfterShootout(_home.Setup.ClubName, _home.Goals, HomePenaltyShootoutGoals!.Value, _away.Setup.ClubName, _away.Goals, AwayPenaltyShootoutGoals!.Value));
                 break;
         }
 
@@ -578,21 +578,21 @@ public sealed class MatchSession
         }
 
         var replayPackage = new MatchReplayPackage(
-            seed: Setup.MatchSeed,
-            engineVersion: Setup.EngineVersion,
-            commands: ImmutableArray.ToImmutableArray(_appliedCommands));
+            MatchSeed: Setup.MatchSeed,
+            EngineVersion: Setup.EngineVersion,
+            Commands: ImmutableArray.ToImmutableArray(_appliedCommands));
 
         _cachedResult = new MatchResult(
-            homeGoals: _home.Goals,
-            awayGoals: _away.Goals,
-            homeStats: homeStats,
-            awayStats: awayStats,
-            events: ImmutableArray.ToImmutableArray(_events),
-            playerReports: finalizedReports.MoveToImmutable(),
-            manOfTheMatchPlayerId: manOfTheMatchId,
-            replayPackage: replayPackage,
-            homePenaltyShootoutGoals: HomePenaltyShootoutGoals,
-            awayPenaltyShootoutGoals: AwayPenaltyShootoutGoals);
+            HomeGoals: _home.Goals,
+            AwayGoals: _away.Goals,
+            HomeStats: homeStats,
+            AwayStats: awayStats,
+            Events: ImmutableArray.ToImmutableArray(_events),
+            PlayerReports: finalizedReports.MoveToImmutable(),
+            ManOfTheMatchPlayerId: manOfTheMatchId,
+            Replay: replayPackage,
+            HomePenaltyShootoutGoals: HomePenaltyShootoutGoals,
+            AwayPenaltyShootoutGoals: AwayPenaltyShootoutGoals);
 
         return _cachedResult;
     }
@@ -606,7 +606,7 @@ public sealed class MatchSession
         }
 
         Phase = MatchPhase.FullTime;
-        EmitEvent(null, MatchEventType.FullTimeWhistle, narrative: _narrator.FullTime(_home.Setup.ClubName, _home.Goals, _away.Setup.ClubName, _away.Goals));
+        EmitEvent(null, MatchEventType.FullTime, narrative: _narrator.FullTime(_home.Setup.ClubName, _home.Goals, _away.Setup.ClubName, _away.Goals));
     }
 
     /// <summary>
@@ -713,7 +713,7 @@ public sealed class MatchSession
 
         var generatedEvent = EmitEvent(
             team.Side,
-            MatchEventType.TacticalAdjustment,
+            MatchEventType.TacticalChange,
             GoalOrigin.None,
             narrative: MatchNarrator.TacticalChange(
                 team.Setup.ClubName,
