@@ -26,4 +26,4 @@ public sealed record CareerSaveSummary(
     CareerPhase Phase,
     DateTime CreatedAtUtc,
     DateTime LastSavedAtUtc,
-    SquadMode SquadMode = SquadMode.Default);
+    SquadMode SquadMode = SquadMode.Real);

@@ -9,8 +9,8 @@ public sealed record NewCareerOptions(
     string ManagerName,
     int PlayerClubId,
     ulong CareerSeed,
-    DifficultyLevel Difficulty = DifficultyLevel.Medium,
+    DifficultyLevel Difficulty = DifficultyLevel.Normal,
     bool AllowSacking = true,
     string? SaveId = null,
     CustomClubOptions? CustomClub = null,
-    SquadMode SquadMode = SquadMode.Default);
+    SquadMode SquadMode = SquadMode.Real);

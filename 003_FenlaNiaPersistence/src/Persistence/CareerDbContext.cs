@@ -100,7 +100,7 @@ public sealed class CareerDbContext : DbContext
         entity.Property(e => e.EngineVersion).IsRequired().HasMaxLength(32);
         entity.Property(e => e.Difficulty).HasConversion<string>().HasMaxLength(32);
         entity.Property(e => e.SquadMode).HasConversion<string>().HasMaxLength(32)
-            .HasDefaultValue(SquadMode.Elastic);
+            .HasDefaultValue(SquadMode.Real);
         entity.Property(e => e.Phase).HasConversion<string>().HasMaxLength(32);
 
         // The standing objective is persisted as its enum name, like every other enum here.
@@ -180,7 +180,7 @@ public sealed class CareerDbContext : DbContext
         entity.Property(p => p.Name).IsRequired().HasMaxLength(120);
         entity.Property(p => p.FullName).IsRequired().HasMaxLength(120).HasDefaultValue(string.Empty);
         entity.Property(p => p.PreferredFoot).HasConversion<string>().HasMaxLength(16)
-            .HasDefaultValue(PreferredFoot.Right);
+            .HasDefaultValue(PreferredFoot.Destro);
         entity.Property(p => p.PrimaryPosition).HasConversion<string>().HasMaxLength(16);
         entity.Property(p => p.SecondaryPositions).IsRequired().HasMaxLength(32);
 
@@ -350,7 +350,7 @@ public sealed class CareerDbContext : DbContext
         entity.HasKey(r => r.Id);
 
         entity.Property(r => r.Kind).HasConversion<string>().HasMaxLength(24)
-            .HasDefaultValue(TransferKind.Transfer);
+            .HasDefaultValue(TransferKind.Permanent);
 
         entity.HasOne(r => r.Season)
             .WithMany()

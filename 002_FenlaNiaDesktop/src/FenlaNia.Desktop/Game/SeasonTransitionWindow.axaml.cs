@@ -3,9 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using FenlaNia.Core.Club;
 using FenlaNia.Desktop.ViewModels;
-using FenlaNia.Engine.Clubs;
 using FenlaNia.Persistence;
 using ClubViewModel = FenlaNia.Desktop.ViewModels.Club.ClubViewModel;
 

@@ -1,14 +1,10 @@
 using Microsoft.EntityFrameworkCore;
 using FenlaNia.Core;
-using FenlaNia.Core.Calendar;
-using FenlaNia.Core.Cup;
 using FenlaNia.Core.Finance;
 using FenlaNia.Core.Market;
-using FenlaNia.Core.Players;
 using FenlaNia.Core.Seasons;
 using FenlaNia.Persistence;
 using FenlaNia.Persistence.Entities;
-using FenlaNia.Persistence.Repositories;
 
 namespace FenlaNia.Desktop.Services;
 

@@ -2,8 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using FenlaNia.Desktop.ViewModels;
 using FenlaNia.Engine.Calculations;
 using FenlaNia.Engine.Contracts;
-using FenlaNia.Engine.Content.Catalogs;
-using FenlaNia.Engine.Content.Generation;
 using FenlaNia.Persistence;
 using FenlaNia.Persistence.Entities;
 

@@ -4,13 +4,9 @@ using System.Linq;
 using System.Text.Json;
 using FenlaNia.Core;
 using FenlaNia.Core.Competitions;
-using FenlaNia.Core.Entities;
-using FenlaNia.Core.Enums;
-using FenlaNia.Engine.Generation;
 using FenlaNia.Engine.Simulation;
 using FenlaNia.Persistence;
 using FenlaNia.Persistence.Entities;
-using FenlaNia.Persistence.Mappers;
 
 namespace FenlaNia.Desktop.Services;
 

@@ -1,4 +1,3 @@
-using FenlaNia.Core.Models;
 using FenlaNia.Engine.Contracts;
 
 namespace FenlaNia.Desktop.Services;

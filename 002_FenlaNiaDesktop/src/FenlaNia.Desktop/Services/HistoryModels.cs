@@ -18,6 +18,28 @@ public sealed record CareerHistoryIndex(
     IReadOnlyList<HistoryClub> Clubs,
     IReadOnlyList<HistoryPlayer> Players);
 
+public sealed record HistoryEdition(int SeasonId, int CompetitionId, string Label);
+
+public sealed record HistoryTrophy(int ClubId, string ClubName, string Title, string Year);
+
+public sealed record HistoryClub(int Id, string Name);
+
+public sealed record HistoryPlayer(int Id, string Name, string Position, string Status);
+
+public sealed record HistoryPlayerSeason(string Year, string Competition, int Games, int Minutes, int Goals, int Assists);
+
+public sealed record HistoryStanding(
+    string ClubName,
+    string Year,
+    string Competition,
+    int Position,
+    int Played,
+    int Won,
+    int Drawn,
+    int Lost,
+    int GoalDifference,
+    int Points);
+
 public sealed record ClubVisualIdentity(
     int ClubId,
     string Name,

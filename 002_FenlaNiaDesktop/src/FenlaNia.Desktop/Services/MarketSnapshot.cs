@@ -41,4 +41,4 @@ public sealed record LeagueTransferSnapshot(
     long Fee,
     long MonthlySalary,
     bool InvolvesPlayerClub,
-    TransferKind Kind = TransferKind.Purchase);
+    TransferKind Kind = TransferKind.Permanent);

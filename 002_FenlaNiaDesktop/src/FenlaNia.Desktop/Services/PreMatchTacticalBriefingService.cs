@@ -19,7 +19,7 @@ public sealed record LiveMatchLaunchSnapshot(
     bool IsCup = false,
     string? StageLabel = null,
     string CompetitionName = "Brasileirão Série A",
-    DifficultyLevel Difficulty = DifficultyLevel.Standard);
+    DifficultyLevel Difficulty = DifficultyLevel.Normal);
 
 public sealed record PreMatchRecentFormEntry(
     MatchOutcome Outcome,

@@ -1,5 +1,3 @@
-using FenlaNia.Core.Identifiers;
-using FenlaNia.Core.Players;
 using FenlaNia.Core.Seasons;
 using FenlaNia.Engine.Contracts;
 
@@ -21,7 +19,7 @@ public sealed record SquadAndTacticsSnapshot(
     int? FreeKickTakerId,
     int? CornerTakerId,
     IReadOnlyList<SquadPlayerSnapshot> Players,
-    WeeklyTrainingFocus TrainingFocus = WeeklyTrainingFocus.General);
+    WeeklyTrainingFocus TrainingFocus = WeeklyTrainingFocus.Equilibrado);
 
 public sealed record LineupSwapResult(
     bool Succeeded,

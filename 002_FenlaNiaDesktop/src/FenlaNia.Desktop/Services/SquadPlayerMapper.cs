@@ -42,7 +42,7 @@ public sealed record SquadPlayerSnapshot(
     string? LoanOriginClubShortName = null,
     int? LoanEndSeason = null,
     int LoanWageSharePercent = 0,
-    PreferredFoot PreferredFoot = PreferredFoot.Right,
+    PreferredFoot PreferredFoot = PreferredFoot.Destro,
     string FullName = "")
 {
     public bool IsOnLoan => LoanOriginClubId is not null;

@@ -6,7 +6,6 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FenlaNia.Desktop.Services;
-using FenlaNia.Desktop.ViewModels.Match;
 using FenlaNia.Engine.Calculations;
 using FenlaNia.Engine.Contracts;
 using FenlaNia.Engine.Simulation;

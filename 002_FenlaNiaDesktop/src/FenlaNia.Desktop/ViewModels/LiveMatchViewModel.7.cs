@@ -5,9 +5,6 @@ using Avalonia.Media.Immutable;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;
-using FenlaNia.Core.Domain;
-using FenlaNia.Core.Services;
-using FenlaNia.Core.Simulation;
 using FenlaNia.Engine.Contracts;
 using FenlaNia.Persistence;
 
@@ -41,18 +38,6 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
         public PlayerPosition SlotPosition { get; set; }
         public FieldFlank SlotFlank { get; set; }
     }
-
-    private sealed partial record DraftSubEntry(
-        int PlayerOutId,
-        string PlayerOutName,
-        PlayerPosition PlayerOutPosition,
-        int PlayerOutOverall,
-        int PlayerOutEnergyPercent,
-        string PlayerInName,
-        PlayerPosition PlayerInPosition,
-        int PlayerInOverall,
-        int PlayerInEnergyPercent,
-        DraftPitchEntry PlayerInEntry);
 
     partial void OnSelectedStyleChoiceChanged(StyleChoiceViewModel? value)
     {

@@ -8,8 +8,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FenlaNia.Desktop.Services;
 using FenlaNia.Engine.Contracts;
-using FenlaNia.Engine.Match;
-using FenlaNia.Engine.Results;
 using FenlaNia.Engine.Simulation;
 
 namespace FenlaNia.Desktop.ViewModels;

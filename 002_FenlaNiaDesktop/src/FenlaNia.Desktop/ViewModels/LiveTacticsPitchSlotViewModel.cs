@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Avalonia.Media;
-using FenlaNia.Desktop.Models;
 using FenlaNia.Desktop.Services;
 using FenlaNia.Engine.Calculations;
 using FenlaNia.Engine.Contracts;

@@ -64,7 +64,7 @@ public sealed partial class PlayerCardViewModel : ObservableObject
         Action<int, string> onRename,
         Action<int, bool> onToggleListForSale,
         Action onClose,
-        FenlaNia.Core.DifficultyLevel difficulty = FenlaNia.Core.DifficultyLevel.Ensino,
+        FenlaNia.Core.DifficultyLevel difficulty = FenlaNia.Core.DifficultyLevel.Easy,
         Func<int, long, int, int, CareerContractRenewalOutcome>? onSubmitRenewal = null)
     {
         ArgumentNullException.ThrowIfNull(player);

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FenlaNia.Desktop.Services;
 using FenlaNia.Engine.Contracts;
-using FenlaNia.Engine.Rules;
 
 namespace FenlaNia.Desktop.ViewModels;
 

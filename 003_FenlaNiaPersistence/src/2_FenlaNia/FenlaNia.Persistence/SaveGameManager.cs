@@ -141,7 +141,7 @@ namespace FenlaNia.Persistence
 
             try
             {
-                using CareerDbContext db = CareerDbContextFactory.Create(filePath, mirrorToDebugSidecar: false);
+                using CareerDbContext db = CareerDbContextFactory.Create(filePath, readOnly: false);
                 db.Database.Migrate();
 
                 using Microsoft.EntityFrameworkCore.Storage.IDbContextTransaction tx = db.Database.BeginTransaction();
@@ -180,10 +180,10 @@ namespace FenlaNia.Persistence
                         MonthlySponsorAmount = FinancialEngine.CalculateMonthlySponsor(club.InitialReputation),
                         MonthlyTvRightsAmount = FinancialEngine.CalculateMonthlyTvRights(club.InitialReputation, stats.Position, stats.GroupSize, stats.DivisionLevel),
                         IsPlayerControlled = isPlayerClub,
-                        Formation = Engine.Contracts.Formation.F_4_4_2,
-                        Posture = Engine.Contracts.TacticalPosture.Balanced,
-                        Style = Engine.Contracts.TacticalStyle.Normal,
-                        Intensity = Engine.Contracts.TacticalIntensity.Balanced
+                        Formation = Engine.Contracts.Formation.F442,
+                        Posture = Engine.Contracts.TacticalPosture.Equilibrada,
+                        Style = Engine.Contracts.TacticalStyle.Equilibrado,
+                        Intensity = Engine.Contracts.TacticalIntensity.Normal
                     });
                 }
 
@@ -324,7 +324,7 @@ namespace FenlaNia.Persistence
                             AwayClubId = fixture.AwayClubId,
                             MatchSeed = SeedDerivation.DeriveMatchSeed(options.CareerSeed, initialSeason.SeasonNumber, calendarRound, rIdx),
                             EngineVersion = "1.8.0",
-                            Status = FixtureStatus.Pending
+                            Status = FixtureStatus.Scheduled
                         });
                     }
                 }
@@ -357,7 +357,7 @@ namespace FenlaNia.Persistence
                             StageLabel = stageLabel,
                             MatchSeed = SeedDerivation.DeriveMatchSeed(options.CareerSeed, initialSeason.SeasonNumber, cupCalendarRound, rIdx),
                             EngineVersion = "1.8.0",
-                            Status = FixtureStatus.Pending
+                            Status = FixtureStatus.Scheduled
                         });
                     }
                 }
@@ -388,7 +388,7 @@ namespace FenlaNia.Persistence
                     SquadMode = options.SquadMode,
                     CurrentSeasonNumber = initialSeason.SeasonNumber,
                     CurrentRound = 1,
-                    Phase = CareerPhase.Offseason,
+                    Phase = CareerPhase.PreSeason,
                     BoardObjectiveType = boardObjective.ObjectiveType,
                     BoardTargetMaxPosition = boardObjective.TargetMaxPosition,
                     BoardConfidence = 75,
@@ -425,7 +425,7 @@ namespace FenlaNia.Persistence
             }
 
             List<string> pending;
-            using (CareerDbContext inspectDb = CareerDbContextFactory.Create(filePath, mirrorToDebugSidecar: false))
+            using (CareerDbContext inspectDb = CareerDbContextFactory.Create(filePath, readOnly: false))
             {
                 pending = inspectDb.Database.GetPendingMigrations().ToList();
             }
@@ -436,7 +436,7 @@ namespace FenlaNia.Persistence
             }
 
             BackupInfo preMigrationBackup = CreateBackup(normalized, BackupReason.PreMigration, utcNow);
-            using (CareerDbContext migrateDb = CareerDbContextFactory.Create(filePath, mirrorToDebugSidecar: false))
+            using (CareerDbContext migrateDb = CareerDbContextFactory.Create(filePath, readOnly: false))
             {
                 migrateDb.Database.Migrate();
 
@@ -465,7 +465,7 @@ namespace FenlaNia.Persistence
 
             (bool performedMigration, string? backupFilePath, int appliedCount) = EnsureMigratedWithBackup(normalized, utcNow);
 
-            using CareerDbContext db = CareerDbContextFactory.Create(filePath, mirrorToDebugSidecar: false);
+            using CareerDbContext db = CareerDbContextFactory.Create(filePath, readOnly: false);
             CareerSaveSummary summary = ReadSummary(db, normalized, filePath)
                 ?? throw new InvalidDataException($"Banco de carreira inválido ou sem metadados: {filePath}");
 
@@ -484,7 +484,7 @@ namespace FenlaNia.Persistence
             foreach (string dbPath in Directory.EnumerateFiles(SavesDirectory, "*.db", SearchOption.TopDirectoryOnly))
             {
                 string saveId = Path.GetFileNameWithoutExtension(dbPath);
-                using CareerDbContext db = CareerDbContextFactory.Create(dbPath, mirrorToDebugSidecar: false);
+                using CareerDbContext db = CareerDbContextFactory.Create(dbPath, readOnly: false);
                 CareerSaveSummary? summary = TryReadSummary(db, saveId, dbPath);
                 if (summary is not null)
                 {
@@ -507,7 +507,7 @@ namespace FenlaNia.Persistence
                 throw new FileNotFoundException($"Arquivo de carreira não encontrado: {normalized}", normalized);
             }
 
-            return CareerDbContextFactory.Create(normalized, mirrorToDebugSidecar: false);
+            return CareerDbContextFactory.Create(normalized, readOnly: false);
         }
 
         /// <summary>

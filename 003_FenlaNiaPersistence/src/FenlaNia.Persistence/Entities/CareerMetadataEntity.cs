@@ -40,7 +40,7 @@ public sealed class CareerMetadataEntity
     /// <summary>
     /// Objetivo de temporada imposto pela diretoria ao iniciar a temporada.
     /// </summary>
-    public BoardObjectiveType BoardObjectiveType { get; set; } = BoardObjectiveType.Midtable;
+    public BoardObjectiveType BoardObjectiveType { get; set; } = BoardObjectiveType.TopHalf;
 
     /// <summary>
     /// Posição máxima aceitável (1 = campeão).

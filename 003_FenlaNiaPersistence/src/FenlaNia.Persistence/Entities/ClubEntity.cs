@@ -51,7 +51,7 @@ public sealed class ClubEntity
     public Formation Formation { get; set; }
 
     public TacticalStyle Style { get; set; }
-    public TacticalPosture Posture { get; set; } = TacticalPosture.Balanced;
+    public TacticalPosture Posture { get; set; } = TacticalPosture.Equilibrada;
     public TacticalIntensity Intensity { get; set; } = TacticalIntensity.Normal;
 
     /// <summary>

@@ -13,7 +13,7 @@ public sealed class SeasonEntity
     /// <summary>Nome exibido ao usuário (ex.: "Temporada 2026").</summary>
     public string YearLabel { get; set; } = string.Empty;
 
-    public SeasonStatus Status { get; set; } = SeasonStatus.InProgress;
+    public SeasonStatus Status { get; set; } = SeasonStatus.Active;
     public int? ChampionClubId { get; set; }
     public ClubEntity? ChampionClub { get; set; }
 }

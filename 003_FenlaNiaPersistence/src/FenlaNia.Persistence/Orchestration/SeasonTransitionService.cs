@@ -33,10 +33,10 @@ public static class SeasonTransitionService
 
         var metadata = db.CareerMetadata.AsNoTracking().SingleOrDefault(m => m.Id == 1)
             ?? throw new InvalidOperationException("Registro CareerMetadata não encontrado.");
-        if (metadata.Phase != CareerPhase.PreSeasonEnded)
+        if (metadata.Phase != CareerPhase.SeasonTransition)
         {
             throw new InvalidOperationException(
-                $"A virada de temporada só pode ser visualizada na fase '{CareerPhase.PreSeasonEnded}' (fase atual: '{metadata.Phase}').");
+                $"A virada de temporada só pode ser visualizada na fase '{CareerPhase.SeasonTransition}' (fase atual: '{metadata.Phase}').");
         }
 
         var finishedSeason = db.Seasons.AsNoTracking()
@@ -44,7 +44,7 @@ public static class SeasonTransitionService
             ?? throw new InvalidOperationException($"Temporada {metadata.CurrentSeasonNumber} não encontrada.");
 
         var leagueComps = db.Competitions.AsNoTracking()
-            .Where(c => c.Type == CompetitionType.DomesticLeague)
+            .Where(c => c.Type == CompetitionType.League)
             .OrderBy(c => c.DivisionLevel)
             .ThenBy(c => c.Id)
             .ToList();
@@ -139,12 +139,12 @@ public static class SeasonTransitionService
                     projectedSalary,
                     years,
                     nextSeasonNumber + years - 1,
-                    outcome.NewOverall >= 64 || outcome.NewAge <= 24 || player.PrimaryPosition == Position.GK));
+                    outcome.NewOverall >= 64 || outcome.NewAge <= 24 || player.PrimaryPosition == Position.GOL));
             }
             else
             {
                 contractedPlayers++;
-                if (player.PrimaryPosition == Position.GK) contractedGoalkeepers++;
+                if (player.PrimaryPosition == Position.GOL) contractedGoalkeepers++;
                 contractedWageBill += player.MonthlySalary;
             }
         }
@@ -239,7 +239,7 @@ public static class SeasonTransitionService
 
         var metadata = db.CareerMetadata.SingleOrDefault(m => m.Id == 1)
             ?? throw new InvalidOperationException("Registro CareerMetadata não encontrado.");
-        if (metadata.Phase != CareerPhase.PreSeasonEnded)
+        if (metadata.Phase != CareerPhase.SeasonTransition)
         {
             throw new InvalidOperationException(
                 $"Não é possível executar virada de temporada na fase '{metadata.Phase}'.");
@@ -254,11 +254,11 @@ public static class SeasonTransitionService
             .ThenBy(c => c.Id)
             .ToList();
         var competitions = allCompetitions
-            .Where(c => c.Type == CompetitionType.DomesticLeague)
+            .Where(c => c.Type == CompetitionType.League)
             .OrderBy(c => c.DivisionLevel)
             .ToList();
         if (competitions.Count == 0) throw new InvalidOperationException("Competição de liga não encontrada.");
-        var cupComp = allCompetitions.FirstOrDefault(c => c.Type == CompetitionType.DomesticCup);
+        var cupComp = allCompetitions.FirstOrDefault(c => c.Type == CompetitionType.Cup);
 
         // Carrega todos os clubes da carreira para despachar premiação e troféus;
         // em seguida separa as divisões com base nos resultados finais da tabela.
@@ -376,7 +376,7 @@ public static class SeasonTransitionService
         }
 
         finishedSeason.ChampionClubId = champion.Id;
-        finishedSeason.Status = SeasonStatus.Finished;
+        finishedSeason.Status = SeasonStatus.Completed;
 
         // 4. Promoção e rebaixamento entre divisões vizinhas.
         var promotedClubNames = new List<string>();
@@ -559,7 +559,7 @@ public static class SeasonTransitionService
                 foreach (var player in expiring)
                 {
                     bool renew = renewPlayerIds is null
-                        ? player.Overall >= 64 || player.Age <= 24 || player.PrimaryPosition == Position.GK
+                        ? player.Overall >= 64 || player.Age <= 24 || player.PrimaryPosition == Position.GOL
                         : renewPlayerIds.Contains(player.Id);
                     if (renew)
                     {
@@ -631,7 +631,7 @@ public static class SeasonTransitionService
             }
 
             int extraAttempts = 0;
-            while ((clubPlayers.Count < 18 || positionCounts.GetValueOrDefault(Position.GK) < 2)
+            while ((clubPlayers.Count < 18 || positionCounts.GetValueOrDefault(Position.GOL) < 2)
                 && clubPlayers.Count < 28
                 && extraAttempts < 10)
             {
@@ -768,7 +768,7 @@ public static class SeasonTransitionService
         {
             SeasonId = newSeason.Id,
             RoundNumber = 1,
-            Category = NewsCategory.Season,
+            Category = NewsCategory.General,
             Headline = $"Temporada {newSeason.YearLabel} aberta! Janela de transferências liberada até a R18",
             Body = $"A nova edição de {newCompetition.Name} ({newSeason.YearLabel}) começou! " +
                    $"O {playerClub.ShortName} inicia o campeonato com cotas atualizadas de Patrocínio " +
@@ -785,7 +785,7 @@ public static class SeasonTransitionService
             {
                 SeasonId = newSeason.Id,
                 RoundNumber = 1,
-                Category = NewsCategory.Season,
+                Category = NewsCategory.General,
                 Headline = "Movimentação entre divisões define a nova Série A e Série B",
                 Body = $"Subiram: {string.Join(", ", promotedClubNames)}. Desceram: {string.Join(", ", relegatedClubNames)}.",
                 RelatedClubId = playerClub.Id,
@@ -800,7 +800,7 @@ public static class SeasonTransitionService
             {
                 SeasonId = newSeason.Id,
                 RoundNumber = 1,
-                Category = NewsCategory.Youth,
+                Category = NewsCategory.General,
                 Headline = $"Joia 5★ na base! {playerClub.ShortName} promove destaque para o elenco principal",
                 Body = $"As categorias de base do {playerClub.ShortName} revelaram um talento especial para a temporada {newSeason.YearLabel}: {string.Join(", ", wonderkidDescriptions)}.",
                 RelatedClubId = playerClub.Id,
@@ -814,7 +814,7 @@ public static class SeasonTransitionService
             {
                 SeasonId = newSeason.Id,
                 RoundNumber = 1,
-                Category = NewsCategory.Season,
+                Category = NewsCategory.General,
                 Headline = $"Base em alta: {playerClub.ShortName} promove {playerClubYouthNames.Count} jovem(ns)",
                 Body = $"Para a temporada {newSeason.YearLabel}, o {playerClub.ShortName} integrou ao elenco principal: {string.Join(", ", playerClubYouthNames)}.",
                 RelatedClubId = playerClub.Id,
@@ -938,7 +938,7 @@ public static class SeasonTransitionService
     {
         var standingsClubs = clubs.Select(c => new StandingsClub(c.Id, c.ShortName)).ToList();
         var results = seasonFixtures
-            .Where(f => f.Status == FixtureStatus.Played && f.HomeGoals.HasValue && f.AwayGoals.HasValue)
+            .Where(f => f.Status == FixtureStatus.Completed && f.HomeGoals.HasValue && f.AwayGoals.HasValue)
             .Select(f => new PlayedMatchResult(f.HomeClubId, f.AwayClubId, f.HomeGoals!.Value, f.AwayGoals!.Value))
             .ToList();
         return StandingsCalculator.Calculate(standingsClubs, results, 5);
@@ -1051,7 +1051,7 @@ public static class SeasonTransitionService
     {
         var retained = clubActivePlayers.Where(p => !expiring.Contains(p)).ToList();
         int squadSize = retained.Count;
-        int goalkeepers = retained.Count(p => p.PrimaryPosition == Position.GK);
+        int goalkeepers = retained.Count(p => p.PrimaryPosition == Position.GOL);
         const int targetSquadSize = 23;
         long monthlyIncome = club.MonthlySponsorAmount + club.MonthlyTvRightsAmount;
         long wageBill = retained.Sum(p => p.MonthlySalary);
@@ -1059,7 +1059,7 @@ public static class SeasonTransitionService
 
         foreach (var player in expiring)
         {
-            bool isGoalkeeper = player.PrimaryPosition == Position.GK;
+            bool isGoalkeeper = player.PrimaryPosition == Position.GOL;
             long salary = FinancialEngine.CalculateMonthlySalary(player.Overall, player.Age, false, DifficultyLevel.Normal);
             bool neededForDepth = squadSize < 20 || isGoalkeeper && goalkeepers < 2;
             bool worthKeeping = squadSize < targetSquadSize
@@ -1173,7 +1173,7 @@ public static class SeasonTransitionService
         var clubPlayerIds = clubPlayers.Select(p => p.Id).ToHashSet();
         var outfieldStarters = clubPlayers
             .Where(p => p.LineupSlot is >= 1 and <= 11)
-            .Where(p => p.PrimaryPosition != Position.GK)
+            .Where(p => p.PrimaryPosition != Position.GOL)
             .ToList();
         var takerPool = outfieldStarters.Count > 0 ? outfieldStarters : clubPlayers;
 

@@ -44,7 +44,7 @@ internal static class CareerPlayerInitializer
         }
 
         var layoutXi = entities.Where(p => p.LineupSlot is >= 1 and <= 11).ToList();
-        var preferredXi = layoutXi.Where(p => p.PrimaryPosition != Position.GOLEIRO).ToList();
+        var preferredXi = layoutXi.Where(p => p.PrimaryPosition != Position.GOL).ToList();
         List<PlayerEntity> cobrancePool = preferredXi.Count > 0 ? preferredXi : layoutXi;
 
         int? penaltyTakerId = cobrancePool
@@ -97,10 +97,10 @@ internal static class CareerPlayerInitializer
         var rngPlayer = new Xoshiro256StarStar(
             SeedDerivation.DeriveSubSeed(careerSeed, RosterSeedDomain, (ulong)player.Id));
 
-        PositionWeightProfile profile = PositionWeights.GetProfile(player.Position);
+        PositionWeightProfile profile = PositionWeights.GetProfile((FenlaNia.Engine.Contracts.PlayerPosition)player.Position);
         int velocity, finishing, passing, technique, defense, strength, stamina, goalkeeping;
 
-        if (player.Position == Position.GOLEIRO)
+        if (player.Position == Position.GOL)
         {
             goalkeeping = ClampAttr(player.Overall + rngPlayer.NextIntInclusive(-3, 3));
             velocity = DeriveKeeperOutfieldStat(player.Overall, profile.Velocidade, rngPlayer);

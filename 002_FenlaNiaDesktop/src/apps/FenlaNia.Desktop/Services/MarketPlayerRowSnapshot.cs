@@ -56,4 +56,4 @@ public sealed record MarketPlayerRowSnapshot(
     bool IsOnLoan = false,
     long SuggestedLoanFee = 0,
     int SuggestedLoanWageSharePercent = 70,
-    PreferredFoot PreferredFoot = PreferredFoot.Right);
+    PreferredFoot PreferredFoot = PreferredFoot.Destro);

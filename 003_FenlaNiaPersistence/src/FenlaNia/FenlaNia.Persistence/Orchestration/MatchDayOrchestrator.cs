@@ -55,7 +55,7 @@ public sealed class MatchDayOrchestrator
         var metadata = db.CareerMetadata.SingleOrDefault(m => m.Id == 1)
                        ?? throw new InvalidOperationException("Registro CareerMetadata não encontrado.");
 
-        if (metadata.Phase != CareerPhase.Season)
+        if (metadata.Phase != CareerPhase.InSeason)
         {
             throw new InvalidOperationException($"Não é possível simular rodada enquanto a carreira está na fase '{metadata.Phase}'.");
         }
@@ -118,7 +118,7 @@ public sealed class MatchDayOrchestrator
             divisionLeagueSizes[leagueComp.DivisionLevel] = Math.Max(2, divisionClubs.Count);
             var positions = ComputeStandingsPositions(
                 divisionClubs,
-                fixtures.Where(f => f.CompetitionId == leagueComp.Id && f.Status == FixtureStatus.Played),
+                fixtures.Where(f => f.CompetitionId == leagueComp.Id && f.Status == FixtureStatus.Completed),
                 usePreviousSeasonFallback: roundNumber == 1);
             foreach (var kvp in positions)
             {
@@ -175,7 +175,7 @@ public sealed class MatchDayOrchestrator
             var ticketSales = FinancialEngine.CalculateTicketSales(new TicketSalesInput(
                 StadiumCapacity: homeClub.StadiumCapacity,
                 HomeReputation: homeClub.Reputation,
-                HomeLeaguePosition: homeCurrentPos,
+                HomePosition: homeCurrentPos,
                 AwayReputation: awayClub.Reputation,
                 divisionLeagueSize,
                 IsDerby: isRival,
@@ -188,13 +188,13 @@ public sealed class MatchDayOrchestrator
                 SeasonId = season.Id,
                 RoundNumber = roundNumber,
                 ClubId = homeClub.Id,
-                Category = FinancialCategory.MatchTickets,
+                Category = FinancialCategory.TicketSales,
                 Amount = ticketSales.GrossRevenue,
                 Description = $"Bilheteria R{roundNumber}: {homeClub.ShortName} x {awayClub.ShortName} ({ticketSales.Attendance:N0} torcedores)",
                 CreatedAtUtc = nowUtc
             });
 
-            fixture.Status = FixtureStatus.Played;
+            fixture.Status = FixtureStatus.Completed;
             fixture.HomeGoals = matchResult.HomeGoals;
             fixture.AwayGoals = matchResult.AwayGoals;
             fixture.HomePenaltyGoals = matchResult.HomePenaltyShootoutGoals;
@@ -302,13 +302,13 @@ public sealed class MatchDayOrchestrator
             roundResults.Add(new RoundFixtureOutcome(
                 FixtureId: fixture.Id,
                 HomeClubId: homeClub.Id,
-                HomeClubShortName: homeClub.ShortName,
+                HomeClubName: homeClub.ShortName,
                 AwayClubId: awayClub.Id,
-                AwayClubShortName: awayClub.ShortName,
+                AwayClubName: awayClub.ShortName,
                 HomeGoals: matchResult.HomeGoals,
                 AwayGoals: matchResult.AwayGoals,
                 Attendance: ticketSales.Attendance,
-                Revenue: ticketSales.GrossRevenue,
+                TicketRevenue: ticketSales.GrossRevenue,
                 IsDerby: isRival,
                 ManOfTheMatchPlayerId: matchResult.ManOfTheMatchPlayerId));
             matchSummaries.Add(new RoundMatchSummary(
@@ -415,9 +415,9 @@ public sealed class MatchDayOrchestrator
                 var winnerClub = clubsById[winnerId];
                 var loserClub = clubsById[loserId];
                 var winnerPrize = FinancialEngine.CalculateCupPrize(
-                    isWinner: true, isPlayerControlled: winnerClub.IsPlayerControlled, difficulty: metadata.Difficulty);
+                    isChampion: true, isPlayerControlled: winnerClub.IsPlayerControlled, difficulty: metadata.Difficulty);
                 var loserPrize = FinancialEngine.CalculateCupPrize(
-                    isWinner: false, isPlayerControlled: loserClub.IsPlayerControlled, difficulty: metadata.Difficulty);
+                    isChampion: false, isPlayerControlled: loserClub.IsPlayerControlled, difficulty: metadata.Difficulty);
                 winnerClub.Balance += winnerPrize;
                 winnerClub.Reputation = Math.Clamp(winnerClub.Reputation + 2, 45, 92);
                 loserClub.Balance += loserPrize;
@@ -426,7 +426,7 @@ public sealed class MatchDayOrchestrator
                     SeasonId = season.Id,
                     RoundNumber = roundNumber,
                     ClubId = winnerClub.Id,
-                    Category = FinancialCategory.LeaguePrize,
+                    Category = FinancialCategory.Prize,
                     Amount = winnerPrize,
                     Description = $"Premiação de Campeão — {cupCompetition.Name}",
                     CreatedAtUtc = nowUtc
@@ -436,7 +436,7 @@ public sealed class MatchDayOrchestrator
                     SeasonId = season.Id,
                     RoundNumber = roundNumber,
                     ClubId = loserClub.Id,
-                    Category = FinancialCategory.LeaguePrize,
+                    Category = FinancialCategory.Prize,
                     Amount = loserPrize,
                     Description = $"Premiação de Vice-Campeão — {cupCompetition.Name}",
                     CreatedAtUtc = nowUtc
@@ -457,7 +457,7 @@ public sealed class MatchDayOrchestrator
                 {
                     SeasonId = season.Id,
                     RoundNumber = roundNumber,
-                    Category = NewsCategory.ClubMilestone,
+                    Category = NewsCategory.Milestone,
                     Headline = $"{winnerClub.ShortName} é campeão da {cupCompetition.Name}!",
                     Body = $"Em final emocionante contra o {loserClub.ShortName} ({finalFixture.HomeGoals}x{finalFixture.AwayGoals}{penaltyLabel}), " +
                            $"o {winnerClub.ShortName} levantou a taça da {cupCompetition.Name} {season.YearLabel}!",
@@ -507,7 +507,7 @@ public sealed class MatchDayOrchestrator
             .ToList()
             .Select(c => new StandingsClub(c.Id, c.ShortName))
             .ToList(),
-        fixtures.Where(f => f.CompetitionId == playerLeague.Id && f.Status == FixtureStatus.Played
+        fixtures.Where(f => f.CompetitionId == playerLeague.Id && f.Status == FixtureStatus.Completed
                             && f.HomeGoals.HasValue && f.AwayGoals.HasValue)
             .Select(f => new PlayedMatchResult(f.HomeClubId, f.AwayClubId, f.HomeGoals!.Value, f.AwayGoals!.Value))
             .ToList());
@@ -531,12 +531,12 @@ public sealed class MatchDayOrchestrator
                 Reputation: club.Reputation,
                 MonthlySponsorAmount: club.MonthlySponsorAmount,
                 MonthlyTvRightsAmount: club.MonthlyTvRightsAmount,
-                TotalMonthlyPayroll: TransferMarketService.CalculateClubMonthlyPayroll(
+                TotalMonthlyWages: TransferMarketService.CalculateClubMonthlyPayroll(
                     club.Players.Select(p => (p.MonthlySalary, p.IsRetired, p.LoanOriginClubId, p.LoanWageSharePercent)),
                     loanedOutPlayers.Select(p => (p.MonthlySalary, p.IsRetired, p.LoanWageSharePercent))),
                 IsPlayerControlled: club.IsPlayerControlled,
                 Difficulty: metadata.Difficulty,
-                PartialReleaseFactor: monthlyClosingFinalFactor));
+                PeriodFactor: monthlyClosingFinalFactor));
             monthlyClosingFinalResults.Add(finalMonthlyClosing);
             club.Balance += finalMonthlyClosing.NetResult;
             db.FinancialTransactions.Add(new FinancialTransactionEntity
@@ -595,7 +595,7 @@ public sealed class MatchDayOrchestrator
                 ? standings
                 : StandingsCalculator.Calculate(
                     divisionClubs.Select(c => new StandingsClub(c.Id, c.ShortName)).ToList(),
-                    fixtures.Where(f => f.CompetitionId == leagueComp.Id && f.Status == FixtureStatus.Played
+                    fixtures.Where(f => f.CompetitionId == leagueComp.Id && f.Status == FixtureStatus.Completed
                                         && f.HomeGoals.HasValue && f.AwayGoals.HasValue)
                         .Select(f => new PlayedMatchResult(f.HomeClubId, f.AwayClubId, f.HomeGoals!.Value, f.AwayGoals!.Value))
                         .ToList());
@@ -603,8 +603,8 @@ public sealed class MatchDayOrchestrator
             {
                 var divisionClub = clubsById[entry.ClubId];
                 var prize = FinancialEngine.CalculateLeaguePrize(
-                    position: entry.Position,
-                    clubCount: divisionClubs.Count,
+                    finalPosition: entry.Position,
+                    totalClubs: divisionClubs.Count,
                     isPlayerControlled: divisionClub.IsPlayerControlled,
                     difficulty: metadata.Difficulty,
                     divisionLevel: leagueComp.DivisionLevel);
@@ -615,7 +615,7 @@ public sealed class MatchDayOrchestrator
                     SeasonId = season.Id,
                     RoundNumber = roundNumber,
                     ClubId = divisionClub.Id,
-                    Category = FinancialCategory.LeaguePrize,
+                    Category = FinancialCategory.Prize,
                     Amount = prize,
                     Description = $"Premiação final — {leagueComp.Name} ({entry.Position}º lugar)",
                     CreatedAtUtc = nowUtc
@@ -666,15 +666,15 @@ public sealed class MatchDayOrchestrator
             ClubId: c.Id,
             ClubName: c.Name,
             ClubShortName: c.ShortName,
-            ClubAbbreviation: c.Abbreviation,
+            Abbreviation: c.Abbreviation,
             PrimaryColor: c.PrimaryColor,
             SecondaryColor: c.SecondaryColor,
             DivisionLevel: c.DivisionLevel,
             Reputation: c.Reputation,
             TargetSquadLevel: c.TargetSquadLevel,
             CurrentPosition: standingPosByClubId[c.Id],
-            LeagueSize: clubs.Count(x => x.DivisionLevel == c.DivisionLevel),
-            TotalMonthlyPayroll: c.Players.Where(p => !p.IsRetired).Sum(p => p.MonthlySalary)))
+            TotalClubsInDivision: clubs.Count(x => x.DivisionLevel == c.DivisionLevel),
+            MonthlyWageBudget: c.Players.Where(p => !p.IsRetired).Sum(p => p.MonthlySalary)))
         .ToList();
     var aiManagerSackingsInSeason = BoardObjectiveService.EvaluateAiClubSackings(
         metadata.CareerSeed,
@@ -684,23 +684,23 @@ public sealed class MatchDayOrchestrator
     var aiManagerSackingNewsInputs = aiManagerSackingsInSeason
         .Select(c => new AiManagerSackingNewsInput(
             ClubId: c.ClubId,
-            ClubShortName: c.ClubShortName,
+            ClubName: c.ClubShortName,
             CurrentPosition: c.CurrentPosition,
-            OffensiveEvent: $"campanha abaixo do esperado na {c.CurrentPosition}ª posição"))
+            Reason: $"campanha abaixo do esperado na {c.CurrentPosition}ª posição"))
         .ToList();
     var sackedClubIds = aiManagerSackingsInSeason.Select(c => c.ClubId).ToHashSet();
     if (playerWasSacked
         || (sackedClubIds.Count > 0 && playerStanding is not null && string.IsNullOrWhiteSpace(metadata.PendingJobOffersJson)))
     {
         var offers = BoardObjectiveService.GenerateJobOffers(
-            seed: metadata.CareerSeed,
+            careerSeed: metadata.CareerSeed,
             seasonNumber: season.SeasonNumber,
             roundNumber: roundNumber,
             currentClubId: playerClub.Id,
-            playerFinalPosition: playerStanding?.Position ?? playerLeagueSize,
-            playerWasSacked: playerWasSacked,
-            candidates: candidates,
-            aiManagerSackingsInSeason: sackedClubIds);
+            currentClubPosition: playerStanding?.Position ?? playerLeagueSize,
+            wasSacked: playerWasSacked,
+            aiClubs: candidates,
+            aiSackedClubIds: sackedClubIds);
         if (offers.Count > 0)
         {
             metadata.PendingJobOffersJson = JsonSerializer.Serialize(offers, JsonOptions);
@@ -717,14 +717,14 @@ public sealed class MatchDayOrchestrator
         RoundNumber: roundNumber,
         TotalRounds: totalRounds,
         PlayerClubId: playerClub.Id,
-        PlayerClubShortName: playerClub.ShortName,
-        RoundFixtures: matchSummaries,
-        LeagueStandings: standings,
+        PlayerClubName: playerClub.ShortName,
+        Matches: matchSummaries,
+        Standings: standings,
         PlayerMonthlyClosing: playerMonthlyClosingResult,
-        PlayerLeaguePrize: playerLeaguePrize,
-        DismissedClubs: aiManagerSackingNewsInputs,
-        RoundSeasonRecords: seasonRecordNewsInputs,
-        PlayerWasSacked: playerWasSacked));
+        PlayerPrizeAmount: playerLeaguePrize,
+        AiSackings: aiManagerSackingNewsInputs,
+        RecordsBroken: seasonRecordNewsInputs,
+        PlayerSacked: playerWasSacked));
 
     foreach (var draft in roundNews)
     {
@@ -757,7 +757,7 @@ public sealed class MatchDayOrchestrator
             clubs,
             rivalries,
             nowUtc,
-            leagueRound: TransferMarketService.ResolveLeagueRound(roundNumber, nonByeRoundsLeague)).CompletedTransfers;
+            windowLeagueRound: TransferMarketService.ResolveLeagueRound(roundNumber, nonByeRoundsLeague)).CompletedTransfers;
     }
 
     metadata.LastSavedAtUtc = nowUtc;
@@ -768,16 +768,16 @@ public sealed class MatchDayOrchestrator
     return new MatchDayResult(
         SeasonNumber: season.SeasonNumber,
         RoundNumber: roundNumber,
-        NextRound: metadata.CurrentRound,
-        CareerPhase: metadata.Phase,
-        MonthlyClosingApplied: hasMonthlyClosingFinalFactor,
+        NextRoundNumber: metadata.CurrentRound,
+        PhaseAfterRound: metadata.Phase,
+        WasMonthlyClosing: hasMonthlyClosingFinalFactor,
         MonthlyClosingFactor: hasMonthlyClosingFinalFactor ? monthlyClosingFinalFactor : null,
-        IsFinalRound: isFinalRound,
-        RoundFixtures: roundResults,
-        MonthlyClosingFinalResults: monthlyClosingFinalResults,
-        LeaguePrizeResults: leaguePrizeResults,
+        WasSeasonFinalRound: isFinalRound,
+        Fixtures: roundResults,
+        MonthlyClosings: monthlyClosingFinalResults,
+        SeasonPrizes: leaguePrizeResults,
         roundNews,
-        CompletedTransfers: completedTransfers);
+        AiTransfers: completedTransfers);
 }
 
     // ---- Helpers ------------------------------------------------------------
@@ -810,11 +810,11 @@ public sealed class MatchDayOrchestrator
                     Overall: p.Overall,
                     Energy: p.Energy,
                     Morale: p.Morale,
-                    SuspensionRounds: p.SuspendedRounds,
+                    SuspendedRounds: p.SuspendedRounds,
                     InjuryRounds: p.InjuryRounds,
                     IsRetired: p.IsRetired))
                 .ToList();
-            var autoResult = AutoLineupSelector.SelectBestLineup(autoCandidates, club.Formation, totalSquadSize: 7);
+            var autoResult = AutoLineupSelector.SelectBestLineup(autoCandidates, club.Formation, maxBench: 7);
             var byId = active.ToDictionary(p => p.Id, p => p);
             starters = autoResult.Starters
                 .Select(s => (s.SlotIndex, byId[s.Player.PlayerId]))
@@ -874,7 +874,7 @@ public sealed class MatchDayOrchestrator
                 }));
 
         var benchSnapshots = ImmutableArray.ToImmutableArray(
-            bench.Take(7).Select(p => ToPlayerSnapshot(p, p.PrimaryPosition)));
+            bench.Take(7).Select(p => ToPlayerSnapshot(p, (PlayerPosition)p.PrimaryPosition)));
 
         var tactics = new TacticsSnapshot(
             Formation: club.Formation,
@@ -951,20 +951,20 @@ public sealed class MatchDayOrchestrator
         return new PlayerSnapshot(
             PlayerId: player.Id,
             Name: player.Name,
-            PrimaryPosition: player.PrimaryPosition,
-            SecondaryPosition: secondaryParsed.HasValue ? secondaryParsed.Value : null,
+            PrimaryPosition: (PlayerPosition)player.PrimaryPosition,
+            SecondaryPosition: secondaryParsed.HasValue ? (PlayerPosition)secondaryParsed.Value : null,
             AssignedSlotPosition: assignedSlotPosition,
             HeightCm: Math.Clamp(player.HeightCm, 140, 230),
             Attributes: new PlayerAttributes(
-                Velocity: Math.Clamp(player.Velocity, 0, 100),
-                Finishing: Math.Clamp(player.Finishing, 0, 100),
-                Passing: Math.Clamp(player.Passing, 0, 100),
-                Technique: Math.Clamp(player.Technique, 0, 100),
-                Defense: Math.Clamp(player.Defense, 0, 100),
-                Strength: Math.Clamp(player.Strength, 0, 100),
-                Stamina: Math.Clamp(player.Stamina, 0, 100),
-                Goalkeeping: Math.Clamp(player.Goalkeeping, 0, 100)),
-            Energy: Math.Clamp(player.Energy, 0d, 100d),
+                Velocidade: Math.Clamp(player.Velocity, 0, 100),
+                Finalizacao: Math.Clamp(player.Finishing, 0, 100),
+                Passe: Math.Clamp(player.Passing, 0, 100),
+                Tecnica: Math.Clamp(player.Technique, 0, 100),
+                Defesa: Math.Clamp(player.Defense, 0, 100),
+                Forca: Math.Clamp(player.Strength, 0, 100),
+                Resistencia: Math.Clamp(player.Stamina, 0, 100),
+                Goleiro: Math.Clamp(player.Goalkeeping, 0, 100)),
+            InitialEnergy: Math.Clamp(player.Energy, 0d, 100d),
             Morale: Math.Clamp(player.Morale, 0d, 100d),
             PreferredFoot: player.PreferredFoot);
     }
@@ -1025,7 +1025,7 @@ public sealed class MatchDayOrchestrator
                 continue;
             }
 
-            if (evt.EventType is not (MatchEventType.Goal or MatchEventType.PenaltyGoal or MatchEventType.ShootoutGoal))
+            if (evt.Phase == MatchPhase.PenaltyShootout || evt.EventType is not (MatchEventType.Goal or MatchEventType.PenaltyScored))
             {
                 continue;
             }
@@ -1033,12 +1033,12 @@ public sealed class MatchDayOrchestrator
             dict.TryGetValue(playerId, out var current);
             switch (evt.GoalOrigin)
             {
-                case GoalOrigin.Header:
-                case GoalOrigin.CrossedHeader:
-                case GoalOrigin.Rebound:
+                case GoalOrigin.CrossHeader:
+                case GoalOrigin.CornerHeader:
+                case GoalOrigin.IndirectFreeKickHeader:
                     current.Header++;
                     break;
-                case GoalOrigin.FreeKick:
+                case GoalOrigin.DirectFreeKick:
                     current.FreeKick++;
                     break;
                 case GoalOrigin.Penalty:

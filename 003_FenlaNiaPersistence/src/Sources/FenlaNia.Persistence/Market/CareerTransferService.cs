@@ -34,12 +34,12 @@ public static class CareerTransferService
         var metadata = db.CareerMetadata.SingleOrDefault(m => m.Id == 1)
             ?? throw new InvalidOperationException("Registro CareerMetadata não encontrado.");
 
-        if (metadata.Phase != CareerPhase.RegularSeason)
+        if (metadata.Phase != CareerPhase.InSeason)
         {
             var rej = new OfferEvaluationResult(
-                false, TransferRejectionReason.MarketClosedOutOfWindow,
+                false, TransferRejectionReason.ClubWindowClosed,
                 $"Transferências não estão disponíveis na fase '{metadata.Phase}'.",
-                0, 0, 0);
+                0, 0, 0, false, false);
             return new CareerTransferOutcome(false, rej, null, null);
         }
 
@@ -115,12 +115,12 @@ public static class CareerTransferService
         var metadata = db.CareerMetadata.SingleOrDefault(m => m.Id == 1)
             ?? throw new InvalidOperationException("Registro CareerMetadata não encontrado.");
 
-        if (metadata.Phase != CareerPhase.RegularSeason)
+        if (metadata.Phase != CareerPhase.InSeason)
         {
             var rej = new OfferEvaluationResult(
-                false, TransferRejectionReason.MarketClosedOutOfWindow,
+                false, TransferRejectionReason.ClubWindowClosed,
                 $"Transferências não estão disponíveis na fase '{metadata.Phase}'.",
-                incomingOffer.FairValue, incomingOffer.OfferedFee, incomingOffer.OfferedMonthlySalary);
+                incomingOffer.FairValue, incomingOffer.OfferedFee, incomingOffer.OfferedMonthlySalary, false, false);
             return new CareerTransferOutcome(false, rej, null, null);
         }
 
@@ -189,10 +189,10 @@ public static class CareerTransferService
         var metadata = db.CareerMetadata.SingleOrDefault(m => m.Id == 1)
             ?? throw new InvalidOperationException("Registro CareerMetadata não encontrado.");
 
-        if (metadata.Phase != CareerPhase.RegularSeason)
+        if (metadata.Phase != CareerPhase.InSeason)
         {
-            var rej = new LoanEvaluationResult(false, TransferRejectionReason.MarketClosedOutOfWindow,
-                $"Empréstimos não estão disponíveis na fase '{metadata.Phase}'.", 0, 70);
+            var rej = new LoanEvaluationResult(false, TransferRejectionReason.ClubWindowClosed,
+                $"Empréstimos não estão disponíveis na fase '{metadata.Phase}'.", 0, 70, false, false);
             return new CareerLoanOutcome(false, rej, null, null);
         }
 
@@ -277,7 +277,7 @@ public static class CareerTransferService
             offerWithSeason.LoanFee, player.MonthlySalary, player.ContractEndSeason,
             player.MarketValue, TransferKind.Loan,
             LoanOriginClubId: origin.Id, LoanEndSeason: season.SeasonNumber,
-            WageSharePercent: offerWithSeason.WageSharePercent);
+            LoanWageSharePercent: offerWithSeason.WageSharePercent);
 
         var news = TransferMarketService.BuildLoanNews(loanRecord);
         db.NewsItems.Add(new NewsItemEntity
@@ -316,10 +316,10 @@ public static class CareerTransferService
         var metadata = db.CareerMetadata.SingleOrDefault(m => m.Id == 1)
             ?? throw new InvalidOperationException("Registro CareerMetadata não encontrado.");
 
-        if (metadata.Phase != CareerPhase.RegularSeason)
+        if (metadata.Phase != CareerPhase.InSeason)
         {
             var rej = new IncomingCounterEvaluationResult(false, true, 0, 0, 0,
-                TransferRejectionReason.MarketClosedOutOfWindow,
+                TransferRejectionReason.ClubWindowClosed,
                 $"Negociações não estão disponíveis na fase '{metadata.Phase}'.");
             return new CareerIncomingCounterOutcome(false, rej, null, null);
         }
@@ -380,10 +380,10 @@ public static class CareerTransferService
         var metadata = db.CareerMetadata.SingleOrDefault(m => m.Id == 1)
             ?? throw new InvalidOperationException("Registro CareerMetadata não encontrado.");
 
-        if (metadata.Phase != CareerPhase.RegularSeason)
+        if (metadata.Phase != CareerPhase.InSeason)
         {
             var rej = new ContractRenewalEvaluationResult(
-                false, TransferRejectionReason.MarketClosedOutOfWindow,
+                false, TransferRejectionReason.ClubWindowClosed,
                 $"Renovações durante a temporada não estão disponíveis na fase '{metadata.Phase}'.",
                 0, 1, 3);
             return new CareerContractRenewalOutcome(false, rej, null, null, null);
@@ -446,7 +446,7 @@ public static class CareerTransferService
         ArgumentNullException.ThrowIfNull(db);
 
         var metadata = db.CareerMetadata.AsNoTracking().SingleOrDefault(m => m.Id == 1);
-        if (metadata is null || metadata.Phase != CareerPhase.RegularSeason)
+        if (metadata is null || metadata.Phase != CareerPhase.InSeason)
             return [];
 
         var allClubs = db.Clubs.AsNoTracking().Include(c => c.Players).OrderBy(c => c.Id)
@@ -655,7 +655,7 @@ public static class CareerTransferService
             ToClubId = buyer.Id,
             Fee = fee,
             MonthlySalary = monthlySalary,
-            Kind = seller is null ? TransferKind.FreeAgentSigning : TransferKind.Permanent
+            Kind = seller is null ? TransferKind.FreeAgent : TransferKind.Permanent
         });
 
         var record = new ExecutedTransferRecord(
@@ -663,7 +663,7 @@ public static class CareerTransferService
             player.PrimaryPosition, player.Overall,
             seller?.Id, seller?.ShortName, buyer.Id, buyer.ShortName,
             fee, monthlySalary, contractEndSeason, fairValue,
-            seller is null ? TransferKind.FreeAgentSigning : TransferKind.Permanent);
+            seller is null ? TransferKind.FreeAgent : TransferKind.Permanent);
 
         newsDraft = TransferMarketService.BuildTransferNews(record);
         db.NewsItems.Add(new NewsItemEntity

@@ -1,4 +1,3 @@
-using FenlaNia.Core.Models;
 
 namespace FenlaNia.Desktop.Services;
 

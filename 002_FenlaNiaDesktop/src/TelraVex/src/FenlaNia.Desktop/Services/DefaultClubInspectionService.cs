@@ -1,8 +1,6 @@
 using System.Buffers.Binary;
 using Microsoft.EntityFrameworkCore;
-using FenlaNia.Core.Catalog;
 using FenlaNia.Engine.Contracts;
-using FenlaNia.Engine.Services.Lineup;
 using FenlaNia.Persistence;
 
 namespace FenlaNia.Desktop.Services;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using FenlaNia.Core;
-using FenlaNia.Core.Calendar;
 using FenlaNia.Core.Competitions;
 using FenlaNia.Core.Finance;
 using FenlaNia.Engine.Calculations;
