@@ -20,12 +20,12 @@ public sealed class CareerFixture : IDisposable
     public SaveGameManager Manager { get; }
     public CareerSaveSummary Career { get; }
 
-    /// <summary>A new saves folder holding a copy of the career, for tests that change it.</summary>
-    public SaveGameManager CopyCareer(int maxBackups = SaveGameManager.DefaultMaxBackupsPerCareer)
+    /// <summary>A new saves folder holding a copy of the career (or of its save in <paramref name="from"/>), for tests that change it.</summary>
+    public SaveGameManager CopyCareer(int maxBackups = SaveGameManager.DefaultMaxBackupsPerCareer, SaveGameManager? from = null)
     {
         var manager = new SaveGameManager(Path.Combine(Root, Guid.NewGuid().ToString("N")), maxBackups);
         Directory.CreateDirectory(manager.SavesDirectory);
-        File.Copy(Career.FilePath, manager.GetSaveFilePath(Career.SaveId));
+        File.Copy((from ?? Manager).GetSaveFilePath(Career.SaveId), manager.GetSaveFilePath(Career.SaveId));
         return manager;
     }
 

@@ -388,7 +388,7 @@ namespace FenlaNia.Persistence
                     SquadMode = options.SquadMode,
                     CurrentSeasonNumber = initialSeason.SeasonNumber,
                     CurrentRound = 1,
-                    Phase = CareerPhase.PreSeason,
+                    Phase = CareerPhase.InSeason,
                     BoardObjectiveType = boardObjective.ObjectiveType,
                     BoardTargetMaxPosition = boardObjective.TargetMaxPosition,
                     BoardConfidence = 75,

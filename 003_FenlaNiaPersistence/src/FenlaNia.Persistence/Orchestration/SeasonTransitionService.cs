@@ -330,6 +330,7 @@ public static class SeasonTransitionService
         {
             clubPrize = db.FinancialTransactions
                 .Where(t => t.SeasonId == finishedSeason.Id && t.ClubId == playerClub.Id && t.Category == FinancialCategory.Prize)
+                .OrderByDescending(t => t.RoundNumber)
                 .Select(t => t.Amount)
                 .FirstOrDefault();
         }
@@ -701,7 +702,8 @@ public static class SeasonTransitionService
             RefreshClubLineupAndTakers(club, clubPlayers);
         }
 
-        var calendar = SeasonCalendarBuilder.Build(38, cupComp?.TeamsCount ?? 0);
+        var leagueRoundCount = seasonFixtures.Where(f => competitions.Any(c => c.Id == f.CompetitionId)).Select(f => f.RoundNumber).Distinct().Count();
+        var calendar = SeasonCalendarBuilder.Build(Math.Max(1, leagueRoundCount), cupComp?.TeamsCount ?? 0);
         var fixturesPerRound = new Dictionary<int, int>();
         int fixturesCreated = 0;
         foreach (var leagueComp in competitions)
@@ -948,6 +950,7 @@ public static class SeasonTransitionService
     {
         long? paidPrize = db.FinancialTransactions.AsNoTracking()
             .Where(t => t.SeasonId == seasonId && t.ClubId == club.Id && t.Category == FinancialCategory.Prize)
+            .OrderByDescending(t => t.RoundNumber)
             .Select(t => (long?)t.Amount)
             .FirstOrDefault();
         return paidPrize ?? FinancialEngine.CalculateLeaguePrize(finalPosition, totalClubs, club.IsPlayerControlled, difficulty, divisionLevel);

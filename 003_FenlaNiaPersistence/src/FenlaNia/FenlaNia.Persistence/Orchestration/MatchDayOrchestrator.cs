@@ -626,7 +626,7 @@ public sealed class MatchDayOrchestrator
                 season.ChampionClubId = divisionStandings[0].ClubId;
             }
         }
-        metadata.Phase = CareerPhase.PreSeason;
+        metadata.Phase = CareerPhase.SeasonTransition;
     }
     else
     {
