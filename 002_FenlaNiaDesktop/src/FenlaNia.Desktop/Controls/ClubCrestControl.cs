@@ -149,22 +149,22 @@ public sealed class ClubCrestControl : Control, IDisposable
 
     private static Dictionary<CrestModel, ModelShape> CreateModelShapes() => new()
     {
-        [CrestModel.VerticalSash] = new(
+        [CrestModel.Classico] = new(
             Geometry.Parse("M12 16 Q52 6 92 16 L92 55 Q92 81 52 97 Q12 81 12 55 Z"),
             [Geometry.Parse("M2 66 L95 13 L104 30 L9 84 Z")],
             Geometry.Parse("M9 39 H95 V66 H9 Z"),
             false),
-        [CrestModel.CheckerGrid] = new(
+        [CrestModel.Listrado] = new(
             Geometry.Parse("M13 13 H91 V61 L79 79 L52 93 L25 79 L13 61 Z"),
             [Geometry.Parse("M22 10 H32 V97 H22 Z M47 10 H57 V97 H47 Z M72 10 H82 V97 H72 Z")],
             Geometry.Parse("M9 38 H95 V66 H9 Z"),
             false),
-        [CrestModel.RoundBadge] = new(
+        [CrestModel.Redondo] = new(
             new EllipseGeometry(new Rect(7, 7, 90, 90)),
             Array.Empty<Geometry>(),
             null,
             true),
-        [CrestModel.Wavy] = new(
+        [CrestModel.Brasao] = new(
             Geometry.Parse("M11 22 Q24 23 33 11 Q51 21 71 11 Q80 23 93 22 L91 60 Q88 82 52 96 Q16 82 13 60 Z"),
             [Geometry.Parse("M12 24 L52 44 L92 24 V35 L52 55 L12 35 Z M10 55 L52 76 L94 55 V65 L52 86 L10 65 Z")],
             Geometry.Parse("M11 39 H93 V65 H11 Z"),

@@ -25,7 +25,7 @@ public sealed partial class CareerSessionService
             .Select(p => new { p.MonthlySalary, p.IsRetired, p.LoanWageSharePercent })
             .ToList();
         var playerWageBillMonthly = TransferMarketService.CalculateClubMonthlyPayroll(
-            activePlayers.Select(p => (p.MonthlySalary, p.IsRetired, p.LoanWageSharePercent, p.Id)),
+            activePlayers.Select(p => (p.MonthlySalary, p.IsRetired, p.LoanOriginClubId, p.LoanWageSharePercent)),
             outgoingLoanees.Select(p => (p.MonthlySalary, p.IsRetired, p.LoanWageSharePercent)));
 
         var closingPreview = FinancialEngine.CalculateMonthlyClosing(new MonthlyClosingInput(
@@ -34,9 +34,8 @@ public sealed partial class CareerSessionService
             playerClub.MonthlySponsorAmount,
             playerClub.MonthlyTvRightsAmount,
             playerWageBillMonthly,
-            IncludeMaintenance: true,
-            metadata.Difficulty,
-            MatchesPerRound: 1));
+            IsPlayerControlled: true,
+            metadata.Difficulty));
 
         var transactions = season is null
             ? new List<FinancialTransactionEntity>()
@@ -47,10 +46,10 @@ public sealed partial class CareerSessionService
                 .ToList();
 
         var transactionHistory = transactions.Select(t => new FinancialTransactionSnapshot(
-            t.Id, t.RoundNumber, t.CategoryCode, FormatTransactionCategory(t.CategoryCode), t.Amount, t.Description)).ToList();
+            t.Id, t.RoundNumber, t.Category, FormatFinancialCategory(t.Category), t.Amount, t.Description)).ToList();
 
         var latestBatch = transactions
-            .Where(t => t.CategoryCode == "ROUND_SETTLEMENT")
+            .Where(t => t.Category is FinancialCategory.Sponsorship or FinancialCategory.TvRights or FinancialCategory.Wages or FinancialCategory.Maintenance)
             .GroupBy(t => t.RoundNumber)
             .OrderByDescending(g => g.Key)
             .FirstOrDefault();
@@ -58,8 +57,8 @@ public sealed partial class CareerSessionService
         var lastRoundBalanceDelta = latestBatch?.Sum(t => t.Amount);
         var lastRoundNumber = latestBatch?.Key;
 
-        var latestFinanceEntries = transactions.Where(t => t.CategoryCode is
-            "TICKETING" or "SPONSOR" or "MONTHLY_WAGES" or "LOAN_WAGE_SHARE" or "MAINTENANCE" or "TV_RIGHTS").ToList();
+        var latestFinanceEntries = transactions.Where(t => t.Category is
+            FinancialCategory.TicketSales or FinancialCategory.Sponsorship or FinancialCategory.Wages or FinancialCategory.Maintenance or FinancialCategory.TvRights).ToList();
 
         long ticketingRoundEstimate;
         if (latestFinanceEntries.Count > 0)
@@ -75,11 +74,11 @@ public sealed partial class CareerSessionService
             ticketingRoundEstimate = FinancialEngine.CalculateTicketSales(new TicketSalesInput(
                 capacity,
                 playerClub.Reputation,
-                TicketPrice: 10,
-                OccupancyPercent: occupancyPercentFallback,
-                MatchesPerRound: 20,
-                IsWeekend: false,
-                IsHardSeason: true,
+                HomePosition: 10,
+                AwayReputation: occupancyPercentFallback,
+                TotalClubs: 20,
+                IsDerby: false,
+                IsPlayerControlled: true,
                 metadata.Difficulty)).GrossRevenue * matchesPerRound;
         }
 

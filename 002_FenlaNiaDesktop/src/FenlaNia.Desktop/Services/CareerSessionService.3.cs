@@ -67,7 +67,7 @@ public sealed partial class CareerSessionService
                     totalRounds)
             : roundMap.ToLeagueRound(metadata.CurrentRound);
         var isCupKnockoutPending = roundMap.IsCupRound(metadata.CurrentRound)
-            && metadata.Phase == CareerPhase.AwaitingMatchday;
+            && metadata.Phase == CareerPhase.InSeason;
         var currentStageLabel = isCupKnockoutPending
             ? roundMap.GetCupStageLabel(metadata.CurrentRound)
             : null;
@@ -149,7 +149,7 @@ public sealed partial class CareerSessionService
                     .FirstOrDefault(s => !string.IsNullOrWhiteSpace(s));
                 return new RoundScheduleSnapshot(
                     displayRoundNumber,
-                    g.Key == metadata.CurrentRound && metadata.Phase == CareerPhase.AwaitingMatchday,
+                    g.Key == metadata.CurrentRound && metadata.Phase == CareerPhase.InSeason,
                     fixtures.Count > 0 && playedCount == fixtures.Count,
                     playedCount,
                     fixtures,
@@ -197,7 +197,7 @@ public sealed partial class CareerSessionService
             currentRound,
             totalRounds,
             competition.RelegationSlots,
-            metadata.Phase != CareerPhase.AwaitingMatchday,
+            metadata.Phase != CareerPhase.InSeason,
             standings,
             schedule,
             goalLeaders,

@@ -58,7 +58,7 @@ public sealed partial class CareerSessionService
                 : ev.ClubId == fixture.AwayClubId ? fixture.AwayClub.Abbreviation
                 : string.Empty;
 
-            bool isGoal = ev.EventType is MatchEventType.Goal or MatchEventType.OwnGoal or MatchEventType.Penalty;
+            bool isGoal = ev.EventType is MatchEventType.Goal or MatchEventType.PenaltyReboundGoal or MatchEventType.PenaltyScored;
             if (isGoal)
             {
                 var goal = new MatchGoalSummarySnapshot(

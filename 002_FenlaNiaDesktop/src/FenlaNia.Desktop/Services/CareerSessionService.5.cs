@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using FenlaNia.Core;
 using FenlaNia.Desktop.ViewModels;
 using FenlaNia.Engine.Calculations;
 using FenlaNia.Engine.Contracts;
@@ -195,7 +196,7 @@ public sealed partial class CareerSessionService
         var homeClub = clubsById[fixture.HomeClubId];
         var awayClub = clubsById[fixture.AwayClubId];
         var seasonFixtures = db.Fixtures.AsNoTracking()
-            .Where(f => f.SeasonId == season.Id && f.Status == FixtureStatus.Played && f.HomeGoals.HasValue && f.AwayGoals.HasValue)
+            .Where(f => f.SeasonId == season.Id && f.Status == FixtureStatus.Completed && f.HomeGoals.HasValue && f.AwayGoals.HasValue)
             .OrderBy(f => f.RoundNumber)
             .ThenBy(f => f.Id)
             .ToList();
@@ -213,12 +214,12 @@ public sealed partial class CareerSessionService
 
         var homeRatings = TacticalModifierCalculator.Apply(
             homeStrengths, launch.MatchSetup.Home.Tactics, launch.MatchSetup.Away.Tactics,
-            isHome: true, isDerby: launch.MatchSetup.IsDerby, isNeutral: launch.MatchSetup.NeutralVenue,
-            balance: preMatchBalance, applyEasyBoost: launch.MatchSetup.Home.HasEasyDifficultyBonus);
+            isHome: true, isDerby: launch.MatchSetup.IsDerby, neutralVenue: launch.MatchSetup.NeutralVenue,
+            balance: preMatchBalance, applyEasyDifficultyBonus: launch.MatchSetup.Home.HasEasyDifficultyBonus);
         var awayRatings = TacticalModifierCalculator.Apply(
             awayStrengths, launch.MatchSetup.Away.Tactics, launch.MatchSetup.Home.Tactics,
-            isHome: false, isDerby: launch.MatchSetup.IsDerby, isNeutral: launch.MatchSetup.NeutralVenue,
-            balance: preMatchBalance, applyEasyBoost: launch.MatchSetup.Away.HasEasyDifficultyBonus);
+            isHome: false, isDerby: launch.MatchSetup.IsDerby, neutralVenue: launch.MatchSetup.NeutralVenue,
+            balance: preMatchBalance, applyEasyDifficultyBonus: launch.MatchSetup.Away.HasEasyDifficultyBonus);
 
         var involvedPlayerIds = launch.MatchSetup.Home.Starters
             .Concat(launch.MatchSetup.Home.Bench)
@@ -243,11 +244,67 @@ public sealed partial class CareerSessionService
         return new PreMatchSnapshot(
             Launch: launch,
             CompetitionName: CompetitionLabel(),
-            RoundLabel: RoundLabel(),
+            RoundOrStageLabel: RoundLabel(),
             StadiumName: launch.StadiumName,
             IsDerby: launch.MatchSetup.IsDerby,
             IsCup: launch.IsCup,
-            HomeSide: homeSide,
-            AwaySide: awaySide);
+            HomeTeam: homeSide,
+            AwayTeam: awaySide);
+
+        // Coluna de um time no pré-jogo: classificação na liga da divisão, forma recente e escalação do MatchSetup.
+        PreMatchTeamSnapshot BuildSide(
+            ClubEntity club,
+            ClubVisualIdentity visual,
+            TeamSetup team,
+            EffectiveTeamRatings ratings,
+            bool isHome)
+        {
+            var league = leagueCompetitions.FirstOrDefault(c => c.DivisionLevel == club.DivisionLevel);
+            StandingsRowSnapshot? standing = null;
+            if (league is not null)
+            {
+                if (!standingsCache.TryGetValue(league.Id, out var table))
+                {
+                    table = (league.Name, BuildStandingsRows(
+                        clubs.Where(c => c.DivisionLevel == league.DivisionLevel).ToList(),
+                        seasonFixtures.Where(f => f.CompetitionId == league.Id).ToList(),
+                        metadata.PlayerClubId,
+                        league.RelegationSlots));
+                    standingsCache[league.Id] = table;
+                }
+
+                standing = table.Rows.FirstOrDefault(r => r.Club.ClubId == club.Id);
+            }
+
+            PreMatchPlayerEntry ToEntry(PlayerSnapshot player, int lineupSlot, bool isStarter) => new(
+                player.PlayerId,
+                player.Name,
+                playerEntitiesById[player.PlayerId].PrimaryPosition,
+                player.AssignedSlotPosition,
+                playerEntitiesById[player.PlayerId].Overall,
+                player.InitialEnergy,
+                lineupSlot,
+                isStarter);
+
+            var starters = team.Starters.Select((p, i) => ToEntry(p, i + 1, isStarter: true)).ToList();
+            var bench = team.Bench.Select((p, i) => ToEntry(p, 12 + i, isStarter: false)).ToList();
+            return new PreMatchTeamSnapshot(
+                visual,
+                IsPlayerClub: club.Id == metadata.PlayerClubId,
+                IsHome: isHome,
+                LeaguePosition: standing?.Position,
+                LeaguePoints: standing?.Points,
+                LeaguePlayed: standing?.Played ?? 0,
+                LeagueLabel: league?.Name ?? string.Empty,
+                team.Tactics.Formation,
+                FormationDefinition.GetDisplayName(team.Tactics.Formation),
+                AverageOverall: starters.Count == 0 ? 0 : starters.Average(p => p.Overall),
+                DefenseStrength: ClampRating(ratings.Defense),
+                MidfieldStrength: ClampRating(ratings.Midfield),
+                AttackStrength: ClampRating(ratings.Attack),
+                BuildPreMatchRecentForm(club.Id, seasonFixtures, clubsById, roundMap),
+                starters,
+                bench);
+        }
     }
 }

@@ -16,7 +16,7 @@ public sealed partial class CareerSessionService
         CareerPhase phase,
         int leagueRound)
     {
-        if (phase != CareerPhase.RegularSeason)
+        if (phase != CareerPhase.InSeason)
             return (TransferWindowStatusKind.Closed, "Temporada encerrada", "Novas janelas abrem na próxima temporada.");
 
         if (TransferMarketService.IsClubTransferWindowOpen(leagueRound))
@@ -48,7 +48,7 @@ public sealed partial class CareerSessionService
     {
         Dictionary<int, ClubEntity> clubsById = clubs.ToDictionary(c => c.Id);
         List<PlayedMatchResult> playedMatches = seasonFixtures
-            .Where(f => f.Status == FixtureStatus.Finished && f.HomeGoals.HasValue && f.AwayGoals.HasValue)
+            .Where(f => f.Status == FixtureStatus.Completed && f.HomeGoals.HasValue && f.AwayGoals.HasValue)
             .OrderBy(f => f.RoundNumber)
             .ThenBy(f => f.Id)
             .Select(f => new PlayedMatchResult(f.HomeClubId, f.AwayClubId, f.HomeGoals!.Value, f.AwayGoals!.Value))
@@ -66,12 +66,12 @@ public sealed partial class CareerSessionService
         foreach (StandingsEntry entry in table)
         {
             StandingsZoneKind zoneKind = entry.Position == 1
-                ? StandingsZoneKind.Champion
+                ? StandingsZoneKind.Leader
                 : entry.Position <= 4
-                    ? StandingsZoneKind.Libertadores
+                    ? StandingsZoneKind.TopFour
                     : safeRelegationSlots > 0 && entry.Position >= firstRelegationPosition
-                        ? StandingsZoneKind.RelegationZone
-                        : StandingsZoneKind.Default;
+                        ? StandingsZoneKind.Relegation
+                        : StandingsZoneKind.Neutral;
 
             rows.Add(new StandingsRowSnapshot(
                 entry.Position,
@@ -85,8 +85,8 @@ public sealed partial class CareerSessionService
                 entry.GoalDifference,
                 entry.Points,
                 entry.RecentForm,
-                IsSelf: entry.ClubId == playerClubId,
-                ZoneKind: zoneKind));
+                IsPlayerClub: entry.ClubId == playerClubId,
+                Zone: zoneKind));
         }
 
         return rows;
@@ -105,7 +105,7 @@ public sealed partial class CareerSessionService
             stat.Player.Name,
             stat.Player.PrimaryPosition,
             club,
-            IsUserClub: stat.ClubId == playerClubId,
+            IsPlayerClub: stat.ClubId == playerClubId,
             MatchesPlayed: stat.MatchesPlayed,
             MinutesPlayed: stat.MinutesPlayed,
             Goals: stat.Goals,
@@ -153,7 +153,7 @@ public sealed partial class CareerSessionService
             SeasonRoundDisplayMap roundMap = SeasonRoundDisplayMap.Build(db, season.Id);
             totalLeagueRounds = roundMap.LeagueTotalRounds;
             currentLeagueRound = roundMap.ToLeagueRound(summary.CurrentRound);
-            isCupRound = summary.Phase == CareerPhase.RegularSeason && roundMap.IsCupRound(summary.CurrentRound);
+            isCupRound = summary.Phase == CareerPhase.InSeason && roundMap.IsCupRound(summary.CurrentRound);
             cupStageLabel = isCupRound ? roundMap.GetCupStageLabel(summary.CurrentRound) : null;
 
             FixtureEntity? nextFixture = db.Fixtures.AsNoTracking()
@@ -161,7 +161,7 @@ public sealed partial class CareerSessionService
                 .Include(f => f.AwayClub)
                 .Where(f => f.SeasonId == season.Id
                             && f.RoundNumber == summary.CurrentRound
-                            && f.Status != FixtureStatus.Finished
+                            && f.Status != FixtureStatus.Completed
                             && (f.HomeClubId == summary.PlayerClubId || f.AwayClubId == summary.PlayerClubId))
                 .FirstOrDefault();
 
@@ -230,12 +230,12 @@ public sealed partial class CareerSessionService
         return category switch
         {
             NewsCategory.MatchResult => "Resultado",
-            NewsCategory.Rivalry => "Clássico",
-            NewsCategory.TransferMarket => "Mercado",
+            NewsCategory.Derby => "Clássico",
+            NewsCategory.Transfer => "Mercado",
             NewsCategory.Finance => "Finanças",
-            NewsCategory.MedicalDepartment => "Departamento Médico",
-            NewsCategory.HistoricClubRecord => "Marca Histórica",
-            NewsCategory.SeasonChampion => "Título",
+            NewsCategory.Injury => "Departamento Médico",
+            NewsCategory.Milestone => "Marca Histórica",
+            NewsCategory.Title => "Título",
             _ => "Liga"
         };
     }
@@ -287,13 +287,13 @@ public sealed partial class CareerSessionService
     {
         return category switch
         {
-            FinancialCategory.Gate => "Bilheteria",
+            FinancialCategory.TicketSales => "Bilheteria",
             FinancialCategory.Sponsorship => "Patrocínio",
-            FinancialCategory.TelevisionRights => "Direitos de TV",
+            FinancialCategory.TvRights => "Direitos de TV",
             FinancialCategory.Prize => "Premiação",
             FinancialCategory.Wages => "Salários",
-            FinancialCategory.TransferIncome => "Venda de Atleta",
-            FinancialCategory.TransferExpense => "Compra de Atleta",
+            FinancialCategory.TransferOut => "Venda de Atleta",
+            FinancialCategory.TransferIn => "Compra de Atleta",
             FinancialCategory.Maintenance => "Manutenção",
             _ => "Outros",
         };
@@ -303,17 +303,17 @@ public sealed partial class CareerSessionService
     {
         return origin switch
         {
-            GoalOrigin.CrossHead => "Cabeça (cruzamento)",
-            GoalOrigin.InsideBoxFinish => "Finalização na área",
-            GoalOrigin.CornerHead => "Cabeça (escanteio)",
-            GoalOrigin.FreeKickHead => "Cabeça (bola parada)",
+            GoalOrigin.CrossHeader => "Cabeça (cruzamento)",
+            GoalOrigin.CrossVolley => "Finalização na área",
+            GoalOrigin.CornerHeader => "Cabeça (escanteio)",
+            GoalOrigin.IndirectFreeKickHeader => "Cabeça (bola parada)",
             GoalOrigin.ThroughBall => "Passe em profundidade",
-            GoalOrigin.Counter => "Contra-ataque",
+            GoalOrigin.CounterAttack => "Contra-ataque",
             GoalOrigin.LongShot => "Chute de fora da área",
             GoalOrigin.DirectFreeKick => "Falta direta",
             GoalOrigin.Penalty => "Pênalti",
             GoalOrigin.PenaltyRebound => "Rebote de pênalti",
-            GoalOrigin.IntentionalError => "Roubada na saída",
+            GoalOrigin.PossessionErrorSteal => "Roubada na saída",
             _ => "Jogada trabalhada",
         };
     }
@@ -323,13 +323,13 @@ public sealed partial class CareerSessionService
         switch (eventType)
         {
             case MatchEventType.Goal:
-            case MatchEventType.PenaltyGoal:
-            case MatchEventType.OwnGoal:
+            case MatchEventType.PenaltyScored:
+            case MatchEventType.PenaltyReboundGoal:
                 badgeText = "⚽ GOL";
                 return true;
 
-            case MatchEventType.PenaltyMiss:
-            case MatchEventType.PenaltyWon:
+            case MatchEventType.PenaltyMissed:
+            case MatchEventType.PenaltyAwarded:
             case MatchEventType.PenaltySaved:
                 badgeText = "🧤 PÊNALTI";
                 return true;
@@ -339,7 +339,7 @@ public sealed partial class CareerSessionService
                 return true;
 
             case MatchEventType.DirectRedCard:
-            case MatchEventType.SecondYellow:
+            case MatchEventType.SecondYellowRedCard:
                 badgeText = "🟥 EXPULSÃO";
                 return true;
 
@@ -415,7 +415,7 @@ public sealed partial class CareerSessionService
                 {
                     SeasonId = season.Id,
                     RoundNumber = metadata.CurrentRound,
-                    Category = NewsCategory.BoardShowcase,
+                    Category = NewsCategory.General,
                     Headline = $"Novo desafio: {metadata.ManagerName} assume o comando do {newClub.ShortName}",
                     Body = $"O treinador {metadata.ManagerName} aceitou a proposta do {newClub.Name} e já comanda o elenco a partir da rodada {metadata.CurrentRound}.",
                     RelatedClubId = newClub.Id,

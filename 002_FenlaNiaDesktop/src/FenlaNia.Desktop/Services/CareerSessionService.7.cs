@@ -76,7 +76,7 @@ public sealed partial class CareerSessionService
 
         var cupFixtures = context.Fixtures
             .Where(f => f.Competition.Type == CompetitionType.Cup
-                        && f.Status == FixtureStatus.Played
+                        && f.Status == FixtureStatus.Completed
                         && (f.HomeClubId == clubId || f.AwayClubId == clubId))
             .OrderByDescending(f => f.Season.SeasonNumber)
             .ThenByDescending(f => f.RoundNumber)

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using FenlaNia.Core;
 using FenlaNia.Core.Lineups;
@@ -5,6 +6,7 @@ using FenlaNia.Engine.Calculations;
 using FenlaNia.Engine.Contracts;
 using FenlaNia.Persistence;
 using FenlaNia.Persistence.Entities;
+using FenlaNia.Persistence.Orchestration;
 
 namespace FenlaNia.Desktop.Services;
 
@@ -99,6 +101,136 @@ public sealed partial class CareerSessionService
                     FullName: string.IsNullOrWhiteSpace(p.FullName) ? p.Name : p.FullName);
             })
             .ToList();
+    }
+
+    /// <summary>
+    /// Ficha de um clube aberta pela classificação: campanha na liga da divisão, elenco e a tática do
+    /// último jogo do clube na temporada (ou a escalação salva, se ainda não jogou). Null se o clube não existe.
+    /// </summary>
+    public ClubInspectionSnapshot? LoadClubInspection(string saveId, int clubId, int competitionId)
+    {
+        using var db = _saveGameManager.OpenDbContext(saveId);
+
+        var metadata = db.CareerMetadata.AsNoTracking().Single(m => m.Id == 1);
+        var club = db.Clubs.AsNoTracking().Include(c => c.Players).SingleOrDefault(c => c.Id == clubId);
+        if (club is null)
+            return null;
+
+        var season = db.Seasons.AsNoTracking().SingleOrDefault(s => s.SeasonNumber == metadata.CurrentSeasonNumber);
+        var leagues = db.Competitions.AsNoTracking()
+            .Where(c => c.Type == CompetitionType.League && c.DivisionLevel == club.DivisionLevel)
+            .OrderBy(c => c.Id)
+            .ToList();
+        var league = leagues.FirstOrDefault(c => c.Id == competitionId) ?? leagues.FirstOrDefault();
+
+        var seasonFixtures = season is null
+            ? new List<FixtureEntity>()
+            : db.Fixtures.AsNoTracking()
+                .Include(f => f.HomeClub)
+                .Include(f => f.AwayClub)
+                .Where(f => f.SeasonId == season.Id)
+                .ToList();
+
+        StandingsRowSnapshot? standing = league is null
+            ? null
+            : BuildStandingsRows(
+                    db.Clubs.AsNoTracking().Where(c => c.DivisionLevel == league.DivisionLevel).ToList(),
+                    seasonFixtures.Where(f => f.CompetitionId == league.Id).ToList(),
+                    metadata.PlayerClubId,
+                    league.RelegationSlots)
+                .FirstOrDefault(r => r.Club.ClubId == club.Id);
+
+        var statsByPlayer = season is null || league is null
+            ? new Dictionary<int, List<PlayerSeasonStatEntity>>()
+            : db.PlayerSeasonStats.AsNoTracking()
+                .Where(s => s.SeasonId == season.Id && s.CompetitionId == league.Id && s.ClubId == club.Id)
+                .ToList()
+                .GroupBy(s => s.PlayerId)
+                .ToDictionary(g => g.Key, g => g.ToList());
+
+        var activePlayers = club.Players.Where(p => !p.IsRetired).ToList();
+        var players = BuildSquadPlayerSnapshots(db, activePlayers, statsByPlayer);
+        var playersById = players.ToDictionary(p => p.PlayerId);
+
+        // Último jogo concluído do clube com a escalação gravada no fixture.
+        FixtureEntity? lastFixture = null;
+        FixtureLineup? lastLineup = null;
+        foreach (var fixture in seasonFixtures
+                     .Where(f => f.Status == FixtureStatus.Completed && (f.HomeClubId == club.Id || f.AwayClubId == club.Id))
+                     .OrderByDescending(f => f.RoundNumber)
+                     .ThenByDescending(f => f.Id))
+        {
+            FixtureStatsPayload? stats = null;
+            if (!string.IsNullOrWhiteSpace(fixture.StatsJson))
+            {
+                try { stats = JsonSerializer.Deserialize<FixtureStatsPayload>(fixture.StatsJson, JsonOptions); }
+                catch (JsonException) { stats = null; }
+            }
+
+            lastLineup = fixture.HomeClubId == club.Id ? stats?.HomeLineup : stats?.AwayLineup;
+            if (lastLineup is not null)
+            {
+                lastFixture = fixture;
+                break;
+            }
+        }
+
+        Formation formation = lastLineup?.Formation ?? club.Formation;
+        List<ClubInspectionPitchSlotSnapshot> pitchSlots;
+        if (lastLineup is not null)
+        {
+            var templateSlots = FormationDefinition.GetSlots(formation);
+            pitchSlots = new List<ClubInspectionPitchSlotSnapshot>(templateSlots.Length);
+            for (var i = 0; i < templateSlots.Length; i++)
+            {
+                SquadPlayerSnapshot? starter = i < lastLineup.StarterIds.Length
+                    ? playersById.GetValueOrDefault(lastLineup.StarterIds[i])
+                    : null;
+                pitchSlots.Add(new ClubInspectionPitchSlotSnapshot(i, i + 1, templateSlots[i], starter!));
+            }
+        }
+        else
+        {
+            pitchSlots = BuildInspectionPitchSlots(activePlayers, playersById, formation);
+        }
+
+        string tacticalContext = lastFixture is null
+            ? "Escalação salva para o próximo jogo"
+            : $"Último jogo: {lastFixture.HomeClub.Abbreviation} {lastFixture.HomeGoals} x {lastFixture.AwayGoals} {lastFixture.AwayClub.Abbreviation}";
+
+        return new ClubInspectionSnapshot(
+            club.Id,
+            club.Name,
+            club.ShortName,
+            club.Abbreviation,
+            club.PrimaryColor,
+            club.SecondaryColor,
+            club.CrestFile ?? string.Empty,
+            club.Reputation,
+            club.StadiumName,
+            club.StadiumCapacity,
+            club.DivisionLevel,
+            IsPlayerClub: club.Id == metadata.PlayerClubId,
+            CompetitionName: league?.Name ?? string.Empty,
+            LeaguePosition: standing?.Position ?? 0,
+            LeaguePoints: standing?.Points ?? 0,
+            LeaguePlayed: standing?.Played ?? 0,
+            LeagueWins: standing?.Wins ?? 0,
+            LeagueDraws: standing?.Draws ?? 0,
+            LeagueLosses: standing?.Losses ?? 0,
+            LeagueGoalDifference: standing?.GoalDifference ?? 0,
+            RecentForm: standing?.RecentForm ?? Array.Empty<FenlaNia.Core.Competitions.MatchOutcome>(),
+            LastMatchFormation: formation,
+            LastMatchStyle: lastLineup?.Style ?? club.Style,
+            LastMatchPosture: lastLineup?.Posture ?? club.Posture,
+            metadata.Difficulty,
+            HasPlayedLastMatch: lastFixture is not null,
+            TacticalContextLabel: tacticalContext,
+            club.PenaltyTakerId,
+            club.FreeKickTakerId,
+            club.CornerTakerId,
+            players,
+            pitchSlots);
     }
 
     private static List<ClubInspectionPitchSlotSnapshot> BuildInspectionPitchSlots(

@@ -182,7 +182,7 @@ public sealed partial class CareerSessionService
             long expectedSalary = TransferMarketService.CalculateExpectedSalary(
                 player.Overall,
                 player.Age,
-                highTierSeller: true,
+                isBuyerPlayerControlled: true,
                 metadata.Difficulty);
 
             long loanMinimumFee = 0;
@@ -193,7 +193,7 @@ public sealed partial class CareerSessionService
                     CareerTransferService.ToPlayerSnapshot(player),
                     sellerClub,
                     marketValue,
-                    highTierSeller: true,
+                    isBorrowerPlayerControlled: true,
                     metadata.Difficulty);
             }
 
@@ -218,7 +218,7 @@ public sealed partial class CareerSessionService
                 expectedSalary,
                 player.IsListedForSale,
                 IsFreeAgent: club is null,
-                IsRival: club is not null && AreRivals(playerClub.Id, club.Id, rivalries),
+                IsRivalClub: club is not null && AreRivals(playerClub.Id, club.Id, rivalries),
                 IsOnLoan: player.LoanOriginClubId is not null,
                 loanMinimumFee,
                 loanWageSharePercent,
@@ -263,7 +263,7 @@ public sealed partial class CareerSessionService
             squadPlayers.Count,
             MaxSquadSize: 28,
             MinSquadSize: 18,
-            squadPlayers.Count(p => p.PrimaryPosition == Position.Goalkeeper),
+            squadPlayers.Count(p => p.PrimaryPosition == Position.GOL),
             windowStatus,
             windowStatusKind,
             windowHeadline,
@@ -273,7 +273,45 @@ public sealed partial class CareerSessionService
             marketPlayers,
             incomingOffers,
             leagueTransfers);
+
+        IncomingOfferSnapshot MapIncomingOffer(IncomingTransferOffer offer)
+        {
+            ClubEntity buyer = clubsById[offer.BuyerClubId];
+            return new IncomingOfferSnapshot(
+                offer,
+                buyer.Abbreviation,
+                buyer.PrimaryColor,
+                buyer.SecondaryColor,
+                buyer.CrestFile ?? string.Empty,
+                AreRivals(playerClub.Id, buyer.Id, rivalries));
+        }
+
+        LeagueTransferSnapshot MapLeagueTransfer(TransferRecordEntity transfer)
+        {
+            ClubEntity? from = transfer.FromClubId is { } fromId ? clubsById.GetValueOrDefault(fromId) : null;
+            ClubEntity? to = transfer.ToClubId is { } toId ? clubsById.GetValueOrDefault(toId) : null;
+            return new LeagueTransferSnapshot(
+                transfer.Id,
+                transfer.RoundNumber,
+                transfer.PlayerId,
+                transfer.Player.Name,
+                transfer.Player.PrimaryPosition,
+                transfer.Player.Overall,
+                transfer.FromClubId,
+                from?.ShortName ?? "Sem clube",
+                from?.Abbreviation ?? "LIV",
+                transfer.ToClubId,
+                to?.ShortName ?? "Sem clube",
+                to?.Abbreviation ?? "LIV",
+                transfer.Fee,
+                transfer.MonthlySalary,
+                InvolvesPlayerClub: transfer.FromClubId == playerClub.Id || transfer.ToClubId == playerClub.Id,
+                transfer.Kind);
+        }
     }
+
+    private static bool AreRivals(int clubId, int otherClubId, HashSet<(int ClubAId, int ClubBId)> rivalries) =>
+        rivalries.Contains((clubId, otherClubId)) || rivalries.Contains((otherClubId, clubId));
 
     public FenlaNia.Persistence.Market.CareerTransferOutcome SubmitMarketOffer(
         string saveId,

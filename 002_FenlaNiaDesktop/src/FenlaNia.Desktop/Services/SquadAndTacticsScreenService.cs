@@ -24,4 +24,4 @@ public sealed record SquadAndTacticsSnapshot(
 public sealed record LineupSwapResult(
     bool Succeeded,
     string Message,
-    SquadAndTacticsSnapshot Snapshot);
+    SquadAndTacticsSnapshot? Snapshot = null);

@@ -223,16 +223,14 @@ public sealed class DashboardHeadlineItemViewModel
         IsPlayerRelated = news.IsPlayerRelated;
         CategoryBrush = news.Category switch
         {
-            FenlaNia.Core.NewsCategory.Transfer or FenlaNia.Core.NewsCategory.Promotion => new SolidColorBrush(Color.Parse("#3A280A")),
-            FenlaNia.Core.NewsCategory.Injury or FenlaNia.Core.NewsCategory.Crisis => new SolidColorBrush(Color.Parse("#3B1822")),
-            FenlaNia.Core.NewsCategory.Rumor => new SolidColorBrush(Color.Parse("#102C42")),
+            FenlaNia.Core.NewsCategory.Transfer => new SolidColorBrush(Color.Parse("#3A280A")),
+            FenlaNia.Core.NewsCategory.Injury => new SolidColorBrush(Color.Parse("#3B1822")),
             _ => new SolidColorBrush(Color.Parse("#11382D"))
         };
         CategoryTextBrush = news.Category switch
         {
-            FenlaNia.Core.NewsCategory.Transfer or FenlaNia.Core.NewsCategory.Promotion => new SolidColorBrush(Color.Parse("#FCD34D")),
-            FenlaNia.Core.NewsCategory.Injury or FenlaNia.Core.NewsCategory.Crisis => new SolidColorBrush(Color.Parse("#FCA5A5")),
-            FenlaNia.Core.NewsCategory.Rumor => new SolidColorBrush(Color.Parse("#7DD3FC")),
+            FenlaNia.Core.NewsCategory.Transfer => new SolidColorBrush(Color.Parse("#FCD34D")),
+            FenlaNia.Core.NewsCategory.Injury => new SolidColorBrush(Color.Parse("#FCA5A5")),
             _ => new SolidColorBrush(Color.Parse("#6EE7B7"))
         };
     }

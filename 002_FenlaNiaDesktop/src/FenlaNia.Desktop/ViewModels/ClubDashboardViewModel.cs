@@ -248,7 +248,7 @@ public sealed partial class ClubDashboardViewModel : ObservableObject
         {
             HasNextMatch = false;
             IsNextMatchDerby = false;
-            var isCupDayOff = snapshot.Context.Summary.Phase == CareerPhase.Cup;
+            var isCupDayOff = snapshot.Context.Summary.Phase == CareerPhase.InSeason;
             NextMatchHeaderLabel = isCupDayOff
                 ? string.IsNullOrWhiteSpace(snapshot.Context.CurrentCupStageLabel)
                     ? "Copa do Brasil"

@@ -114,7 +114,7 @@ public sealed class ClubInspectionPitchSlotViewModel
         LineupSlot = coord.LineupSlot;
         SlotPosition = coord.SlotPosition;
         SlotPositionLabel = coord.SlotPosition.ToString();
-        IsGoalkeeperSlot = coord.SlotPosition == PlayerPosition.Goalkeeper;
+        IsGoalkeeperSlot = coord.SlotPosition == PlayerPosition.GOL;
 
         CanvasLeft = coord.NormalizedX * 520d - 54d;
         CanvasTop = coord.NormalizedY * 560d - 43d;
@@ -122,7 +122,7 @@ public sealed class ClubInspectionPitchSlotViewModel
         ClubPrimaryColor = clubPrimaryColor;
         ClubSecondaryColor = clubSecondaryColor;
 
-        Position slotPos = coord.SlotPosition;
+        Position slotPos = (Position)coord.SlotPosition;
         SlotTagBrush = new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorBadgeBackgroundHex(slotPos)));
         SlotTagTextBrush = new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorBadgeTextHex(slotPos)));
 
@@ -238,13 +238,13 @@ public sealed class ClubInspectionPitchSlotViewModel
             return SlotImprovisationKind.Unavailable;
         }
 
-        PlayerPosition natural = player.PrimaryPosition;
+        PlayerPosition natural = (PlayerPosition)player.PrimaryPosition;
         if (natural == slotPos)
         {
             return SlotImprovisationKind.Natural;
         }
 
-        if (natural == PlayerPosition.Goalkeeper || slotPos == PlayerPosition.Goalkeeper)
+        if (natural == PlayerPosition.GOL || slotPos == PlayerPosition.GOL)
         {
             return SlotImprovisationKind.Improvised;
         }

@@ -118,7 +118,7 @@ public sealed partial class ClubInspectionViewModel : ObservableObject
 
         StyleLabel = "Estilo: " + SquadFormationLayout.GetStyleLabel(snapshot.LastMatchStyle);
         PostureLabel = "Postura: " + SquadFormationLayout.GetPostureLabel(snapshot.LastMatchPosture);
-        ShowPosture = snapshot.IsPlayerClub || snapshot.Difficulty == DifficultyLevel.NoviaCracia;
+        ShowPosture = snapshot.IsPlayerClub || snapshot.Difficulty == DifficultyLevel.Easy;
 
         _lastMatchStarterIds = snapshot.LastMatchPitchSlots
             .Where(s => s.Player is not null)
@@ -236,7 +236,7 @@ public sealed partial class ClubInspectionViewModel : ObservableObject
         foreach (var player in filtered)
         {
             FilteredPlayers.Add(new ClubInspectionPlayerItemViewModel(
-                player, isStarter: _lastMatchStarterIds.Contains(player.PlayerId)));
+                player, isLastMatchStarter: _lastMatchStarterIds.Contains(player.PlayerId)));
         }
 
         FilteredSquadSubtitle = ActivePositionFilter == SquadPositionFilter.Todos

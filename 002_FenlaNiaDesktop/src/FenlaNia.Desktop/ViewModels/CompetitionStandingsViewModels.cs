@@ -232,9 +232,9 @@ public sealed class MatchTimelineRowViewModel
 
         BadgeBackground = ev.EventType switch
         {
-            FenlaNia.Engine.Contracts.MatchEventType.Goal or FenlaNia.Engine.Contracts.MatchEventType.PenaltyGoal or FenlaNia.Engine.Contracts.MatchEventType.OwnGoal
+            FenlaNia.Engine.Contracts.MatchEventType.Goal or FenlaNia.Engine.Contracts.MatchEventType.PenaltyScored or FenlaNia.Engine.Contracts.MatchEventType.PenaltyReboundGoal
                 => new SolidColorBrush(Color.Parse("#11382D")),
-            FenlaNia.Engine.Contracts.MatchEventType.RedCard or FenlaNia.Engine.Contracts.MatchEventType.SecondYellow or FenlaNia.Engine.Contracts.MatchEventType.StraightRed
+            FenlaNia.Engine.Contracts.MatchEventType.DirectRedCard or FenlaNia.Engine.Contracts.MatchEventType.SecondYellowRedCard
                 => new SolidColorBrush(Color.Parse("#3B1822")),
             FenlaNia.Engine.Contracts.MatchEventType.YellowCard or FenlaNia.Engine.Contracts.MatchEventType.Foul
                 => new SolidColorBrush(Color.Parse("#3A280A")),
@@ -243,9 +243,9 @@ public sealed class MatchTimelineRowViewModel
 
         BadgeForeground = ev.EventType switch
         {
-            FenlaNia.Engine.Contracts.MatchEventType.Goal or FenlaNia.Engine.Contracts.MatchEventType.PenaltyGoal or FenlaNia.Engine.Contracts.MatchEventType.OwnGoal
+            FenlaNia.Engine.Contracts.MatchEventType.Goal or FenlaNia.Engine.Contracts.MatchEventType.PenaltyScored or FenlaNia.Engine.Contracts.MatchEventType.PenaltyReboundGoal
                 => new SolidColorBrush(Color.Parse("#6EE7B7")),
-            FenlaNia.Engine.Contracts.MatchEventType.RedCard or FenlaNia.Engine.Contracts.MatchEventType.SecondYellow or FenlaNia.Engine.Contracts.MatchEventType.StraightRed
+            FenlaNia.Engine.Contracts.MatchEventType.DirectRedCard or FenlaNia.Engine.Contracts.MatchEventType.SecondYellowRedCard
                 => new SolidColorBrush(Color.Parse("#FCA5A5")),
             FenlaNia.Engine.Contracts.MatchEventType.YellowCard or FenlaNia.Engine.Contracts.MatchEventType.Foul
                 => new SolidColorBrush(Color.Parse("#FCD34D")),

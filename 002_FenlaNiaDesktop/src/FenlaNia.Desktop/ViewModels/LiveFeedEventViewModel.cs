@@ -20,27 +20,27 @@ public sealed class LiveFeedEventViewModel
         (string LabelText, string Bg, string Border, string Fg, bool Major) style =
             matchEvent.EventType switch
             {
-                MatchEventType.Goal or MatchEventType.PenaltyGoal or MatchEventType.OwnGoal =>
+                MatchEventType.Goal or MatchEventType.PenaltyScored or MatchEventType.PenaltyReboundGoal =>
                     ("⚽ GOL", "#11382D", "#10B981", "#6EE7B7", true),
                 MatchEventType.PenaltyAwarded =>
                     ("⚠️ PÊNALTI", "#3A280A", "#F59E0B", "#FCD34D", true),
-                MatchEventType.PenaltySaved or MatchEventType.PenaltyMissed or MatchEventType.PenaltySuspense =>
+                MatchEventType.PenaltySaved or MatchEventType.PenaltyMissed or MatchEventType.PenaltyWoodwork =>
                     ("🧤 PÊNALTI", "#102C42", "#38BDF8", "#7DD3FC", true),
                 MatchEventType.Save =>
                     ("🧤 DEFESA", "#102C42", "#38BDF8", "#7DD3FC", false),
-                MatchEventType.ShotPost =>
+                MatchEventType.ShotWoodwork =>
                     ("💥 TRAVE", "#3A280A", "#F59E0B", "#FCD34D", false),
                 MatchEventType.YellowCard =>
                     ("🟨 AMARELO", "#3A280A", "#F59E0B", "#FCD34D", false),
-                MatchEventType.RedCard or MatchEventType.SecondYellowCard =>
+                MatchEventType.DirectRedCard or MatchEventType.SecondYellowRedCard =>
                     ("🟥 EXPULSÃO", "#3B1822", "#EF4444", "#FCA5A5", true),
                 MatchEventType.Injury =>
                     ("🤕 LESÃO", "#3B1822", "#EF4444", "#FCA5A5", false),
                 MatchEventType.Substitution =>
                     ("🔄 SUBST.", "#102C42", "#38BDF8", "#7DD3FC", false),
-                MatchEventType.Tactics =>
+                MatchEventType.TacticalChange =>
                     ("📋 TÁTICA", "#1E293B", "#64748B", "#CBD5E1", false),
-                MatchEventType.MatchStart or MatchEventType.FirstHalfEnd or MatchEventType.MatchEnd =>
+                MatchEventType.KickOff or MatchEventType.HalfTime or MatchEventType.FullTime =>
                     ("📣 APITO", "#172238", "#3B4F75", "#F8FAFC", true),
                 _ => ("• LANCE", "#172238", "#334155", "#CBD5E1", false),
             };

@@ -22,7 +22,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
         {
             MatchPhase.PreMatch => "00'",
             MatchPhase.HalfTime => "INT",
-            MatchPhase.Finished => "FIM",
+            MatchPhase.FullTime => "FIM",
             _ when stoppageMinute > 0 => $"{minute}+{stoppageMinute}'",
             _ => $"{minute:00}'"
         };
@@ -37,7 +37,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
             MatchPhase.HalfTime => "Intervalo",
             MatchPhase.SecondHalf => "2º Tempo",
             MatchPhase.PenaltyShootout => "Pênaltis",
-            MatchPhase.Finished => "Fim de jogo",
+            MatchPhase.FullTime => "Fim de jogo",
             _ => string.Empty
         };
     }
@@ -142,7 +142,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
     private bool ShouldAutoOpenTacticsModal(MatchEvent ev)
     {
         return ev.Phase != MatchPhase.PenaltyShootout
-               && (ev.EventType is MatchEventType.RedCard or MatchEventType.PenaltySentOff
+               && (ev.EventType is MatchEventType.DirectRedCard or MatchEventType.SecondYellowRedCard
                    || (ev.EventType == MatchEventType.Injury && ev.Side is { } injuredSide && injuredSide == PlayerSide));
     }
 
@@ -154,13 +154,13 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
         {
             var nextEvent = _pendingEvents.Dequeue();
 
-            if (nextEvent.EventType == MatchEventType.GoalAttempt && nextEvent.Phase != MatchPhase.PenaltyShootout)
+            if (nextEvent.EventType == MatchEventType.PenaltyAwarded && nextEvent.Phase != MatchPhase.PenaltyShootout)
             {
                 _revealedEvents.Add(nextEvent);
                 chosenSound = MergeSoundPriority(chosenSound, GetSoundEffect(nextEvent.EventType));
 
                 var deferredModalEvent = (MatchEvent?)null;
-                while (_pendingEvents.Count > 0 && _pendingEvents.Peek().EventType is MatchEventType.YellowCard or MatchEventType.RedCard or MatchEventType.PenaltySentOff)
+                while (_pendingEvents.Count > 0 && _pendingEvents.Peek().EventType is MatchEventType.YellowCard or MatchEventType.DirectRedCard or MatchEventType.SecondYellowRedCard)
                 {
                     var deferredEvent = _pendingEvents.Dequeue();
                     _revealedEvents.Insert(_revealedEvents.Count - 1, deferredEvent);
@@ -207,7 +207,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
             }
             else
             {
-                if (nextEvent.EventType is MatchEventType.Goal or MatchEventType.OwnGoal or MatchEventType.PenaltyScored
+                if (nextEvent.EventType is MatchEventType.Goal or MatchEventType.PenaltyReboundGoal or MatchEventType.PenaltyScored
                     && nextEvent.Phase != MatchPhase.PenaltyShootout)
                 {
                     _revealedEvents.Add(nextEvent);
@@ -230,7 +230,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
                     return;
                 }
 
-                if (nextEvent.EventType is MatchEventType.CrossbarHit or MatchEventType.PenaltyMissed
+                if (nextEvent.EventType is MatchEventType.PenaltyWoodwork or MatchEventType.PenaltyMissed
                     && nextEvent.Phase != MatchPhase.PenaltyShootout
                     && _pendingEvents.Count > 0)
                 {
@@ -311,11 +311,11 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
     {
         return eventType switch
         {
-            MatchEventType.Goal or MatchEventType.OwnGoal or MatchEventType.PenaltyScored => MatchSoundEffect.Goal,
-            MatchEventType.PostHit or MatchEventType.CrossbarHit => MatchSoundEffect.Woodwork,
-            MatchEventType.MatchStarted or MatchEventType.HalfTime or MatchEventType.MatchFinished => MatchSoundEffect.Whistle,
-            MatchEventType.ShotOffTarget or MatchEventType.GoalAttempt or MatchEventType.Save
-                or MatchEventType.RedCard or MatchEventType.PenaltySentOff => MatchSoundEffect.Crowd,
+            MatchEventType.Goal or MatchEventType.PenaltyReboundGoal or MatchEventType.PenaltyScored => MatchSoundEffect.Goal,
+            MatchEventType.ShotWoodwork or MatchEventType.PenaltyWoodwork => MatchSoundEffect.Woodwork,
+            MatchEventType.KickOff or MatchEventType.HalfTime or MatchEventType.FullTime => MatchSoundEffect.Whistle,
+            MatchEventType.ShotOffTarget or MatchEventType.PenaltyAwarded or MatchEventType.Save
+                or MatchEventType.DirectRedCard or MatchEventType.SecondYellowRedCard => MatchSoundEffect.Crowd,
             _ => null
         };
     }
@@ -340,7 +340,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
 
     private void RecordCommandEvent(MatchEvent? generatedEvent)
     {
-        if (generatedEvent == null || generatedEvent.EventType == MatchEventType.SentimentShift)
+        if (generatedEvent == null)
         {
             return;
         }
@@ -482,7 +482,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
         }
 
         _revealedEvents.Clear();
-        _revealedEvents.AddRange(_session.Events.Where(ev => ev.EventType != MatchEventType.SentimentShift));
+        _revealedEvents.AddRange(_session.Events);
         RefreshLiveProjection();
         EnterFullTimeSummaryWait();
     }

@@ -346,16 +346,16 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
             {
                 hasPenaltyPending = true;
             }
-            else if (pending.EventType == MatchEventType.PenaltyResolution)
+            else if (pending.EventType is MatchEventType.PenaltyScored or MatchEventType.PenaltySaved or MatchEventType.PenaltyMissed or MatchEventType.PenaltyWoodwork)
             {
                 hasPenaltyResolutionPending = true;
             }
 
             var shouldRevertGoalCount =
-                pending.Phase != MatchPhase.Penalties &&
-                pending.EventType is MatchEventType.GoalRegular
-                        or MatchEventType.GoalFromPlay
-                        or MatchEventType.GoalFromCorner;
+                pending.Phase != MatchPhase.PenaltyShootout &&
+                pending.EventType is MatchEventType.Goal
+                        or MatchEventType.PenaltyScored
+                        or MatchEventType.PenaltyReboundGoal;
             if (shouldRevertGoalCount)
             {
                 switch (pending.Side)
@@ -466,13 +466,13 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
 
         foreach (var ev in _revealedEvents)
         {
-            if (ev.Phase == MatchPhase.Penalties)
+            if (ev.Phase == MatchPhase.PenaltyShootout)
             {
                 continue;
             }
 
-            var isGoal = ev.EventType is MatchEventType.GoalRegular or MatchEventType.GoalFromPlay
-                or MatchEventType.GoalFromCorner;
+            var isGoal = ev.EventType is MatchEventType.Goal or MatchEventType.PenaltyScored
+                or MatchEventType.PenaltyReboundGoal;
             if (!isGoal || ev.Side == null || ev.PrimaryPlayerId == null)
             {
                 continue;
@@ -510,12 +510,11 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
     private void RefreshFeed()
     {
         var feedEvents = _revealedEvents
-            .Where(ev => ev.EventType != MatchEventType.PenaltySuspense)
             .ToList();
         if (feedEvents.Count == 0)
         {
             LatestFeedEvent = new LiveFeedEventViewModel(
-                new MatchEvent(0, 0, MatchPhase.NotStarted, null, MatchEventType.Commentary, GoalOrigin.Unknown, null, null,
+                new MatchEvent(0, 0, MatchPhase.PreMatch, null, MatchEventType.KickOff, GoalOrigin.None, null, null,
                     $"Equipes em campo no {_launch.StadiumName}. Tudo pronto para o apito inicial!"),
                 HomeAbbreviation,
                 AwayAbbreviation);

@@ -123,8 +123,8 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
         // 1. Exact matches (GK to GK)
         foreach (var entry in _draftPitchEntries)
         {
-            var exactMatchIndex = entry.SlotPosition == PlayerPosition.GK
-                ? unfilledSlotIndices.FindIndex(idx => slots[idx].Position == PlayerPosition.GK)
+            var exactMatchIndex = entry.SlotPosition == PlayerPosition.GOL
+                ? unfilledSlotIndices.FindIndex(idx => slots[idx].Position == PlayerPosition.GOL)
                 : -1;
 
             if (exactMatchIndex >= 0)
@@ -183,7 +183,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
                     : entry.Overall;
 
                 var score = (positionFactor * 1000.0) + baseRating;
-                var preferredFlank = entry.SlotFlank != FieldFlank.Central
+                var preferredFlank = entry.SlotFlank != FieldFlank.Centro
                     && slot.Flank == entry.SlotFlank;
 
                 if (score > bestScore || (score == bestScore && preferredFlank && !bestPreferredFlank))
@@ -406,10 +406,10 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
                 bench.PrimaryPosition,
                 ResolveNaturalOverall(bench.PlayerId),
                 (int)Math.Round(Math.Clamp(bench.CurrentEnergy, 0d, 100d), MidpointRounding.AwayFromZero),
-                IsSentOffResolved: false,
-                PendingOut: pendingOut,
-                CanSelect: !pendingOut && canAddSubstitution,
-                IsSelected: _selectedDraftBenchPlayerId == bench.PlayerId));
+                isAlreadySubstitutedOut: false,
+                isQueuedToEnter: pendingOut,
+                isQuotaExhausted: !canAddSubstitution,
+                isSelected: _selectedDraftBenchPlayerId == bench.PlayerId));
         }
 
         // Include players from the initial lineup who are neither on the pitch nor on the bench
@@ -427,10 +427,10 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
                     p.PrimaryPosition,
                     ResolveNaturalOverall(p.PlayerId),
                     (int)Math.Round(Math.Clamp(p.InitialEnergy, 0d, 100d), MidpointRounding.AwayFromZero),
-                    IsSentOffResolved: true,
-                    PendingOut: false,
-                    CanSelect: false,
-                    IsSelected: false));
+                    isAlreadySubstitutedOut: true,
+                    isQueuedToEnter: false,
+                    isQuotaExhausted: false,
+                    isSelected: false));
             }
         }
 

@@ -34,9 +34,9 @@ public sealed class LiveTacticsPitchSlotViewModel
         LineupSlot = coord.LineupSlot;
         DragPayloadKey = CreateDragPayloadKey(SlotIndex);
         SlotPosition = coord.SlotPosition;
-        SlotFlank = FormationDefinition.GetSlotFlank(Formation.T4231, coord.LineupSlot);
+        SlotFlank = FormationDefinition.GetSlotFlank(Formation.F4231, coord.SlotIndex);
         SlotPositionLabel = coord.SlotPosition.ToString();
-        IsGoalkeeperSlot = coord.SlotPosition == PlayerPosition.GK;
+        IsGoalkeeperSlot = coord.SlotPosition == PlayerPosition.GOL;
         CanvasLeft = coord.NormalizedX * TacticsLayout.PitchWidth - 54d;
         CanvasTop = coord.NormalizedY * TacticsLayout.PitchHeight - 43d;
         ClubPrimaryColor = clubPrimaryColor;
@@ -250,7 +250,7 @@ public sealed class LiveTacticsPitchSlotViewModel
             return SlotImprovisationKind.Natural;
         }
 
-        if (primary == PlayerPosition.GK || slotPos == PlayerPosition.GK)
+        if (primary == PlayerPosition.GOL || slotPos == PlayerPosition.GOL)
         {
             return SlotImprovisationKind.Improvised;
         }

@@ -158,14 +158,14 @@ public sealed partial class MarketViewModel : ObservableObject
         PositionFilterOptions =
         [
             new MarketFilterOption<Position?>(null, "Todas posições"),
-            new MarketFilterOption<Position?>(Position.Goleiro, "GOL — Goleiro"),
-            new MarketFilterOption<Position?>(Position.Zagueiro, "ZAG — Zagueiro"),
-            new MarketFilterOption<Position?>(Position.LateralDireito, "LD — Lateral Direito"),
-            new MarketFilterOption<Position?>(Position.LateralEsquerdo, "LE — Lateral Esquerdo"),
-            new MarketFilterOption<Position?>(Position.Volante, "VOL — Volante"),
-            new MarketFilterOption<Position?>(Position.Meia, "MEI — Meia"),
-            new MarketFilterOption<Position?>(Position.Ponta, "PON — Ponta"),
-            new MarketFilterOption<Position?>(Position.Atacante, "CA — Centroavante")
+            new MarketFilterOption<Position?>(Position.GOL, "GOL — Goleiro"),
+            new MarketFilterOption<Position?>(Position.ZAG, "ZAG — Zagueiro"),
+            new MarketFilterOption<Position?>(Position.LD, "LD — Lateral Direito"),
+            new MarketFilterOption<Position?>(Position.LE, "LE — Lateral Esquerdo"),
+            new MarketFilterOption<Position?>(Position.VOL, "VOL — Volante"),
+            new MarketFilterOption<Position?>(Position.MEI, "MEI — Meia"),
+            new MarketFilterOption<Position?>(Position.PON, "PON — Ponta"),
+            new MarketFilterOption<Position?>(Position.CA, "CA — Centroavante")
         ];
 
         MinOverallOptions =
@@ -716,12 +716,12 @@ public sealed partial class MarketViewModel : ObservableObject
             }
 
             var loanOffer = new LoanOffer(
-                buyerClubId: _snapshot.PlayerClubId,
-                sellerClubId: SelectedOfferPlayer.ClubId.Value,
-                playerId: SelectedOfferPlayer.PlayerId,
-                loanFee: loanFee,
-                requestedWageSharePercent: LoanWageSharePercent,
-                submissionSeasonNumber: _snapshot.CurrentSeasonNumber);
+                BorrowerClubId: _snapshot.PlayerClubId,
+                OriginClubId: SelectedOfferPlayer.ClubId.Value,
+                PlayerId: SelectedOfferPlayer.PlayerId,
+                LoanFee: loanFee,
+                WageSharePercent: LoanWageSharePercent,
+                LoanEndSeason: _snapshot.CurrentSeasonNumber);
 
             var loanOutcome = _sessionService.SubmitLoanOffer(_saveId, loanOffer, NegotiationAttempt);
             if (!loanOutcome.Succeeded)
@@ -767,12 +767,12 @@ public sealed partial class MarketViewModel : ObservableObject
         }
 
         var offer = new TransferOffer(
-            buyerClubId: _snapshot.PlayerClubId,
-            sellerClubId: SelectedOfferPlayer.ClubId, // null if free agent
-            playerId: SelectedOfferPlayer.PlayerId,
-            offeredFee: fee,
-            requestedMonthlySalary: salary,
-            requestedContractSeasons: OfferContractSeasons);
+            BuyerClubId: _snapshot.PlayerClubId,
+            SellerClubId: SelectedOfferPlayer.ClubId, // null if free agent
+            PlayerId: SelectedOfferPlayer.PlayerId,
+            OfferedFee: fee,
+            OfferedMonthlySalary: salary,
+            ContractSeasons: OfferContractSeasons);
 
         var outcome = _sessionService.SubmitMarketOffer(_saveId, offer, NegotiationAttempt);
         if (!outcome.Succeeded)

@@ -113,7 +113,7 @@ public sealed partial class NewCareerWizardViewModel : ObservableObject
     [NotifyPropertyChangedFor(nameof(IsRealPlayersSelected))]
     [NotifyPropertyChangedFor(nameof(IsFictionalPlayersSelected))]
     [NotifyPropertyChangedFor(nameof(SquadModeDisplay))]
-    private SquadMode _selectedSquadMode = SquadMode.RealPlayers;
+    private SquadMode _selectedSquadMode = SquadMode.Real;
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(SackingProtectionDisplay))]
@@ -155,8 +155,8 @@ public sealed partial class NewCareerWizardViewModel : ObservableObject
     public bool IsEasySelected => SelectedDifficulty == DifficultyLevel.Easy;
     public bool IsNormalSelected => SelectedDifficulty == DifficultyLevel.Normal;
     public bool IsHardSelected => SelectedDifficulty == DifficultyLevel.Hard;
-    public bool IsRealPlayersSelected => SelectedSquadMode == SquadMode.RealPlayers;
-    public bool IsFictionalPlayersSelected => SelectedSquadMode == SquadMode.FictionalPlayers;
+    public bool IsRealPlayersSelected => SelectedSquadMode == SquadMode.Real;
+    public bool IsFictionalPlayersSelected => SelectedSquadMode == SquadMode.Fictional;
     public bool HasClubSelectionError => !string.IsNullOrWhiteSpace(ClubSelectionError);
     public bool HasCareerNameError => !string.IsNullOrWhiteSpace(CareerNameError);
     public bool HasManagerNameError => !string.IsNullOrWhiteSpace(ManagerNameError);
@@ -182,7 +182,7 @@ public sealed partial class NewCareerWizardViewModel : ObservableObject
         };
 
     public string SquadModeDisplay =>
-        SelectedSquadMode == SquadMode.FictionalPlayers
+        SelectedSquadMode == SquadMode.Fictional
             ? "Jogadores fictícios (todos os elencos gerados)"
             : "Jogadores reais (elencos importados do pacote)";
 
@@ -195,7 +195,7 @@ public sealed partial class NewCareerWizardViewModel : ObservableObject
         SelectedClub is null
             ? "—"
             : FinancialEngine.FormatCurrency(
-                FinancialEngine.CalculateInitialCash(SelectedClub.Club.InitialCash, useCurrentClub: true, SelectedDifficulty));
+                FinancialEngine.CalculateInitialCash(SelectedClub.Club.InitialCash, isPlayerControlled: true, SelectedDifficulty));
 
     public string SeedSummaryDisplay =>
         string.IsNullOrWhiteSpace(SeedInput)
@@ -322,8 +322,8 @@ public sealed partial class NewCareerWizardViewModel : ObservableObject
     private void SelectSquadMode(string? squadModeKey)
     {
         SelectedSquadMode = squadModeKey == "Fictional"
-            ? SquadMode.FictionalPlayers
-            : SquadMode.RealPlayers;
+            ? SquadMode.Fictional
+            : SquadMode.Real;
     }
 
     [RelayCommand]
@@ -405,7 +405,7 @@ public sealed partial class NewCareerWizardViewModel : ObservableObject
                 resolvedSeed,
                 SelectedDifficulty,
                 !ProtectAgainstSacking,
-                SelectedClubLogoPath: null,
+                SaveId: null,
                 CustomClub: IsCustomClub ? GetCustomClubOptions() : null,
                 SquadMode: SelectedSquadMode);
 

@@ -37,14 +37,14 @@ public sealed partial class NewsCenterViewModel : ObservableObject
         CategoryFilterOptions =
         [
             new NewsCategoryFilterOption(null, "Todas categorias"),
-            new NewsCategoryFilterOption(NewsCategory.Result, "Resultado"),
-            new NewsCategoryFilterOption(NewsCategory.Classic, "Clássico"),
-            new NewsCategoryFilterOption(NewsCategory.Market, "Mercado"),
+            new NewsCategoryFilterOption(NewsCategory.MatchResult, "Resultado"),
+            new NewsCategoryFilterOption(NewsCategory.Derby, "Clássico"),
+            new NewsCategoryFilterOption(NewsCategory.Transfer, "Mercado"),
             new NewsCategoryFilterOption(NewsCategory.Finance, "Finanças"),
-            new NewsCategoryFilterOption(NewsCategory.Medical, "Departamento Médico"),
+            new NewsCategoryFilterOption(NewsCategory.Injury, "Departamento Médico"),
             new NewsCategoryFilterOption(NewsCategory.Milestone, "Marca Histórica"),
             new NewsCategoryFilterOption(NewsCategory.Title, "Título"),
-            new NewsCategoryFilterOption(NewsCategory.League, "Liga")
+            new NewsCategoryFilterOption(NewsCategory.General, "Liga")
         ];
         _selectedCategoryFilter = CategoryFilterOptions[0];
         Refresh(initialSnapshot);

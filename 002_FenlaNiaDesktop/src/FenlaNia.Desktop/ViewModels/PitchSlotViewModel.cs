@@ -26,7 +26,7 @@ public sealed class PitchSlotViewModel
         LineupSlot = coord.LineupSlot;
         SlotPosition = coord.SlotPosition;
         SlotPositionLabel = coord.SlotPosition.ToString();
-        IsGoalkeeperSlot = coord.SlotPosition == PlayerPosition.Goalkeeper;
+        IsGoalkeeperSlot = coord.SlotPosition == PlayerPosition.GOL;
         CanvasLeft = coord.NormalizedX * 520d - 54d;
         CanvasTop = coord.NormalizedY * 560d - 43d;
         ClubPrimaryColor = clubPrimaryColor;
@@ -34,7 +34,7 @@ public sealed class PitchSlotViewModel
         IsSelectedForSwap = isSelectedForSwap;
         DragPayloadKey = $"slot:{LineupSlot.ToString(CultureInfo.InvariantCulture)}";
 
-        Core.Position slotPos = coord.SlotPosition;
+        Core.Position slotPos = (Core.Position)coord.SlotPosition;
         SlotTagBrush = new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorBadgeBackgroundHex(slotPos)));
         SlotTagTextBrush = new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorBadgeTextHex(slotPos)));
 
@@ -218,13 +218,13 @@ public sealed class PitchSlotViewModel
             return SlotImprovisationKind.Unavailable;
         }
 
-        PlayerPosition natural = player.PrimaryPosition;
+        PlayerPosition natural = (PlayerPosition)player.PrimaryPosition;
         if (natural == slotPos)
         {
             return SlotImprovisationKind.Natural;
         }
 
-        if (natural == PlayerPosition.Goalkeeper || slotPos == PlayerPosition.Goalkeeper)
+        if (natural == PlayerPosition.GOL || slotPos == PlayerPosition.GOL)
         {
             return SlotImprovisationKind.Improvised;
         }

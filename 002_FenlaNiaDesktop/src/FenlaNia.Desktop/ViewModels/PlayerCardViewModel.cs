@@ -177,7 +177,7 @@ public sealed partial class PlayerCardViewModel : ObservableObject
             player.Strength,
             player.Goalkeeping);
 
-        bool isGoalkeeper = player.PrimaryPosition == Position.Goalkeeper;
+        bool isGoalkeeper = player.PrimaryPosition == Position.GOL;
         Attributes =
         [
             new AttributeBarViewModel("Goleiro", player.Goalkeeping, isGoalkeeper),

@@ -112,7 +112,7 @@ public sealed partial class PlayerDetailModalViewModel : ObservableObject
         AerialRating = player.AerialRating;
 
         var attributes = new List<AttributeBarViewModel>();
-        var isPureGk = player.PrimaryPosition == FenlaNia.Core.Position.GK;
+        var isPureGk = player.PrimaryPosition == FenlaNia.Core.Position.GOL;
 
         attributes.Add(new AttributeBarViewModel("Goleiro", player.Goalkeeping, isPureGk));
         attributes.Add(new AttributeBarViewModel("Velocidade", player.Velocity, !isPureGk));

@@ -280,7 +280,7 @@ public sealed class PreMatchPitchSlotViewModel
         LineupSlot = coord.LineupSlot;
         SlotPosition = coord.SlotPosition;
         SlotPositionLabel = coord.SlotPosition.ToString();
-        IsGoalkeeperSlot = coord.SlotPosition == FenlaNia.Engine.Contracts.PlayerPosition.Goalkeeper;
+        IsGoalkeeperSlot = coord.SlotPosition == FenlaNia.Engine.Contracts.PlayerPosition.GOL;
         CanvasLeft = (coord.NormalizedX * 520) - 54;
         CanvasTop = (coord.NormalizedY * 560) - 43;
         ClubPrimaryColor = clubPrimaryColor;
@@ -302,7 +302,7 @@ public sealed class PreMatchPitchSlotViewModel
         SlotTagBrush = new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorBadgeBackgroundHex(coord.SlotPosition)));
         SlotTagTextBrush = new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorBadgeTextHex(coord.SlotPosition)));
 
-        bool isImprovised = player.PrimaryPosition != coord.SlotPosition;
+        bool isImprovised = (FenlaNia.Engine.Contracts.PlayerPosition)player.PrimaryPosition != coord.SlotPosition;
         CardBackgroundBrush = new SolidColorBrush(Color.Parse("#DE0B1526"));
         CardBorderBrush = isImprovised
             ? new SolidColorBrush(Color.Parse("#F59E0B"))
@@ -358,6 +358,35 @@ public sealed class PreMatchPitchSlotViewModel
 
 public sealed class PreMatchLineupRowViewModel
 {
+    public PreMatchLineupRowViewModel(PreMatchPlayerEntry player)
+    {
+        PlayerId = player.PlayerId;
+        LineupSlot = player.LineupSlot;
+        Name = player.Name;
+        ShortName = SquadFormationLayout.FormatShortPlayerName(player.Name);
+        IsStarter = player.IsStarter;
+
+        // Titular mostra a posição do slot; reserva, a posição natural.
+        PlayerPosition shownPosition = player.IsStarter ? player.AssignedSlotPosition : (PlayerPosition)player.PrimaryPosition;
+        PositionCode = shownPosition.ToString();
+        IsImprovised = player.IsStarter && (PlayerPosition)player.PrimaryPosition != player.AssignedSlotPosition;
+        NaturalPositionHint = IsImprovised
+            ? $"Improvisado • posição natural: {SquadFormationLayout.GetPositionFullName(player.PrimaryPosition)}"
+            : string.Empty;
+        NaturalPositionSuffix = IsImprovised ? $"({player.PrimaryPosition})" : string.Empty;
+
+        Overall = player.Overall;
+        OverallText = player.Overall.ToString(CultureInfo.InvariantCulture);
+        EnergyPercent = (int)Math.Round(Math.Clamp(player.Energy, 0, 100), MidpointRounding.AwayFromZero);
+        EnergyText = $"{EnergyPercent}%";
+
+        PositionBadgeBrush = new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorBadgeBackgroundHex(shownPosition)));
+        PositionBorderBrush = IsImprovised
+            ? new SolidColorBrush(Color.Parse("#F59E0B"))
+            : new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorColorHex(shownPosition)));
+        PositionTextBrush = new SolidColorBrush(Color.Parse(SquadFormationLayout.GetSectorBadgeTextHex(shownPosition)));
+    }
+
     public int PlayerId { get; }
 
     public int LineupSlot { get; }

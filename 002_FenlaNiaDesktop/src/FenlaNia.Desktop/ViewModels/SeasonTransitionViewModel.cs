@@ -85,10 +85,10 @@ public sealed partial class SeasonTransitionViewModel : ObservableObject
         PlayerPrizeDisplay = FinancialEngine.FormatCurrency(preview.PlayerPrizeAmount);
 
         TopScorer = preview.TopScorer != null
-            ? new TransitionAwardItemViewModel("Artilheiro da Temporada", "⚽", preview.TopScorer, showGoals: true)
+            ? new TransitionAwardItemViewModel("Artilheiro da Temporada", "⚽", preview.TopScorer, isTopScorer: true)
             : null;
         PlayerOfTheSeason = preview.PlayerOfTheSeason != null
-            ? new TransitionAwardItemViewModel("Craque da Temporada", "⭐", preview.PlayerOfTheSeason, showGoals: false)
+            ? new TransitionAwardItemViewModel("Craque da Temporada", "⭐", preview.PlayerOfTheSeason, isTopScorer: false)
             : null;
 
         var developmentOutcomes = preview.PlayerClubDevelopments

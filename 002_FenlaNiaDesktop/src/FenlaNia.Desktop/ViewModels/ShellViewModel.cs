@@ -39,7 +39,7 @@ public sealed partial class ShellViewModel : ObservableObject
         ClubHeaderTextBrush = new SolidColorBrush(Color.Parse(ClubHeaderTextHex));
         Dashboard = new ClubDashboardViewModel(
             _sessionService.PackDirectory,
-            snapshot: _sessionService.LoadClubDashboard(context.Summary.SaveId),
+            initialSnapshot: _sessionService.LoadClubDashboard(context.Summary.SaveId),
             navigateTo: NavigateTo,
             onAcceptJobOffer: AcceptJobOffer,
             onDismissJobOffers: DismissJobOffers);
@@ -47,7 +47,7 @@ public sealed partial class ShellViewModel : ObservableObject
             _sessionService,
             context.Summary.SaveId,
             _sessionService.LoadSquadAndTactics(context.Summary.SaveId),
-            onSquadOrTacticsMutated: OnSquadOrTacticsMutated);
+            onDataMutated: OnSquadOrTacticsMutated);
         Championship = new ChampionshipViewModel(_sessionService, context.Summary.SaveId, _sessionService.LoadChampionship(context.Summary.SaveId));
         Market = new MarketViewModel(_sessionService, context.Summary.SaveId, _sessionService.LoadMarket(context.Summary.SaveId), RefreshCareerState, NavigateTo);
         Finances = new FinancesViewModel(_sessionService.LoadFinances(context.Summary.SaveId));
@@ -158,7 +158,7 @@ public sealed partial class ShellViewModel : ObservableObject
     {
         get
         {
-            if (Context.Summary.Phase != CareerPhase.Regular)
+            if (Context.Summary.Phase != CareerPhase.InSeason)
             {
                 return null;
             }
@@ -177,7 +177,7 @@ public sealed partial class ShellViewModel : ObservableObject
 
     /// <summary>CA5/CA6/CA7 — Indicador de estado da janela de mercado visível fora da tela de Mercado.</summary>
     public bool IsMarketWindowOpen =>
-        Context.Summary.Phase == CareerPhase.Regular &&
+        Context.Summary.Phase == CareerPhase.InSeason &&
         TransferMarketService.IsClubTransferWindowOpen(Context.CurrentLeagueRound);
 
     public string MarketWindowTooltip => IsMarketWindowOpen ? "Janela Aberta" : "Janela Fechada";
@@ -282,7 +282,7 @@ public sealed partial class ShellViewModel : ObservableObject
     private ActiveCareerContext _context;
 
     public bool IsShellVisible => !IsPreMatchActive && !IsLiveMatchActive && !IsSeasonTransitionActive;
-    public bool IsSeasonTransitionPhase => Context.Summary.Phase == CareerPhase.ReadyForNextSeason;
+    public bool IsSeasonTransitionPhase => Context.Summary.Phase == CareerPhase.SeasonTransition;
 
     public string PrimaryActionButtonText => IsSeasonTransitionPhase ? "🏆 Virar Temporada" : "▶ Próximo Jogo";
 
@@ -449,7 +449,7 @@ public sealed partial class ShellViewModel : ObservableObject
     [RelayCommand]
     private void PlayRound()
     {
-        if (Context.Summary.Phase == CareerPhase.ReadyForNextSeason)
+        if (Context.Summary.Phase == CareerPhase.SeasonTransition)
         {
             OpenSeasonTransition();
             return;
@@ -462,7 +462,7 @@ public sealed partial class ShellViewModel : ObservableObject
             return;
         }
 
-        if (Context.Summary.Phase != CareerPhase.Regular)
+        if (Context.Summary.Phase != CareerPhase.InSeason)
         {
             StatusFeedback = "Todas as rodadas desta temporada já foram concluídas.";
             return;
@@ -649,7 +649,7 @@ public sealed partial class ShellViewModel : ObservableObject
     [RelayCommand]
     private void OpenSeasonTransition()
     {
-        if (Context.Summary.Phase != CareerPhase.ReadyForNextSeason)
+        if (Context.Summary.Phase != CareerPhase.SeasonTransition)
         {
             StatusFeedback = "A virada de temporada fica disponível após a conclusão da 38ª rodada.";
             return;
@@ -662,8 +662,8 @@ public sealed partial class ShellViewModel : ObservableObject
                 _sessionService,
                 SaveId,
                 preview,
-                onCompleted: OnSeasonTransitionCompleted,
-                onCancel: CloseSeasonTransition);
+                onTransitionCompleted: OnSeasonTransitionCompleted,
+                onReturnToShell: CloseSeasonTransition);
             StatusFeedback = null;
         }
         catch (Exception ex)

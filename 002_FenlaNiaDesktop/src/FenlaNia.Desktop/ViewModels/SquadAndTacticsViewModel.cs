@@ -81,13 +81,13 @@ public sealed partial class SquadAndTacticsViewModel : ObservableObject
     private Formation _selectedFormation;
 
     [ObservableProperty]
-    private TacticalPosture _selectedPosture = TacticalPosture.Defend;
+    private TacticalPosture _selectedPosture = TacticalPosture.Defensiva;
 
     [ObservableProperty]
     private TacticalStyle _selectedStyle;
 
     [ObservableProperty]
-    private TacticalIntensity _selectedIntensity = TacticalIntensity.Medium;
+    private TacticalIntensity _selectedIntensity = TacticalIntensity.Normal;
 
     [ObservableProperty]
     private TrainingFocusOptionViewModel? _selectedTrainingFocusOption;
@@ -512,10 +512,10 @@ public sealed partial class SquadAndTacticsViewModel : ObservableObject
             _snapshot.FreeKickTakerId,
             _snapshot.CornerTakerId,
             onRename: (id, name) => HandleRenamePlayer(id, name),
-            onToggleListedForSale: (id, listed) => HandleToggleListedForSale(id, listed),
-            onDismiss: () => SelectedPlayerCard = null,
+            onToggleListForSale: (id, listed) => HandleToggleListedForSale(id, listed),
+            onClose: () => SelectedPlayerCard = null,
             difficulty: _snapshot.Context.Summary.Difficulty,
-            onSubmitContractRenewal: (playerId, salary, seasons, attempt) => HandleSubmitContractRenewal(playerId, salary, seasons, attempt));
+            onSubmitRenewal: (playerId, salary, seasons, attempt) => HandleSubmitContractRenewal(playerId, salary, seasons, attempt));
     }
 
     private PersistenceMarket.CareerContractRenewalOutcome HandleSubmitContractRenewal(
@@ -835,7 +835,7 @@ public sealed partial class SquadAndTacticsViewModel : ObservableObject
             }
 
             var assignedPosition = slots[i];
-            if (i == 0 && player.PrimaryPosition == FenlaNia.Core.Position.GK)
+            if (i == 0 && player.PrimaryPosition == FenlaNia.Core.Position.GOL)
             {
                 goleiroPresente = true;
             }
@@ -844,7 +844,7 @@ public sealed partial class SquadAndTacticsViewModel : ObservableObject
             var snap = new PlayerSnapshot(
                 player.PlayerId,
                 player.Name,
-                player.PrimaryPosition,
+                (PlayerPosition)player.PrimaryPosition,
                 secondary,
                 assignedPosition,
                 Math.Clamp(player.HeightCm, 140, 230),
@@ -865,7 +865,7 @@ public sealed partial class SquadAndTacticsViewModel : ObservableObject
         }
 
         var sectorStrengths = SectorStrengthCalculator.Calculate(states, _snapshot.Formation);
-        var defaultBaseline = new TacticsSnapshot(Formation.F424, TacticalPosture.Defend, TacticalStyle.Balanced, TacticalIntensity.Medium);
+        var defaultBaseline = new TacticsSnapshot(Formation.F424, TacticalPosture.Defensiva, TacticalStyle.Equilibrado, TacticalIntensity.Normal);
         var currentTactics = new TacticsSnapshot(_snapshot.Formation, _snapshot.Posture, _snapshot.Style, _snapshot.Intensity);
         var defaultEffectiveSectors = TacticalModifierCalculator.Apply(
             sectorStrengths,
@@ -879,7 +879,7 @@ public sealed partial class SquadAndTacticsViewModel : ObservableObject
 
         var baselineEffectiveSectors = TacticalModifierCalculator.Apply(
             sectorStrengths,
-            new TacticsSnapshot(_snapshot.Formation, TacticalPosture.Defend, TacticalStyle.Balanced, TacticalIntensity.Medium),
+            new TacticsSnapshot(_snapshot.Formation, TacticalPosture.Defensiva, TacticalStyle.Equilibrado, TacticalIntensity.Normal),
             defaultBaseline,
             false,
             false,
@@ -899,27 +899,27 @@ public sealed partial class SquadAndTacticsViewModel : ObservableObject
 
         if (states.Count < 11)
         {
-            TacticalWarnings.Add(new TacticalWarningItemViewModel($"Há {11 - states.Count} vaga(s) vazia(s) nos titulares. Use Melhor 11 Automático ou escale jogadores.", IsBlocker: true));
+            TacticalWarnings.Add(new TacticalWarningItemViewModel($"Há {11 - states.Count} vaga(s) vazia(s) nos titulares. Use Melhor 11 Automático ou escale jogadores.", isCritical: true));
         }
 
         if (missingSuspendedOrInjured > 0)
         {
-            TacticalWarnings.Add(new TacticalWarningItemViewModel($"{missingSuspendedOrInjured} titular(es) suspenso(s) ou lesionado(s). Troque antes do jogo ou use Melhor 11 Automático.", IsBlocker: true));
+            TacticalWarnings.Add(new TacticalWarningItemViewModel($"{missingSuspendedOrInjured} titular(es) suspenso(s) ou lesionado(s). Troque antes do jogo ou use Melhor 11 Automático.", isCritical: true));
         }
 
         if (!goleiroPresente && states.Count > 0)
         {
-            TacticalWarnings.Add(new TacticalWarningItemViewModel("Sem goleiro de ofício no gol.", IsBlocker: true));
+            TacticalWarnings.Add(new TacticalWarningItemViewModel("Sem goleiro de ofício no gol.", isCritical: true));
         }
 
         if (!sectorStrengths.HasActiveVolante)
         {
-            TacticalWarnings.Add(new TacticalWarningItemViewModel("Escalação sem Volante (VOL) entre os titulares.", IsBlocker: false));
+            TacticalWarnings.Add(new TacticalWarningItemViewModel("Escalação sem Volante (VOL) entre os titulares.", isCritical: false));
         }
 
         if (!sectorStrengths.HasActiveMeia)
         {
-            TacticalWarnings.Add(new TacticalWarningItemViewModel("Escalação sem Meia (MEI) entre os titulares.", IsBlocker: false));
+            TacticalWarnings.Add(new TacticalWarningItemViewModel("Escalação sem Meia (MEI) entre os titulares.", isCritical: false));
         }
 
         HasTacticalWarnings = TacticalWarnings.Count > 0;

@@ -61,7 +61,7 @@ public sealed partial class CareerSessionService
             var teamSize = db.Competitions.AsNoTracking()
                 .Where(c => c.Type == CompetitionType.Cup)
                 .Select(c => c.TeamsCount)
-                .FirstOrDefault() ?? 0;
+                .FirstOrDefault();
 
             var cupCalendarToStage = new Dictionary<int, string>();
             var calendarToCupPhase = new Dictionary<int, int>();

@@ -250,7 +250,7 @@ public sealed partial class CareerSessionService
                                             .Include(f => f.Competition)
                                             .Where(f => f.SeasonId == season.Id
                                                      && f.RoundNumber == metadata.CurrentRound
-                                                     && f.Status != FixtureStatus.Complete
+                                                     && f.Status != FixtureStatus.Completed
                                                      && (f.HomeClubId == playerClub.Id || f.AwayClubId == playerClub.Id))
                                             .FirstOrDefault();
             if (nextFixture != null)

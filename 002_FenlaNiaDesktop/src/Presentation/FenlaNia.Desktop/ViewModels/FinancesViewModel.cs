@@ -109,13 +109,13 @@ public sealed partial class FinancesViewModel : ObservableObject
         [
             new FinanceCategoryFilterOption(null, "Todas categorias"),
             new FinanceCategoryFilterOption(FinancialCategory.TicketSales, "Bilheteria"),
-            new FinanceCategoryFilterOption(FinancialCategory.SponsorDeal, "Patrocínio"),
-            new FinanceCategoryFilterOption(FinancialCategory.MediaRights, "Direitos de TV"),
-            new FinanceCategoryFilterOption(FinancialCategory.PrizeMoney, "Premiação"),
-            new FinanceCategoryFilterOption(FinancialCategory.PlayerWages, "Salários"),
-            new FinanceCategoryFilterOption(FinancialCategory.PlayerSale, "Venda de Atleta"),
-            new FinanceCategoryFilterOption(FinancialCategory.PlayerPurchase, "Compra de Atleta"),
-            new FinanceCategoryFilterOption(FinancialCategory.InfrastructureMaintenance, "Manutenção")
+            new FinanceCategoryFilterOption(FinancialCategory.Sponsorship, "Patrocínio"),
+            new FinanceCategoryFilterOption(FinancialCategory.TvRights, "Direitos de TV"),
+            new FinanceCategoryFilterOption(FinancialCategory.Prize, "Premiação"),
+            new FinanceCategoryFilterOption(FinancialCategory.Wages, "Salários"),
+            new FinanceCategoryFilterOption(FinancialCategory.TransferOut, "Venda de Atleta"),
+            new FinanceCategoryFilterOption(FinancialCategory.TransferIn, "Compra de Atleta"),
+            new FinanceCategoryFilterOption(FinancialCategory.Maintenance, "Manutenção")
         ];
         _selectedCategoryFilter = CategoryFilterOptions[0];
         Refresh(initialSnapshot);

@@ -81,7 +81,7 @@ public sealed class LivePitchPlayerViewModel
             >= 5.8 => new SolidColorBrush(Avalonia.Media.Color.Parse("#E2E8F0")),
             _ => new SolidColorBrush(Avalonia.Media.Color.Parse("#FCA5A5"))
         };
-        Position sectorPosition = state.SlotPosition;
+        Position sectorPosition = (Position)state.SlotPosition;
         PositionBadgeBrush = new SolidColorBrush(
             Avalonia.Media.Color.Parse(SquadFormationLayout.GetSectorBadgeBackgroundHex(sectorPosition)));
         PositionBorderBrush = new SolidColorBrush(

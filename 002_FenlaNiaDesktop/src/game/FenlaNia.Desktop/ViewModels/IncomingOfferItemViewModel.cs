@@ -16,9 +16,9 @@ public sealed class IncomingOfferItemViewModel
         PositionLabel = Offer.PlayerPosition.ToString();
         PositionBrush = new SolidColorBrush(Color.Parse(Offer.PlayerPosition switch
         {
-            Position.GR => "#F59E0B",
-            Position.ZG or Position.LE or Position.LD => "#3B82F6",
-            Position.VOL or Position.MC => "#10B981",
+            Position.GOL => "#F59E0B",
+            Position.ZAG or Position.LE or Position.LD => "#3B82F6",
+            Position.VOL or Position.MEI => "#10B981",
             _ => "#EF4444"
         }));
 

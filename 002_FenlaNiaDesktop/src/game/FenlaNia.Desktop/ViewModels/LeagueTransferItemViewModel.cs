@@ -15,27 +15,27 @@ public sealed class LeagueTransferItemViewModel
         RouteText = snapshot.FromClubName + " → " + snapshot.ToClubName;
         FeeDisplay = snapshot.Kind switch
         {
-            TransferKind.LoanIn => snapshot.Fee > 0 ? "Emp. " + FinancialEngine.FormatCurrency(snapshot.Fee) : "Empréstimo",
+            TransferKind.Loan => snapshot.Fee > 0 ? "Emp. " + FinancialEngine.FormatCurrency(snapshot.Fee) : "Empréstimo",
             TransferKind.LoanReturn => "Retorno emp.",
             _ => snapshot.Fee > 0 ? FinancialEngine.FormatCurrency(snapshot.Fee) : "Livre"
         };
         KindBadge = snapshot.Kind switch
         {
-            TransferKind.LoanIn => "EMPRÉSTIMO",
+            TransferKind.Loan => "EMPRÉSTIMO",
             TransferKind.LoanReturn => "RETORNO",
             TransferKind.FreeAgent => "LIVRE",
             _ => "COMPRA"
         };
         KindBadgeBrush = new SolidColorBrush(Color.Parse(snapshot.Kind switch
         {
-            TransferKind.LoanIn => "#1E3A5F",
+            TransferKind.Loan => "#1E3A5F",
             TransferKind.LoanReturn => "#312E81",
             TransferKind.FreeAgent => "#11382D",
             _ => "#1E293B",
         }));
         KindBadgeTextBrush = new SolidColorBrush(Color.Parse(snapshot.Kind switch
         {
-            TransferKind.LoanIn => "#7DD3FC",
+            TransferKind.Loan => "#7DD3FC",
             TransferKind.LoanReturn => "#C4B5FD",
             TransferKind.FreeAgent => "#6EE7B7",
             _ => "#CBD5E1",

@@ -24,9 +24,9 @@ public sealed class MarketPlayerItemViewModel
 
         var posColorHex = row.PrimaryPosition switch
         {
-            Position.GR => "#F59E0B",
-            Position.ZG or Position.LE or Position.LD => "#3B82F6",
-            Position.VOL or Position.MC => "#10B981",
+            Position.GOL => "#F59E0B",
+            Position.ZAG or Position.LE or Position.LD => "#3B82F6",
+            Position.VOL or Position.MEI => "#10B981",
             _ => "#EF4444"
         };
         PositionBrush = new SolidColorBrush(Color.Parse(posColorHex));

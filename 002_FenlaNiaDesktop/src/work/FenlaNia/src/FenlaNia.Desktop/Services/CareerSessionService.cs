@@ -54,7 +54,7 @@ public sealed partial class CareerSessionService
             .SingleOrDefault(f =>
                 f.SeasonId == season.Id
                 && f.RoundNumber == metadata.CurrentRound
-                && f.Status != FixtureStatus.Played
+                && f.Status != FixtureStatus.Completed
                 && (f.HomeClubId == metadata.PlayerClubId || f.AwayClubId == metadata.PlayerClubId))
             ?? throw new InvalidOperationException(
                 $"Nenhuma partida pendente encontrada para o clube na rodada {metadata.CurrentRound}.");
@@ -89,12 +89,12 @@ public sealed partial class CareerSessionService
             SeasonYearLabel: season.YearLabel,
             StadiumName: pendingFixture.HomeClub.StadiumName,
             PlayerClubId: metadata.PlayerClubId,
-            PlayerTeamSide: playerTeamSide,
+            PlayerSide: playerTeamSide,
             HomeClub: ToClubVisualIdentity(pendingFixture.HomeClub),
             AwayClub: ToClubVisualIdentity(pendingFixture.AwayClub),
             MatchSetup: matchSetup,
-            IsCupFixture: isCupFixture,
-            CupPhaseLabel: cupPhaseLabel,
+            IsCup: isCupFixture,
+            StageLabel: cupPhaseLabel,
             CompetitionName: competitionName,
             Difficulty: metadata.Difficulty);
 
@@ -127,19 +127,19 @@ public sealed partial class CareerSessionService
             ClubEntity opponent = clubsById[opponentClubId];
 
             MatchOutcome outcome = goalsFor > goalsAgainst
-                ? MatchOutcome.Victory
+                ? MatchOutcome.Win
                 : goalsFor == goalsAgainst
                     ? MatchOutcome.Draw
-                    : MatchOutcome.Defeat;
+                    : MatchOutcome.Loss;
 
             recentForm.Add(new PreMatchRecentFormEntry(
                 Outcome: outcome,
                 OpponentAbbreviation: opponent.Abbreviation,
                 OpponentShortName: opponent.ShortName,
-                GoalsFor: goalsFor,
-                GoalsAgainst: goalsAgainst,
+                ClubGoals: goalsFor,
+                OpponentGoals: goalsAgainst,
                 WasHome: isHome,
-                RoundBadge: roundMap.FormatNewsRoundBadge(fixture.RoundNumber)));
+                RoundBadgeLabel: roundMap.FormatNewsRoundBadge(fixture.RoundNumber)));
         }
 
         return recentForm;
@@ -218,7 +218,7 @@ public sealed partial class CareerSessionService
             .ToList();
 
         return new PostMatchRoundSnapshot(
-            RoundIndex: roundIndex,
+            RoundNumber: roundIndex,
             TotalRounds: roundsTotal,
             StadiumName: homeClub.StadiumName,
             Attendance: playedOutcome.Attendance,
@@ -230,8 +230,8 @@ public sealed partial class CareerSessionService
             HomeClub: ToClubVisualIdentity(homeClub),
             AwayClub: ToClubVisualIdentity(awayClub),
             OtherFixtures: otherFixtures,
-            IsCupMatch: isCupFixture,
-            CupPhaseLabel: cupPhaseLabel);
+            IsCup: isCupFixture,
+            StageLabel: cupPhaseLabel);
     }
 
     /// <summary>
@@ -264,18 +264,18 @@ public sealed partial class CareerSessionService
             homeRaw,
             setup.Home.Tactics,
             setup.Away.Tactics,
-            isHomeTeam: true,
+            isHome: true,
             isDerby: setup.IsDerby,
-            isCupMatch: false,
+            neutralVenue: false,
             setup.Balance,
             setup.Home.HasEasyDifficultyBonus);
         EffectiveTeamRatings awayEffective = TacticalModifierCalculator.Apply(
             awayRaw,
             setup.Away.Tactics,
             setup.Home.Tactics,
-            isHomeTeam: false,
+            isHome: false,
             isDerby: setup.IsDerby,
-            isCupMatch: false,
+            neutralVenue: false,
             setup.Balance,
             setup.Away.HasEasyDifficultyBonus);
 
@@ -306,7 +306,7 @@ public sealed partial class CareerSessionService
         List<LineupAlertEntry> fatigued = orderedPlayers
             .Where(p => p.SuspendedRounds == 0 && p.InjuryRounds == 0 && p.Energy < 70)
             .OrderBy(p => p.Energy)
-            .Select(p => ToLineupAlertEntry(p, availabilityRounds: 0))
+            .Select(p => ToLineupAlertEntry(p, roundsRemaining: 0))
             .ToList();
 
         // Só ausentes (suspensos ou lesionados) dentro do onze atual disparam o aviso.
@@ -332,32 +332,32 @@ public sealed partial class CareerSessionService
 
         return new NextChallengeSnapshot(
             FixtureId: fixture.Id,
-            RoundIndex: roundDisplayIndex,
+            RoundNumber: roundDisplayIndex,
             TotalRounds: roundsTotal,
             StadiumName: homeClub.StadiumName,
-            PlayerIsHome: playerIsHome,
+            IsPlayerHome: playerIsHome,
             IsDerby: setup.IsDerby,
             PlayerClub: ToClubVisualIdentity(playerClub),
             OpponentClub: ToClubVisualIdentity(opponentClub),
-            PlayerFormationLabel: FormationDefinition.GetDisplayName(playerTactics.Formation),
-            OpponentFormationLabel: FormationDefinition.GetDisplayName(opponentTactics.Formation),
-            PlayerDefenseRating: ClampRating(playerEffective.Defense),
-            PlayerMidfieldRating: ClampRating(playerEffective.Midfield),
-            PlayerAttackRating: ClampRating(playerEffective.Attack),
-            OpponentDefenseRating: ClampRating(opponentEffective.Defense),
-            OpponentMidfieldRating: ClampRating(opponentEffective.Midfield),
-            OpponentAttackRating: ClampRating(opponentEffective.Attack),
+            PlayerFormation: FormationDefinition.GetDisplayName(playerTactics.Formation),
+            OpponentFormation: FormationDefinition.GetDisplayName(opponentTactics.Formation),
+            PlayerDefense: ClampRating(playerEffective.Defense),
+            PlayerMidfield: ClampRating(playerEffective.Midfield),
+            PlayerAttack: ClampRating(playerEffective.Attack),
+            OpponentDefense: ClampRating(opponentEffective.Defense),
+            OpponentMidfield: ClampRating(opponentEffective.Midfield),
+            OpponentAttack: ClampRating(opponentEffective.Attack),
             SuspendedPlayers: suspended,
             InjuredPlayers: injured,
-            FatiguedPlayers: fatigued,
-            LineupHasMissingPlayers: lineupHasMissingPlayers,
-            CompetitionContextText: fixture.Competition == null
+            TiredPlayers: fatigued,
+            HasUnavailableStarter: lineupHasMissingPlayers,
+            CompetitionLabel: fixture.Competition == null
                 ? null
                 : string.IsNullOrWhiteSpace(fixture.StageLabel)
                     ? fixture.Competition.Name
                     : $"{fixture.Competition.Name} — {fixture.StageLabel}",
-            IsCupFixture: isCupFixture,
-            CupStageLabel: cupStageLabel);
+            IsCup: isCupFixture,
+            StageLabel: cupStageLabel);
     }
 
     /// <summary>
@@ -413,13 +413,13 @@ public sealed partial class CareerSessionService
 
         MonthlyClosingResult projection = FinancialEngine.CalculateMonthlyClosing(new MonthlyClosingInput(
             ClubId: playerClub.Id,
-            ClubReputation: playerClub.Reputation,
+            Reputation: playerClub.Reputation,
             MonthlySponsorAmount: playerClub.MonthlySponsorAmount,
             MonthlyTvRightsAmount: playerClub.MonthlyTvRightsAmount,
-            MonthlySalaryBill: monthlySalaryBill,
-            IsHomeMatch: true,
+            TotalMonthlyWages: monthlySalaryBill,
+            IsPlayerControlled: true,
             Difficulty: metadata.Difficulty,
-            MonthlyClosingFactor: 1.0d));
+            PeriodFactor: 1.0d));
 
         (TransferWindowStatusKind windowStatus, string windowPhaseName, string windowMessage) =
             ResolveTransferWindowStatus(metadata.Phase, windowLeagueRound);
@@ -429,12 +429,12 @@ public sealed partial class CareerSessionService
             CurrentRound: currentRound,
             TotalRounds: totalRounds,
             NextClosingRound: nextClosingRound,
-            NextClosingInRounds: nextClosingInRounds,
-            NextClosingAtRisk: nextClosingAtRisk,
-            MonthlyRevenueProjection: projection.TotalRevenue,
-            MonthlyExpenseProjection: projection.TotalExpense,
-            WindowStatus: windowStatus,
-            WindowPhaseName: windowPhaseName,
-            WindowMessage: windowMessage);
+            RoundsUntilClosing: nextClosingInRounds,
+            IsFinalProportionalClosing: nextClosingAtRisk,
+            EstimatedMonthlyRevenue: projection.TotalRevenue,
+            EstimatedMonthlyExpenses: projection.TotalExpense,
+            WindowKind: windowStatus,
+            WindowBadgeText: windowPhaseName,
+            WindowDetailText: windowMessage);
     }
 }
