@@ -9,7 +9,7 @@ namespace FenlaNia.Desktop.Services;
 public static class AppPaths
 {
     public static string GetDefaultSavesBaseDirectory() =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FenlaNia", "saves");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "FenlaNia", "saves");
 
     public static string ResolvePackDirectory(string packName) =>
         Path.Combine(AppContext.BaseDirectory, "packs", packName);
