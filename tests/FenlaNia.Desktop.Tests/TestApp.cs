@@ -6,9 +6,9 @@ using FenlaNia.Desktop.Tests;
 
 namespace FenlaNia.Desktop.Tests;
 
-/// <summary>Headless Avalonia for the view models (brushes, dispatcher).</summary>
+/// <summary>Headless Avalonia for the view models (brushes, dispatcher) and the screens (the program's App: theme, view lookup).</summary>
 public sealed class TestApp : Application
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<FenlaNia.Desktop.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 }

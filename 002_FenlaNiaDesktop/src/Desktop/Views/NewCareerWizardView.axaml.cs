@@ -19,7 +19,7 @@ public partial class NewCareerWizardView : UserControl
     {
         return new FuncDataTemplate<ClubColorOption>((_, _) => new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding(nameof(ClubColorOption.Label))
+            [!TextBlock.TextProperty] = new Binding(nameof(ClubColorOption.Name))
         });
     }
 }

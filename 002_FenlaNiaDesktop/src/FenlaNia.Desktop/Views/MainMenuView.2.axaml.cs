@@ -11,9 +11,9 @@ public partial class MainMenuView : UserControl
     private void Root_OnKeyDown(object? sender, KeyEventArgs e)
     {
         if (DataContext is not MainMenuViewModel vm) return;
-        if (e.Key == Key.Enter && vm.PrimaryCommand.CanExecute(null))
+        if (e.Key == Key.Enter && vm.ContinueLatestCommand.CanExecute(null))
         {
-            vm.PrimaryCommand.Execute(null);
+            vm.ContinueLatestCommand.Execute(null);
             e.Handled = true;
         }
     }

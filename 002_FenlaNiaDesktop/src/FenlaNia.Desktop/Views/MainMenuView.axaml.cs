@@ -1,13 +1,12 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
-using FenlaNia.Desktop.Localization;
 using FenlaNia.Desktop.ViewModels;
 
 namespace FenlaNia.Desktop.Views;
 
 public partial class MainMenuView : UserControl
 {
-    internal static readonly FuncTemplate<Panel?> StackPanelTemplate =
+    public static readonly FuncTemplate<Panel?> StackPanelTemplate =
         new(() => new StackPanel { Spacing = 10 });
 
     public MainMenuView()

@@ -5,9 +5,5 @@ namespace FenlaNia.Desktop.Views;
 
 public partial class MainMenuView : UserControl
 {
-    public MainMenuView()
-    {
-        InitializeComponent();
-    }
     public MainMenuViewModel? ViewModel => DataContext as MainMenuViewModel;
 };

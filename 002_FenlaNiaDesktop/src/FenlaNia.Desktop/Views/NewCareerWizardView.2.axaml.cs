@@ -67,7 +67,7 @@ public partial class NewCareerWizardView : UserControl
         titles.Children.Add(nameText);
 
         var leagueText = new TextBlock { FontSize = 14 };
-        leagueText.Bind(TextBlock.TextProperty, new Binding("LeagueName"));
+        leagueText.Bind(TextBlock.TextProperty, new Binding("DivisionLabel"));
         if (this.FindResource("AccentGoldBrush") is IBrush leagueBrush)
         {
             leagueText.Foreground = leagueBrush;
@@ -94,7 +94,7 @@ public partial class NewCareerWizardView : UserControl
             FontWeight = FontWeight.SemiBold,
             Foreground = new ImmutableSolidColorBrush(0xFF34D399)
         };
-        cashText.Bind(TextBlock.TextProperty, new Binding("InitialCashText"));
+        cashText.Bind(TextBlock.TextProperty, new Binding("InitialCashDisplay"));
         cashPanel.Children.Add(cashText);
 
         var reputationPanel = new StackPanel
@@ -127,7 +127,7 @@ public partial class NewCareerWizardView : UserControl
         reputationPanel.Children.Add(reputationText);
 
         var descriptionText = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
-        descriptionText.Bind(TextBlock.TextProperty, new Binding("Description"));
+        descriptionText.Bind(TextBlock.TextProperty, new Binding("StadiumDisplay"));
         descriptionText.Classes.Add("caption");
         content.Children.Add(descriptionText);
 
