@@ -27,8 +27,8 @@ public partial class SeasonTransitionView : UserControl
                 CornerRadius = new CornerRadius(8),
                 Padding = new Thickness(12, 8, 12, 8)
             };
-            card.Bind(Border.BackgroundProperty, new Binding("BackgroundBrush"));
-            card.Bind(Border.BorderBrushProperty, new Binding("BorderBrush"));
+            card.Bind(Border.BackgroundProperty, new Binding("RowBackgroundBrush"));
+            card.Bind(Border.BorderBrushProperty, new Binding("AccentBorderBrush"));
 
             var grid = new Grid
             {
@@ -40,7 +40,7 @@ public partial class SeasonTransitionView : UserControl
             var crest = new ClubCrestControl { CrestSize = 32 };
             crest.Bind(ClubCrestControl.PrimaryColorProperty, new Binding("PrimaryColor"));
             crest.Bind(ClubCrestControl.SecondaryColorProperty, new Binding("SecondaryColor"));
-            crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding("Abbreviation"));
+            crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding("ClubAbbreviation"));
             crest.Bind(ClubCrestControl.CrestFileProperty, new Binding("CrestFile"));
             crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("PackDirectory"));
             grid.Children.Add(crest);
@@ -62,7 +62,7 @@ public partial class SeasonTransitionView : UserControl
             texts.Children.Add(name);
 
             var caption = new TextBlock();
-            caption.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
+            caption.Bind(TextBlock.TextProperty, new Binding("CampaignText"));
             caption.Classes.Add("caption");
             texts.Children.Add(caption);
 
@@ -73,7 +73,7 @@ public partial class SeasonTransitionView : UserControl
                 Foreground = new ImmutableSolidColorBrush(Color.FromUInt32(0xFFFCD34D)),
                 VerticalAlignment = VerticalAlignment.Center
             };
-            badge.Bind(TextBlock.TextProperty, new Binding("Badge"));
+            badge.Bind(TextBlock.TextProperty, new Binding("PositionLabel"));
             Grid.SetColumn(badge, 2);
             grid.Children.Add(badge);
 

@@ -28,23 +28,23 @@ public partial class CareerHistoryView : UserControl
                 {
                     new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryStanding.Yearx))
+                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryStanding.Year))
                     },
                     new TextBlock
                     {
                         [Grid.ColumnProperty] = 1,
-                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryStanding.Description)),
+                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryStanding.Competition)),
                         TextWrapping = global::Avalonia.Media.TextWrapping.Wrap
                     },
                     new TextBlock
                     {
                         [Grid.ColumnProperty] = 2,
-                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryStanding.Rankingx)) { StringFormat = "{0}º lugar" }
+                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryStanding.Position)) { StringFormat = "{0}º lugar" }
                     },
                     new TextBlock
                     {
                         [Grid.ColumnProperty] = 3,
-                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryStanding.Pointsn)) { StringFormat = "{0} pontos" }
+                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryStanding.Points)) { StringFormat = "{0} pontos" }
                     }
                 }
             }
@@ -74,19 +74,19 @@ public partial class CareerHistoryView : UserControl
                     new TextBlock
                     {
                         [Grid.ColumnProperty] = 1,
-                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryCupRun.Team)),
+                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryCupRun.Competition)),
                         TextWrapping = global::Avalonia.Media.TextWrapping.Wrap
                     },
                     new TextBlock
                     {
                         [Grid.ColumnProperty] = 2,
-                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryCupRun.Highlight)),
+                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryCupRun.Stage)),
                         TextWrapping = global::Avalonia.Media.TextWrapping.Wrap
                     },
                     new TextBlock
                     {
                         [Grid.ColumnProperty] = 3,
-                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryCupRun.Points)),
+                        [!TextBlock.TextProperty] = new Binding(nameof(HistoryCupRun.Result)),
                         TextWrapping = global::Avalonia.Media.TextWrapping.Wrap
                     }
                 }
@@ -95,7 +95,7 @@ public partial class CareerHistoryView : UserControl
 
         public static object Build_8(IServiceProvider? param = null) => new TextBlock
         {
-            [!TextBlock.TextProperty] = new Binding(nameof(HistoryPlayer.Bortherslandx)),
+            [!TextBlock.TextProperty] = new Binding(nameof(HistoryPlayer.Name)),
             TextWrapping = global::Avalonia.Media.TextWrapping.Wrap
         };
     }

@@ -5,7 +5,7 @@ using Avalonia.Markup.Xaml;
 
 namespace FenlaNia.Desktop.Views;
 
-public class CareerHistoryView : UserControl
+public partial class CareerHistoryView : UserControl
 {
     public CareerHistoryView()
     {
@@ -17,6 +17,6 @@ public class CareerHistoryView : UserControl
     public void InitializeComponent(bool loadXaml = true)
     {
         if (loadXaml)
-            AvaloniaXamlLoader.Load(this);
+            Populate(null!, this);
     }
 }

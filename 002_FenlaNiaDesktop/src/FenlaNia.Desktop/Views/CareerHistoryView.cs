@@ -6,6 +6,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using FenlaNia.Desktop.Services;
@@ -16,7 +17,7 @@ namespace FenlaNia.Desktop.Views
     {
         private static void Populate(IServiceProvider serviceProvider, CareerHistoryView view)
         {
-            view.Resources.AddDeferred("TrophyRow", ItemTemplates.TrophyRow);
+            ((ResourceDictionary)view.Resources).AddDeferred("TrophyRow", ItemTemplates.TrophyRow);
             var trophyRow = (IDataTemplate?)view.FindResource("TrophyRow");
 
             view.Content = new ScrollViewer
@@ -68,7 +69,7 @@ namespace FenlaNia.Desktop.Views
                         new StackPanel
                         {
                             Spacing = 4,
-                            [!Visual.IsVisibleProperty] = new Binding("ShowStandings"),
+                            [!Visual.IsVisibleProperty] = new Binding("HasEditions"),
                             Children =
                             {
                                 new TextBlock { Text = "Temporada e competição", Classes = { "field-label" } },
@@ -87,7 +88,7 @@ namespace FenlaNia.Desktop.Views
                             ColumnDefinitions = new ColumnDefinitions("38,*,44,44,44,44,56,54"),
                             ColumnSpacing = 6,
                             Margin = new Thickness(12, 0, 12, 0),
-                            [!Visual.IsVisibleProperty] = new Binding("ShowStandings"),
+                            [!Visual.IsVisibleProperty] = new Binding("HasEditions"),
                             Children =
                             {
                                 new TextBlock { Text = "Pos.", Classes = { "caption" } },
@@ -201,7 +202,7 @@ namespace FenlaNia.Desktop.Views
                                         new TextBox
                                         {
                                             Width = 235,
-                                            [!TextBox.TextProperty] = new Binding("ClubSearchText"),
+                                            [!TextBox.TextProperty] = new Binding("ClubSearch"),
                                             PlaceholderText = "Nome do clube",
                                             [AutomationProperties.NameProperty] = "Buscar clube",
                                         },
@@ -218,7 +219,7 @@ namespace FenlaNia.Desktop.Views
                                         {
                                             [!ItemsControl.ItemsSourceProperty] = new Binding("Clubs"),
                                             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedClub"),
-                                            [!InputElement.IsEnabledProperty] = new Binding("CanSelectClub"),
+                                            [!InputElement.IsEnabledProperty] = new Binding("HasClubs"),
                                             MinWidth = 235,
                                             MaxDropDownHeight = 300,
                                             [AutomationProperties.NameProperty] = "Clube para consultar",
@@ -233,7 +234,7 @@ namespace FenlaNia.Desktop.Views
                         {
                             Text = "Nenhum clube encontrado. Tente outro nome.",
                             Classes = { "subtitle" },
-                            [!Visual.IsVisibleProperty] = new Binding("!HasClubResults"),
+                            [!Visual.IsVisibleProperty] = new Binding("!HasClubs"),
                             [AutomationProperties.LiveSettingProperty] = AutomationLiveSetting.Polite,
                         },
                         new StackPanel
@@ -244,16 +245,16 @@ namespace FenlaNia.Desktop.Views
                             {
                                 new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new Binding("ClubDetail.Name"),
+                                    [!TextBlock.TextProperty] = new Binding("SelectedClub.Name"),
                                     Classes = { "h2" },
                                     TextWrapping = TextWrapping.Wrap,
                                 },
                                 new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new Binding("ClubSummary"),
+                                    [!TextBlock.TextProperty] = new Binding("ClubHistoryStatus"),
                                     Classes = { "subtitle" },
                                     TextWrapping = TextWrapping.Wrap,
-                                    [!Visual.IsVisibleProperty] = new Binding("ClubSummary") { Converter = StringConverters.IsNotNullOrEmpty },
+                                    [!Visual.IsVisibleProperty] = new Binding("ClubHistoryStatus") { Converter = StringConverters.IsNotNullOrEmpty },
                                 },
                                 new ItemsControl
                                 {
@@ -262,18 +263,18 @@ namespace FenlaNia.Desktop.Views
                                 },
                                 new ItemsControl
                                 {
-                                    [!ItemsControl.ItemsSourceProperty] = new Binding("ClubCupRuns"),
+                                    [!ItemsControl.ItemsSourceProperty] = new Binding("CupRuns"),
                                     ItemTemplate = Template<HistoryCupRun>(serviceProvider, ItemTemplates.CupRunRow),
                                 },
                                 new TextBlock
                                 {
                                     Text = "Títulos",
                                     Classes = { "h3" },
-                                    [!Visual.IsVisibleProperty] = new Binding("HasClubTrophies"),
+                                    [!Visual.IsVisibleProperty] = new Binding("HasClubTitles"),
                                 },
                                 new ItemsControl
                                 {
-                                    [!ItemsControl.ItemsSourceProperty] = new Binding("ClubTrophies"),
+                                    [!ItemsControl.ItemsSourceProperty] = new Binding("ClubTitles"),
                                     ItemTemplate = trophyRow,
                                 },
                             },
@@ -309,7 +310,7 @@ namespace FenlaNia.Desktop.Views
                                         new TextBlock { Text = "Buscar jogador", Classes = { "field-label" } },
                                         new TextBox
                                         {
-                                            [!TextBox.TextProperty] = new Binding("PlayerSearchText"),
+                                            [!TextBox.TextProperty] = new Binding("PlayerSearch"),
                                             PlaceholderText = "Nome do jogador",
                                             [AutomationProperties.NameProperty] = "Buscar jogador",
                                         },
@@ -326,7 +327,7 @@ namespace FenlaNia.Desktop.Views
                                         {
                                             [!ItemsControl.ItemsSourceProperty] = new Binding("Players"),
                                             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedPlayer"),
-                                            [!InputElement.IsEnabledProperty] = new Binding("CanSelectPlayer"),
+                                            [!InputElement.IsEnabledProperty] = new Binding("HasPlayers"),
                                             MaxDropDownHeight = 300,
                                             HorizontalAlignment = HorizontalAlignment.Stretch,
                                             [AutomationProperties.NameProperty] = "Jogador para consultar",
@@ -351,13 +352,13 @@ namespace FenlaNia.Desktop.Views
                             {
                                 new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new Binding("PlayerDetail.Name"),
+                                    [!TextBlock.TextProperty] = new Binding("SelectedPlayer.Name"),
                                     Classes = { "h2" },
                                     TextWrapping = TextWrapping.Wrap,
                                 },
                                 new TextBlock
                                 {
-                                    [!TextBlock.TextProperty] = new Binding("PlayerDetail.Summary"),
+                                    [!TextBlock.TextProperty] = new Binding("SelectedPlayer.Status"),
                                     Classes = { "subtitle" },
                                     TextWrapping = TextWrapping.Wrap,
                                 },

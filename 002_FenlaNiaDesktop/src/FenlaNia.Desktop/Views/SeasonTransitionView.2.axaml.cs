@@ -15,8 +15,6 @@ public partial class SeasonTransitionView : UserControl
     public static FuncDataTemplate<TransitionYouthRowViewModel> YouthRowTemplate { get; } =
         new((_, _) => BuildYouthRow(), true);
 
-    public SeasonTransitionView() { InitializeComponent(); }
-
     private static Control BuildYouthRow()
     {
         var overallText = new TextBlock
@@ -29,8 +27,8 @@ public partial class SeasonTransitionView : UserControl
 
         return new Border
         {
-            [!Border.BackgroundProperty] = new Binding(nameof(TransitionYouthRowViewModel.RowBackground)),
-            [!Border.BorderBrushProperty] = new Binding(nameof(TransitionYouthRowViewModel.RowBorderBrush)),
+            [!Border.BackgroundProperty] = new Binding(nameof(TransitionYouthRowViewModel.CardBackgroundBrush)),
+            [!Border.BorderBrushProperty] = new Binding(nameof(TransitionYouthRowViewModel.CardBorderBrush)),
             BorderThickness = new Thickness(1.2),
             CornerRadius = new CornerRadius(8),
             Padding = new Thickness(12, 10, 12, 10),
@@ -43,7 +41,7 @@ public partial class SeasonTransitionView : UserControl
                     new Border
                     {
                         [Grid.ColumnProperty] = 0,
-                        [!Border.BackgroundProperty] = new Binding(nameof(TransitionYouthRowViewModel.PositionBackground)),
+                        [!Border.BackgroundProperty] = new Binding(nameof(TransitionYouthRowViewModel.PositionBadgeBrush)),
                         [!Border.BorderBrushProperty] = new Binding(nameof(TransitionYouthRowViewModel.PositionBorderBrush)),
                         BorderThickness = new Thickness(1),
                         CornerRadius = new CornerRadius(6),
@@ -51,10 +49,10 @@ public partial class SeasonTransitionView : UserControl
                         VerticalAlignment = VerticalAlignment.Center,
                         Child = new TextBlock
                         {
-                            [!TextBlock.TextProperty] = new Binding(nameof(TransitionYouthRowViewModel.Position)),
+                            [!TextBlock.TextProperty] = new Binding(nameof(TransitionYouthRowViewModel.PositionCode)),
                             FontSize = 12,
                             FontWeight = FontWeight.Bold,
-                            [!TextBlock.ForegroundProperty] = new Binding(nameof(TransitionYouthRowViewModel.PositionForeground)),
+                            [!TextBlock.ForegroundProperty] = new Binding(nameof(TransitionYouthRowViewModel.PositionTextBrush)),
                         },
                     },
                     new StackPanel
@@ -80,7 +78,7 @@ public partial class SeasonTransitionView : UserControl
                                     {
                                         Classes = { "badge-gold" },
                                         Padding = new Thickness(6, 1, 6, 1),
-                                        [!Visual.IsVisibleProperty] = new Binding(nameof(TransitionYouthRowViewModel.IsGem)),
+                                        [!Visual.IsVisibleProperty] = new Binding(nameof(TransitionYouthRowViewModel.IsWonderkid)),
                                         Child = new TextBlock
                                         {
                                             Text = "★ JOIA 5★",
@@ -93,7 +91,7 @@ public partial class SeasonTransitionView : UserControl
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding(nameof(TransitionYouthRowViewModel.Details)),
+                                [!TextBlock.TextProperty] = new Binding(nameof(TransitionYouthRowViewModel.AgeAndHeightText)),
                                 Classes = { "caption" },
                             },
                         },
@@ -109,7 +107,7 @@ public partial class SeasonTransitionView : UserControl
                             overallText,
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding(nameof(TransitionYouthRowViewModel.OverallCaption)),
+                                [!TextBlock.TextProperty] = new Binding(nameof(TransitionYouthRowViewModel.SalaryText)),
                                 Classes = { "caption" },
                                 HorizontalAlignment = HorizontalAlignment.Right,
                             },
@@ -133,7 +131,7 @@ public partial class SeasonTransitionView : UserControl
                             },
                             new TextBlock
                             {
-                                [!TextBlock.TextProperty] = new Binding(nameof(TransitionYouthRowViewModel.PotentialCaption)),
+                                [!TextBlock.TextProperty] = new Binding(nameof(TransitionYouthRowViewModel.StarsDisplay)),
                                 Classes = { "caption" },
                                 HorizontalAlignment = HorizontalAlignment.Right,
                             },

@@ -15,11 +15,6 @@ public partial class SeasonTransitionView : UserControl
     private static readonly FuncDataTemplate<TransitionRenewalRowViewModel> RenewalRowTemplate =
         new((_, _) => BuildRenewalRow());
 
-    public SeasonTransitionView()
-    {
-        InitializeComponent();
-    }
-
     private static Control BuildRenewalRow()
     {
         var card = new Border
@@ -44,14 +39,14 @@ public partial class SeasonTransitionView : UserControl
             CornerRadius = new CornerRadius(6),
             Padding = new Thickness(8, 4, 8, 4),
             VerticalAlignment = VerticalAlignment.Center,
-            [!Border.BackgroundProperty] = new Binding("BadgeBackground"),
-            [!Border.BorderBrushProperty] = new Binding("BadgeBorderBrush"),
+            [!Border.BackgroundProperty] = new Binding("PositionBadgeBrush"),
+            [!Border.BorderBrushProperty] = new Binding("PositionBorderBrush"),
             Child = new TextBlock
             {
                 FontSize = 11,
                 FontWeight = FontWeight.Bold,
-                [!TextBlock.TextProperty] = new Binding("BadgeText"),
-                [!TextBlock.ForegroundProperty] = new Binding("BadgeForeground"),
+                [!TextBlock.TextProperty] = new Binding("PositionCode"),
+                [!TextBlock.ForegroundProperty] = new Binding("PositionTextBrush"),
             },
         };
         Grid.SetColumn(badge, 0);
@@ -72,7 +67,7 @@ public partial class SeasonTransitionView : UserControl
         identity.Children.Add(new TextBlock
         {
             Classes = { "caption" },
-            [!TextBlock.TextProperty] = new Binding("Summary"),
+            [!TextBlock.TextProperty] = new Binding("DetailText"),
         });
         grid.Children.Add(identity);
 
@@ -88,7 +83,7 @@ public partial class SeasonTransitionView : UserControl
             FontSize = 12,
             FontWeight = FontWeight.SemiBold,
             HorizontalAlignment = HorizontalAlignment.Right,
-            [!TextBlock.TextProperty] = new Binding("ContractText"),
+            [!TextBlock.TextProperty] = new Binding("RenewalTermsText"),
         });
         status.Children.Add(new Border
         {
@@ -96,14 +91,14 @@ public partial class SeasonTransitionView : UserControl
             CornerRadius = new CornerRadius(5),
             Padding = new Thickness(6, 1, 6, 1),
             HorizontalAlignment = HorizontalAlignment.Right,
-            [!Border.BackgroundProperty] = new Binding("StatusBackground"),
+            [!Border.BackgroundProperty] = new Binding("StatusBadgeBrush"),
             [!Border.BorderBrushProperty] = new Binding("StatusBorderBrush"),
             Child = new TextBlock
             {
                 FontSize = 10,
                 FontWeight = FontWeight.Bold,
-                [!TextBlock.TextProperty] = new Binding("StatusText"),
-                [!TextBlock.ForegroundProperty] = new Binding("StatusForeground"),
+                [!TextBlock.TextProperty] = new Binding("StatusBadgeText"),
+                [!TextBlock.ForegroundProperty] = new Binding("StatusTextBrush"),
             },
         });
         grid.Children.Add(status);
@@ -113,8 +108,8 @@ public partial class SeasonTransitionView : UserControl
             Classes = { "secondary" },
             MinWidth = 118,
             VerticalAlignment = VerticalAlignment.Center,
-            [!ContentControl.ContentProperty] = new Binding("ActionText"),
-            [!Button.CommandProperty] = new Binding("ToggleCommand"),
+            [!ContentControl.ContentProperty] = new Binding("ActionButtonText"),
+            [!Button.CommandProperty] = new Binding("ToggleRenewalCommand"),
         };
         Grid.SetColumn(action, 3);
         grid.Children.Add(action);

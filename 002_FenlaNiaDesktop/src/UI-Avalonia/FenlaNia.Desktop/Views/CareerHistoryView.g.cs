@@ -30,7 +30,7 @@ namespace FenlaNia.Desktop.Views {
 
                 grid.Children.Add(BoundText(nameof(HistoryPlayerSeason.Year), 0, null));
 
-                TextBlock team = BoundText(nameof(HistoryPlayerSeason.TeamName), 1, null);
+                TextBlock team = BoundText(nameof(HistoryPlayerSeason.Competition), 1, null);
                 team.TextWrapping = TextWrapping.Wrap;
                 grid.Children.Add(team);
 
@@ -58,7 +58,7 @@ namespace FenlaNia.Desktop.Views {
                 grid.Children.Add(BoundText(nameof(HistoryTransfer.Year), 0, null));
                 grid.Children.Add(BoundText(nameof(HistoryTransfer.Round), 1, "Rodada {0}"));
 
-                TextBlock fromTeam = BoundText(nameof(HistoryTransfer.FromTeam), 2, null);
+                TextBlock fromTeam = BoundText(nameof(HistoryTransfer.Origin), 2, null);
                 fromTeam.TextWrapping = TextWrapping.Wrap;
                 grid.Children.Add(fromTeam);
 
@@ -67,7 +67,7 @@ namespace FenlaNia.Desktop.Views {
                 arrow.Text = "→";
                 grid.Children.Add(arrow);
 
-                TextBlock toTeam = BoundText(nameof(HistoryTransfer.ToTeam), 4, null);
+                TextBlock toTeam = BoundText(nameof(HistoryTransfer.Destination), 4, null);
                 toTeam.TextWrapping = TextWrapping.Wrap;
                 grid.Children.Add(toTeam);
 

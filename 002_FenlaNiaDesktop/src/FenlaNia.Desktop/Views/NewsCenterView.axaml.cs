@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace FenlaNia.Desktop.Views;
+
+public partial class NewsCenterView : UserControl
+{
+    public NewsCenterView()
+    {
+        InitializeComponent();
+    }
+}
