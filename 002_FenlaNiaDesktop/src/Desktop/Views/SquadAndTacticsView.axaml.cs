@@ -12,11 +12,6 @@ namespace FenlaNia.Desktop.Views;
 
 public partial class SquadAndTacticsView : UserControl
 {
-    public SquadAndTacticsView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Cartão de uma posição do campo (PitchSlotViewModel): botão clicável
     /// que aceita arrastar jogadores, mais o botão "i" da ficha do jogador.
@@ -36,11 +31,11 @@ public partial class SquadAndTacticsView : UserControl
             HorizontalContentAlignment = HorizontalAlignment.Stretch,
             VerticalContentAlignment = VerticalAlignment.Stretch,
         };
-        slotButton.Bind(TemplatedControl.BackgroundProperty, new Binding("SlotBackground"));
-        slotButton.Bind(TemplatedControl.BorderBrushProperty, new Binding("SlotBorderBrush"));
-        slotButton.Bind(Control.TagProperty, new Binding("SlotKey"));
+        slotButton.Bind(TemplatedControl.BackgroundProperty, new Binding("CardBackgroundBrush"));
+        slotButton.Bind(TemplatedControl.BorderBrushProperty, new Binding("CardBorderBrush"));
+        slotButton.Bind(Control.TagProperty, new Binding("DragPayloadKey"));
         DragDrop.SetAllowDrop(slotButton, true);
-        slotButton.Bind(Button.CommandProperty, new Binding("DataContext.SelectSlotCommand") { Source = this });
+        slotButton.Bind(Button.CommandProperty, new Binding("DataContext.ClickPitchSlotCommand") { Source = this });
         slotButton.Bind(Button.CommandParameterProperty, new Binding());
         slotPanel.Children.Add(slotButton);
 
@@ -64,14 +59,14 @@ public partial class SquadAndTacticsView : UserControl
             VerticalAlignment = VerticalAlignment.Top,
         };
         Grid.SetColumn(positionChip, 0);
-        positionChip.Bind(Border.BackgroundProperty, new Binding("PositionBackground"));
+        positionChip.Bind(Border.BackgroundProperty, new Binding("SlotTagBrush"));
         var positionText = new TextBlock
         {
             FontSize = 9,
             FontWeight = FontWeight.Bold,
         };
-        positionText.Bind(TextBlock.TextProperty, new Binding("PositionLabel"));
-        positionText.Bind(TextBlock.ForegroundProperty, new Binding("PositionForeground"));
+        positionText.Bind(TextBlock.TextProperty, new Binding("SlotPositionLabel"));
+        positionText.Bind(TextBlock.ForegroundProperty, new Binding("SlotTagTextBrush"));
         positionChip.Child = positionText;
         headerGrid.Children.Add(positionChip);
 
@@ -81,10 +76,10 @@ public partial class SquadAndTacticsView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
         };
         Grid.SetColumn(jerseyBadge, 1);
-        jerseyBadge.Bind(JerseyBadgeControl.PrimaryColorProperty, new Binding("PrimaryColor"));
-        jerseyBadge.Bind(JerseyBadgeControl.SecondaryColorProperty, new Binding("SecondaryColor"));
-        jerseyBadge.Bind(JerseyBadgeControl.CenterTextProperty, new Binding("ShirtNumber"));
-        jerseyBadge.Bind(JerseyBadgeControl.IsGoalkeeperProperty, new Binding("IsGoalkeeper"));
+        jerseyBadge.Bind(JerseyBadgeControl.PrimaryColorProperty, new Binding("ClubPrimaryColor"));
+        jerseyBadge.Bind(JerseyBadgeControl.SecondaryColorProperty, new Binding("ClubSecondaryColor"));
+        jerseyBadge.Bind(JerseyBadgeControl.CenterTextProperty, new Binding("OverallText"));
+        jerseyBadge.Bind(JerseyBadgeControl.IsGoalkeeperProperty, new Binding("IsGoalkeeperSlot"));
         headerGrid.Children.Add(jerseyBadge);
 
         var roleChip = new Border
@@ -98,15 +93,15 @@ public partial class SquadAndTacticsView : UserControl
             VerticalAlignment = VerticalAlignment.Top,
         };
         Grid.SetColumn(roleChip, 2);
-        roleChip.Bind(ToolTip.TipProperty, new Binding("RoleTooltip"));
-        roleChip.Bind(Visual.IsVisibleProperty, new Binding("HasRole"));
+        roleChip.Bind(ToolTip.TipProperty, new Binding("SetPieceTooltip"));
+        roleChip.Bind(Visual.IsVisibleProperty, new Binding("HasSetPieceTags"));
         var roleText = new TextBlock
         {
             FontSize = 8,
             FontWeight = FontWeight.Bold,
             Foreground = Brush.Parse("#FF7DD3FC"),
         };
-        roleText.Bind(TextBlock.TextProperty, new Binding("RoleLabel"));
+        roleText.Bind(TextBlock.TextProperty, new Binding("SetPieceTags"));
         roleChip.Child = roleText;
         headerGrid.Children.Add(roleChip);
 
@@ -125,7 +120,7 @@ public partial class SquadAndTacticsView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
         };
         Grid.SetRow(nameText, 1);
-        nameText.Bind(TextBlock.TextProperty, new Binding("PlayerName"));
+        nameText.Bind(TextBlock.TextProperty, new Binding("DisplayName"));
         slotGrid.Children.Add(nameText);
 
         // Rodapé: barra de condição + status
@@ -147,8 +142,8 @@ public partial class SquadAndTacticsView : UserControl
             Height = 4,
             CornerRadius = new CornerRadius(2),
         };
-        conditionBar.Bind(Layoutable.WidthProperty, new Binding("ConditionBarWidth"));
-        conditionBar.Bind(Border.BackgroundProperty, new Binding("ConditionBrush"));
+        conditionBar.Bind(Layoutable.WidthProperty, new Binding("EnergyBarWidth"));
+        conditionBar.Bind(Border.BackgroundProperty, new Binding("EnergyBrush"));
         conditionTrack.Child = conditionBar;
         footerPanel.Children.Add(conditionTrack);
 
@@ -158,15 +153,15 @@ public partial class SquadAndTacticsView : UserControl
             Padding = new Thickness(4, 0, 4, 0),
             HorizontalAlignment = HorizontalAlignment.Center,
         };
-        statusChip.Bind(Border.BackgroundProperty, new Binding("StatusBackground"));
-        statusChip.Bind(Visual.IsVisibleProperty, new Binding("HasStatus"));
+        statusChip.Bind(Border.BackgroundProperty, new Binding("AlertBadgeBrush"));
+        statusChip.Bind(Visual.IsVisibleProperty, new Binding("HasAlert"));
         var statusText = new TextBlock
         {
             FontSize = 8,
             FontWeight = FontWeight.Bold,
         };
-        statusText.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
-        statusText.Bind(TextBlock.ForegroundProperty, new Binding("StatusForeground"));
+        statusText.Bind(TextBlock.TextProperty, new Binding("AlertBadgeText"));
+        statusText.Bind(TextBlock.ForegroundProperty, new Binding("AlertBadgeTextBrush"));
         statusChip.Child = statusText;
         footerPanel.Children.Add(statusChip);
 
@@ -187,7 +182,7 @@ public partial class SquadAndTacticsView : UserControl
         };
         infoButton.Bind(Visual.IsVisibleProperty, new Binding("HasPlayer"));
         ToolTip.SetTip(infoButton, "Abrir ficha do jogador");
-        infoButton.Bind(Button.CommandProperty, new Binding("DataContext.OpenPlayerDetailsCommand") { Source = this });
+        infoButton.Bind(Button.CommandProperty, new Binding("DataContext.InspectPitchSlotCommand") { Source = this });
         infoButton.Bind(Button.CommandParameterProperty, new Binding());
         infoButton.Content = new TextBlock
         {

@@ -7,5 +7,7 @@ public partial class PlayerDetailModalControl : UserControl
 	public PlayerDetailModalControl()
 	{
 		InitializeComponent(loadXaml: true);
+		AttributesList.ItemsPanel = AttributeBarsPanelTemplate;
+		AttributesList.ItemTemplate = AttributeBarTemplate;
 	}
 }

@@ -53,7 +53,11 @@ public sealed partial class ShellViewModel : ObservableObject
         Finances = new FinancesViewModel(_sessionService.LoadFinances(context.Summary.SaveId));
         NewsCenter = new NewsCenterViewModel(_sessionService, context.Summary.SaveId, _sessionService.LoadNewsCenter(context.Summary.SaveId), OnNewsReadChanged);
         History = new CareerHistoryViewModel(_sessionService, SaveId, context.Summary.PlayerClubId, context.ClubFullName);
+        IncompleteBenchConfirmation = new ConfirmationFocusRequest(() => IsIncompleteBenchConfirmationOpen);
     }
+
+    /// <summary>Focus request of the incomplete-bench confirmation (the view focuses "continue" when it opens).</summary>
+    public ConfirmationFocusRequest IncompleteBenchConfirmation { get; }
 
     /// <summary>Aba fixa "Painel do Clube" (Tela 1), a tela inicial desta janela.</summary>
     public ClubDashboardViewModel Dashboard { get; }
@@ -625,6 +629,7 @@ public sealed partial class ShellViewModel : ObservableObject
             $"Confronto: {preMatch.HomeTeam.Club.ShortName} × {preMatch.AwayTeam.Club.ShortName} • " +
             $"{playerTeam.Starters.Count} titulares e {benchCount}/7 reservas. " +
             $"Você pode revisar a escalação antes do jogo ou continuar assim mesmo.";
+        IncompleteBenchConfirmation.Request(ConfirmationFocusAction.Continue);
         PendingIncompleteBenchPreMatch = preMatch;
     }
 

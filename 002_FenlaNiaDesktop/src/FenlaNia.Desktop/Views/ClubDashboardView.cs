@@ -82,16 +82,16 @@ namespace FenlaNia.Desktop.Views
                 FontSize = 11d,
                 FontWeight = FontWeight.SemiBold
             };
-            badgeText.Bind(TextBlock.TextProperty, new Binding("DivisionName"));
+            badgeText.Bind(TextBlock.TextProperty, new Binding("DivisionLabel"));
             badge.Child = badgeText;
 
             var summary = new TextBlock();
-            summary.Bind(TextBlock.TextProperty, new Binding("OfferSummary"));
+            summary.Bind(TextBlock.TextProperty, new Binding("ObjectiveDescription"));
             summary.Classes.Add("caption");
             info.Children.Add(summary);
 
             var terms = new TextBlock();
-            terms.Bind(TextBlock.TextProperty, new Binding("ContractTerms"));
+            terms.Bind(TextBlock.TextProperty, new Binding("Reason"));
             terms.Classes.Add("caption");
             terms.Foreground = this.FindResource("TextMutedBrush") as IBrush;
             info.Children.Add(terms);
@@ -104,10 +104,9 @@ namespace FenlaNia.Desktop.Views
             layout.Children.Add(takeOverButton);
             Grid.SetColumn(takeOverButton, 1);
             takeOverButton.Classes.Add("primary");
-            takeOverButton.Bind(Button.CommandProperty, new Binding("DataContext.AcceptOfferCommand")
+            takeOverButton.Bind(Button.CommandProperty, new Binding("DataContext.AcceptJobOfferCommand")
             {
-                ElementName = "Root",
-                NameScope = new WeakReference<INameScope?>(global::Avalonia.Controls.NameScope.GetNameScope(this))
+                Source = this
             });
             takeOverButton.Bind(Button.CommandParameterProperty, new Binding("ClubId"));
 

@@ -26,6 +26,13 @@ public partial class ShellView : UserControl
     public ShellView()
     {
         InitializeComponent();
+        this.FindControl<Border>("IncompleteBenchConfirmationOverlay")!.PropertyChanged += (_, e) =>
+        {
+            if (e.Property == IsVisibleProperty)
+            {
+                ApplyBenchConfirmationFocusRequest();
+            }
+        };
         AttachedToVisualTree += OnAttachedToVisualTree;
         DetachedFromVisualTree += OnDetachedFromVisualTree;
         this.DataContextChanged += (_, _) => UpdateBenchConfirmationSubscription();
@@ -42,9 +49,9 @@ public partial class ShellView : UserControl
         root.Children.Add(CreateMainLayout());
         root.Children.Add(CreateIncompleteBenchOverlay(nameScope));
         root.Children.Add(CreateUnavailableStartersOverlay(nameScope));
-        root.Children.Add(CreateScreenHost("PreMatch", "IsPreMatchVisible"));
-        root.Children.Add(CreateScreenHost("LiveMatch", "IsLiveMatchVisible"));
-        root.Children.Add(CreateScreenHost("SeasonTransition", "IsSeasonTransitionVisible"));
+        root.Children.Add(CreateScreenHost("ActivePreMatch", "IsPreMatchActive"));
+        root.Children.Add(CreateScreenHost("ActiveLiveMatch", "IsLiveMatchActive"));
+        root.Children.Add(CreateScreenHost("ActiveSeasonTransition", "IsSeasonTransitionActive"));
 
         NameScope.SetNameScope(this, nameScope);
         nameScope.Complete();
@@ -62,7 +69,7 @@ public partial class ShellView : UserControl
     private static Control CreateMainLayout()
     {
         var layout = new Grid { RowDefinitions = new RowDefinitions("Auto,*") };
-        layout.Bind(Visual.IsVisibleProperty, new Binding("IsShellContentVisible"));
+        layout.Bind(Visual.IsVisibleProperty, new Binding("IsShellVisible"));
 
         var header = CreateHeader();
         Grid.SetRow(header, 0);
@@ -87,24 +94,24 @@ public partial class ShellView : UserControl
         };
         banner.Classes.Add("banner-info");
         Grid.SetRow(banner, 0);
-        banner.Bind(Visual.IsVisibleProperty, new Binding("HasInfoMessage"));
+        banner.Bind(Visual.IsVisibleProperty, new Binding("HasStatusFeedback"));
         var bannerText = new TextBlock
         {
             Foreground = Brush.Parse("#BAE6FD"),
             FontWeight = FontWeight.SemiBold,
             TextWrapping = TextWrapping.Wrap
         };
-        bannerText.Bind(TextBlock.TextProperty, new Binding("InfoMessage"));
+        bannerText.Bind(TextBlock.TextProperty, new Binding("StatusFeedback"));
         banner.Child = bannerText;
         sections.Children.Add(banner);
 
-        sections.Children.Add(CreateSectionHost("IsPainelSelected", "Dashboard"));
-        sections.Children.Add(CreateSectionHost("IsElencoETaticaSelected", "SquadAndTactics"));
-        sections.Children.Add(CreateSectionHost("IsCampeonatoSelected", "Championship"));
-        sections.Children.Add(CreateSectionHost("IsMercadoSelected", "Market"));
-        sections.Children.Add(CreateSectionHost("IsFinancasSelected", "Finances"));
-        sections.Children.Add(CreateSectionHost("IsNoticiasSelected", "NewsCenter"));
-        sections.Children.Add(CreateSectionHost("IsHistoricoSelected", "CareerHistory"));
+        sections.Children.Add(CreateSectionHost("IsPainelActive", "Dashboard"));
+        sections.Children.Add(CreateSectionHost("IsElencoActive", "SquadAndTactics"));
+        sections.Children.Add(CreateSectionHost("IsCampeonatoActive", "Championship"));
+        sections.Children.Add(CreateSectionHost("IsMercadoActive", "Market"));
+        sections.Children.Add(CreateSectionHost("IsFinancasActive", "Finances"));
+        sections.Children.Add(CreateSectionHost("IsNoticiasActive", "NewsCenter"));
+        sections.Children.Add(CreateSectionHost("IsHistoricoActive", "History"));
 
         return layout;
     }
@@ -122,7 +129,7 @@ public partial class ShellView : UserControl
         header.Child = stack;
 
         var stripe = new Border { Height = 5 };
-        stripe.Bind(Border.BackgroundProperty, new Binding("ClubPrimaryBrush"));
+        stripe.Bind(Border.BackgroundProperty, new Binding("ClubStripeBrush"));
         stack.Children.Add(stripe);
 
         var bar = new Grid
@@ -147,7 +154,7 @@ public partial class ShellView : UserControl
         crest.Bind(ClubCrestControl.SecondaryColorProperty, new Binding("ClubSecondaryColor"));
         crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding("ClubAbbreviation"));
         crest.Bind(ClubCrestControl.CrestFileProperty, new Binding("ClubCrestFile"));
-        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("ClubPackDirectory"));
+        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("PackDirectory"));
         club.Children.Add(crest);
 
         var clubText = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Spacing = 1 };
@@ -159,11 +166,11 @@ public partial class ShellView : UserControl
             FontWeight = FontWeight.Bold,
             Foreground = FindBrush("TextPrimaryBrush")
         };
-        clubName.Bind(TextBlock.TextProperty, new Binding("ClubName"));
+        clubName.Bind(TextBlock.TextProperty, new Binding("ClubFullName"));
         clubText.Children.Add(clubName);
 
         var clubSubtitle = new TextBlock();
-        clubSubtitle.Bind(TextBlock.TextProperty, new Binding("ClubSubtitle"));
+        clubSubtitle.Bind(TextBlock.TextProperty, new Binding("CareerName"));
         clubSubtitle.Classes.Add("caption");
         clubText.Children.Add(clubSubtitle);
 
@@ -177,7 +184,7 @@ public partial class ShellView : UserControl
             FontWeight = FontWeight.SemiBold,
             Foreground = FindBrush("TextPrimaryBrush")
         };
-        roundText.Bind(TextBlock.TextProperty, new Binding("CurrentRoundText"));
+        roundText.Bind(TextBlock.TextProperty, new Binding("SeasonAndRoundLabel"));
         round.Children.Add(roundText);
 
         var coach = new TextBlock();
@@ -198,8 +205,8 @@ public partial class ShellView : UserControl
         cash.Children.Add(cashLabel);
 
         var cashValue = new TextBlock { FontSize = 15, FontWeight = FontWeight.Bold };
-        cashValue.Bind(TextBlock.TextProperty, new Binding("CashBalanceText"));
-        cashValue.Bind(TextBlock.ForegroundProperty, new Binding("CashBalanceBrush"));
+        cashValue.Bind(TextBlock.TextProperty, new Binding("BalanceDisplay"));
+        cashValue.Bind(TextBlock.ForegroundProperty, new Binding("BalanceTextBrush"));
         cash.Children.Add(cashValue);
 
         var nextMatch = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Spacing = 2 };
@@ -231,14 +238,14 @@ public partial class ShellView : UserControl
             FontWeight = FontWeight.SemiBold,
             Foreground = FindBrush("TextPrimaryBrush")
         };
-        nextMatchText.Bind(TextBlock.TextProperty, new Binding("NextMatchText"));
+        nextMatchText.Bind(TextBlock.TextProperty, new Binding("NextMatchLabel"));
         nextMatch.Children.Add(nextMatchText);
 
         var continueButton = new Button { VerticalAlignment = VerticalAlignment.Center };
         Grid.SetColumn(continueButton, 4);
         continueButton.Classes.Add("primary");
-        continueButton.Bind(ContentControl.ContentProperty, new Binding("ContinueButtonText"));
-        continueButton.Bind(Button.CommandProperty, new Binding("ContinueCommand"));
+        continueButton.Bind(ContentControl.ContentProperty, new Binding("PrimaryActionButtonText"));
+        continueButton.Bind(Button.CommandProperty, new Binding("PlayRoundCommand"));
         bar.Children.Add(continueButton);
 
         return header;
@@ -261,9 +268,9 @@ public partial class ShellView : UserControl
         Grid.SetRow(navigation, 0);
         layout.Children.Add(navigation);
 
-        navigation.Children.Add(CreateNavButton("IsPainelSelected", ShellSection.Painel, new TextBlock { Text = "Painel" }));
-        navigation.Children.Add(CreateNavButton("IsElencoETaticaSelected", ShellSection.ElencoETatica, new TextBlock { Text = "Elenco & Tática" }));
-        navigation.Children.Add(CreateNavButton("IsCampeonatoSelected", ShellSection.Campeonato, new TextBlock { Text = "Campeonato" }));
+        navigation.Children.Add(CreateNavButton("IsPainelActive", ShellSection.Painel, new TextBlock { Text = "Painel" }));
+        navigation.Children.Add(CreateNavButton("IsElencoActive", ShellSection.ElencoETatica, new TextBlock { Text = "Elenco & Tática" }));
+        navigation.Children.Add(CreateNavButton("IsCampeonatoActive", ShellSection.Campeonato, new TextBlock { Text = "Campeonato" }));
 
         var marketContent = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto") };
         marketContent.Children.Add(new TextBlock
@@ -283,7 +290,7 @@ public partial class ShellView : UserControl
             Data = Geometry.Parse("M 12,22 A 2,2 0 0 0 14,20 H 10 A 2,2 0 0 0 12,22 Z M 18,16 V 11 A 6,6 0 0 0 13,5.1 V 4 A 1,1 0 0 0 11,4 V 5.1 A 6,6 0 0 0 6,11 V 16 L 4,18 V 19 H 20 V 18 Z")
         };
         Grid.SetColumn(offersIcon, 1);
-        offersIcon.Bind(Visual.IsVisibleProperty, new Binding("Market.HasPendingIncomingOffers"));
+        offersIcon.Bind(Visual.IsVisibleProperty, new Binding("Market.HasIncomingOffers"));
         ToolTip.SetTip(offersIcon, "Propostas recebidas pendentes");
         AutomationProperties.SetAccessibilityView(offersIcon, AccessibilityView.Content);
         AutomationProperties.SetName(offersIcon, "Propostas recebidas pendentes");
@@ -297,13 +304,13 @@ public partial class ShellView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(marketStatus, 2);
-        marketStatus.Bind(Shape.FillProperty, new Binding("MarketStatusBrush"));
-        marketStatus.Bind(ToolTip.TipProperty, new Binding("MarketStatusText"));
-        marketStatus.Bind(AutomationProperties.NameProperty, new Binding("MarketStatusAccessibleName"));
+        marketStatus.Bind(Shape.FillProperty, new Binding("MarketWindowIndicatorBrush"));
+        marketStatus.Bind(ToolTip.TipProperty, new Binding("MarketWindowTooltip"));
+        marketStatus.Bind(AutomationProperties.NameProperty, new Binding("MarketWindowAccessibleName"));
         marketContent.Children.Add(marketStatus);
 
-        navigation.Children.Add(CreateNavButton("IsMercadoSelected", ShellSection.Mercado, marketContent));
-        navigation.Children.Add(CreateNavButton("IsFinancasSelected", ShellSection.Financas, new TextBlock { Text = "Finanças" }));
+        navigation.Children.Add(CreateNavButton("IsMercadoActive", ShellSection.Mercado, marketContent));
+        navigation.Children.Add(CreateNavButton("IsFinancasActive", ShellSection.Financas, new TextBlock { Text = "Finanças" }));
 
         var newsContent = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
         newsContent.Children.Add(new TextBlock
@@ -326,8 +333,8 @@ public partial class ShellView : UserControl
         newsBadge.Child = newsCount;
         newsContent.Children.Add(newsBadge);
 
-        navigation.Children.Add(CreateNavButton("IsNoticiasSelected", ShellSection.Noticias, newsContent));
-        navigation.Children.Add(CreateNavButton("IsHistoricoSelected", ShellSection.Historico, "Histórico"));
+        navigation.Children.Add(CreateNavButton("IsNoticiasActive", ShellSection.Noticias, newsContent));
+        navigation.Children.Add(CreateNavButton("IsHistoricoActive", ShellSection.Historico, "Histórico"));
 
         var footer = new StackPanel { Spacing = 8 };
         Grid.SetRow(footer, 1);
@@ -345,7 +352,7 @@ public partial class ShellView : UserControl
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(4, 0)
         };
-        saveStatus.Bind(TextBlock.TextProperty, new Binding("SaveStatusText"));
+        saveStatus.Bind(TextBlock.TextProperty, new Binding("LastSavedLabel"));
         saveStatus.Classes.Add("caption");
         footer.Children.Add(saveStatus);
 
@@ -355,7 +362,7 @@ public partial class ShellView : UserControl
             HorizontalAlignment = HorizontalAlignment.Stretch
         };
         saveButton.Classes.Add("secondary");
-        saveButton.Bind(Button.CommandProperty, new Binding("SaveCommand"));
+        saveButton.Bind(Button.CommandProperty, new Binding("SaveCareerCommand"));
         footer.Children.Add(saveButton);
 
         var menuButton = new Button
@@ -364,7 +371,7 @@ public partial class ShellView : UserControl
             HorizontalAlignment = HorizontalAlignment.Stretch
         };
         menuButton.Classes.Add("ghost");
-        menuButton.Bind(Button.CommandProperty, new Binding("ReturnToInitialMenuCommand"));
+        menuButton.Bind(Button.CommandProperty, new Binding("ReturnToMainMenuCommand"));
         footer.Children.Add(menuButton);
 
         return sidebar;
@@ -375,7 +382,7 @@ public partial class ShellView : UserControl
         var button = new Button();
         button.Classes.Add("nav-item");
         button.BindClass("active", new Binding(selectedPath), null!);
-        button.Bind(Button.CommandProperty, new Binding("NavigateCommand"));
+        button.Bind(Button.CommandProperty, new Binding("NavigateToCommand"));
         button.CommandParameter = section;
         button.Content = content;
         return button;
@@ -501,24 +508,24 @@ public partial class ShellView : UserControl
             "BANCO INCOMPLETO",
             out var content);
 
-        var title = CreateNamedText(nameScope, "IncompleteBenchTitleText", "IncompleteBenchConfirmationTitle");
+        var title = CreateNamedText(nameScope, "IncompleteBenchTitleText", "IncompleteBenchTitle");
         title.Classes.Add("h2");
         title.TextWrapping = TextWrapping.Wrap;
         content.Children.Add(title);
 
-        var message = CreateNamedText(nameScope, "IncompleteBenchMessageText", "IncompleteBenchConfirmationMessage");
+        var message = CreateNamedText(nameScope, "IncompleteBenchMessageText", "IncompleteBenchMessage");
         message.FontSize = 14;
         message.Foreground = FindBrush("TextPrimaryBrush");
         message.TextWrapping = TextWrapping.Wrap;
         content.Children.Add(message);
 
-        var summary = CreateNamedText(nameScope, "IncompleteBenchSummaryText", "IncompleteBenchConfirmationSummary");
+        var summary = CreateNamedText(nameScope, "IncompleteBenchSummaryText", "IncompleteBenchSummary");
         summary.Classes.Add("subtitle");
         summary.TextWrapping = TextWrapping.Wrap;
         content.Children.Add(CreateDetailsBox(summary));
 
         var actions = CreateOverlayActions();
-        actions.Children.Add(CreateNamedButton(nameScope, "ReviewLineupButton", "primary", "Revisar escalação", "ReviewLineupCommand"));
+        actions.Children.Add(CreateNamedButton(nameScope, "ReviewLineupButton", "primary", "Revisar escalação", "ReviewLineupAfterIncompleteBenchWarningCommand"));
         actions.Children.Add(CreateNamedButton(nameScope, "ContinueWithIncompleteBenchButton", "secondary", "Continuar com banco incompleto", "ContinueWithIncompleteBenchCommand"));
         content.Children.Add(actions);
 
@@ -559,7 +566,7 @@ public partial class ShellView : UserControl
         content.Children.Add(benchWarning);
 
         var actions = CreateOverlayActions();
-        actions.Children.Add(CreateNamedButton(nameScope, "ReviewUnavailableStartersButton", "primary", "Revisar escalação", "ReviewUnavailableStartersCommand"));
+        actions.Children.Add(CreateNamedButton(nameScope, "ReviewUnavailableStartersButton", "primary", "Revisar escalação", "ReviewLineupAfterUnavailableStartersWarningCommand"));
 
         var continueButton = CreateNamedButton(nameScope, "ContinueWithAutomaticSubstitutionButton", "secondary", "Continuar com substituição automática", "ContinueWithAutomaticSubstitutionCommand");
         continueButton.Bind(Visual.IsVisibleProperty, new Binding("CanContinueWithAutomaticSubstitution"));

@@ -23,7 +23,7 @@ public partial class SquadAndTacticsView : UserControl
         {
             var chip = new Button();
             chip.Classes.Add("filter-chip");
-            chip.BindClass("active", new Binding("IsActive"), null!);
+            chip.BindClass("active", new Binding("IsSelected"), null!);
             chip.Margin = new Thickness(0d, 0d, 6d, 6d);
             chip.Bind(Button.CommandProperty, new Binding("DataContext.SelectPositionFilterCommand") { Source = this });
             chip.Bind(Button.CommandParameterProperty, new Binding("Filter"));

@@ -6,7 +6,6 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using FenlaNia.Desktop.Services.Localization;
 using FenlaNia.Desktop.ViewModels;
 
 namespace FenlaNia.Desktop.Views;
@@ -56,11 +55,6 @@ public partial class SquadAndTacticsView : UserControl
             button.Content = CreateChoiceLabel(FontWeight.SemiBold);
             return button;
         });
-
-    public SquadAndTacticsView()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
 
     private static Button CreateChoiceButton(string commandName, Thickness margin)
     {

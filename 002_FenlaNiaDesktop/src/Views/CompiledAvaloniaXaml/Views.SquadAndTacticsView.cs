@@ -52,7 +52,7 @@ namespace FenlaNia.Desktop.Views {
                     VerticalAlignment = VerticalAlignment.Center
                 };
                 Grid.SetColumn(now, 0);
-                now.Bind(TextBlock.TextProperty, new Binding(nameof(SectorPreviewItemViewModel.Now)));
+                now.Bind(TextBlock.TextProperty, new Binding(nameof(SectorPreviewItemViewModel.SectorLabel)));
                 grid.Children.Add(now);
 
                 var then = new TextBlock {
@@ -62,7 +62,7 @@ namespace FenlaNia.Desktop.Views {
                     VerticalAlignment = VerticalAlignment.Center
                 };
                 Grid.SetColumn(then, 1);
-                then.Bind(TextBlock.TextProperty, new Binding(nameof(SectorPreviewItemViewModel.ThenSectorNumber)));
+                then.Bind(TextBlock.TextProperty, new Binding(nameof(SectorPreviewItemViewModel.EffectiveValue)));
                 grid.Children.Add(then);
 
                 var thenTime = new TextBlock {
@@ -71,9 +71,9 @@ namespace FenlaNia.Desktop.Views {
                     VerticalAlignment = VerticalAlignment.Center
                 };
                 Grid.SetColumn(thenTime, 2);
-                thenTime.Bind(TextBlock.TextProperty, new Binding(nameof(SectorPreviewItemViewModel.ThenTimeText)));
-                thenTime.Bind(TextBlock.ForegroundProperty, new Binding(nameof(SectorPreviewItemViewModel.ThenTimeBrush)));
-                thenTime.Bind(Visual.IsVisibleProperty, new Binding(nameof(SectorPreviewItemViewModel.HasThenSector)));
+                thenTime.Bind(TextBlock.TextProperty, new Binding(nameof(SectorPreviewItemViewModel.DeltaText)));
+                thenTime.Bind(TextBlock.ForegroundProperty, new Binding(nameof(SectorPreviewItemViewModel.DeltaBrush)));
+                thenTime.Bind(Visual.IsVisibleProperty, new Binding(nameof(SectorPreviewItemViewModel.HasDelta)));
                 grid.Children.Add(thenTime);
 
                 var rail = new Border {
@@ -90,8 +90,8 @@ namespace FenlaNia.Desktop.Views {
                     Height = 9,
                     CornerRadius = new CornerRadius(5)
                 };
-                progress.Bind(Layoutable.WidthProperty, new Binding(nameof(SectorPreviewItemViewModel.ProgressWidth)));
-                progress.Bind(Border.BackgroundProperty, new Binding(nameof(SectorPreviewItemViewModel.ProgressFill)));
+                progress.Bind(Layoutable.WidthProperty, new Binding(nameof(SectorPreviewItemViewModel.BarWidth)));
+                progress.Bind(Border.BackgroundProperty, new Binding(nameof(SectorPreviewItemViewModel.AccentBrush)));
                 rail.Child = progress;
 
                 return grid;
@@ -103,7 +103,7 @@ namespace FenlaNia.Desktop.Views {
                     CornerRadius = new CornerRadius(6),
                     Padding = new Thickness(9, 6, 9, 6)
                 };
-                border.Bind(Border.BackgroundProperty, new Binding(nameof(TacticalWarningItemViewModel.Background)));
+                border.Bind(Border.BackgroundProperty, new Binding(nameof(TacticalWarningItemViewModel.BackgroundBrush)));
                 border.Bind(Border.BorderBrushProperty, new Binding(nameof(TacticalWarningItemViewModel.BorderBrush)));
 
                 var message = new TextBlock {
@@ -111,8 +111,8 @@ namespace FenlaNia.Desktop.Views {
                     FontWeight = FontWeight.SemiBold,
                     TextWrapping = TextWrapping.Wrap
                 };
-                message.Bind(TextBlock.TextProperty, new Binding(nameof(TacticalWarningItemViewModel.Message)));
-                message.Bind(TextBlock.ForegroundProperty, new Binding(nameof(TacticalWarningItemViewModel.Foreground)));
+                message.Bind(TextBlock.TextProperty, new Binding(nameof(TacticalWarningItemViewModel.Text)));
+                message.Bind(TextBlock.ForegroundProperty, new Binding(nameof(TacticalWarningItemViewModel.TextBrush)));
                 border.Child = message;
 
                 return border;

@@ -15,6 +15,11 @@ public partial class ClubDashboardView : UserControl
     public ClubDashboardView()
     {
         InitializeComponent();
+        JobOffersList.ItemsPanel = CreateOffersItemsPanel();
+        JobOffersList.ItemTemplate = CreateJobOfferTemplate();
+        AlertsList.ItemsPanel = CreateAlertItemsPanel();
+        AlertsList.ItemTemplate = CreateAlertItemTemplate();
+        HeadlinesList.ItemsPanel = CreateCompactItemsPanel();
     }
 
     private IDataTemplate CreateAlertItemTemplate()
@@ -30,8 +35,8 @@ public partial class ClubDashboardView : UserControl
             CornerRadius = new CornerRadius(8),
             Padding = new Thickness(10, 7, 10, 7)
         };
-        border.Bind(Border.BackgroundProperty, new Binding("BackgroundBrush"));
-        border.Bind(Border.BorderBrushProperty, new Binding("BorderBrush"));
+        border.Bind(Border.BackgroundProperty, new Binding("BadgeBrush"));
+        border.Bind(Border.BorderBrushProperty, new Binding("BadgeBorderBrush"));
 
         var content = new StackPanel { Spacing = 2 };
         border.Child = content;
@@ -49,8 +54,8 @@ public partial class ClubDashboardView : UserControl
             FontWeight = FontWeight.Bold,
             VerticalAlignment = VerticalAlignment.Center
         };
-        severity.Bind(TextBlock.TextProperty, new Binding("SeverityLabel"));
-        severity.Bind(TextBlock.ForegroundProperty, new Binding("SeverityBrush"));
+        severity.Bind(TextBlock.TextProperty, new Binding("Badge"));
+        severity.Bind(TextBlock.ForegroundProperty, new Binding("BadgeTextBrush"));
         header.Children.Add(severity);
 
         var title = new TextBlock
@@ -68,7 +73,7 @@ public partial class ClubDashboardView : UserControl
             Foreground = this.FindResource("TextSecondaryBrush") as IBrush,
             TextWrapping = TextWrapping.Wrap
         };
-        message.Bind(TextBlock.TextProperty, new Binding("Message"));
+        message.Bind(TextBlock.TextProperty, new Binding("Detail"));
         content.Children.Add(message);
 
         return border;

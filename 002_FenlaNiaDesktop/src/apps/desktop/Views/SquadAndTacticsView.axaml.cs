@@ -6,9 +6,7 @@ using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
-using FenlaNia.Core.Models;
 using FenlaNia.Desktop.Services;
-using FenlaNia.Desktop.Simulation;
 using FenlaNia.Desktop.ViewModels;
 using CommunityToolkit.Mvvm.Input;
 
@@ -22,8 +20,7 @@ public partial class SquadAndTacticsView : UserControl
 
     private Binding RootBinding(string path) => new Binding(path)
     {
-        ElementName = "Root",
-        NameScope = new WeakReference<INameScope?>(this.FindNameScope())
+        Source = this
     };
 
     private Control BuildBenchSlot()
@@ -43,11 +40,11 @@ public partial class SquadAndTacticsView : UserControl
             HorizontalAlignment = HorizontalAlignment.Stretch,
             HorizontalContentAlignment = HorizontalAlignment.Stretch
         };
-        slotButton.Bind(Button.BackgroundProperty, new Binding("SlotBackground"));
-        slotButton.Bind(Button.BorderBrushProperty, new Binding("SlotBorderBrush"));
-        slotButton.Bind(Control.TagProperty, new Binding("SlotKey"));
+        slotButton.Bind(Button.BackgroundProperty, new Binding("CardBackgroundBrush"));
+        slotButton.Bind(Button.BorderBrushProperty, new Binding("CardBorderBrush"));
+        slotButton.Bind(Control.TagProperty, new Binding("DragPayloadKey"));
         DragDrop.SetAllowDrop(slotButton, true);
-        slotButton.Bind(Button.CommandProperty, RootBinding("DataContext.SelectBenchSlotCommand"));
+        slotButton.Bind(Button.CommandProperty, RootBinding("DataContext.ClickBenchSlotCommand"));
         slotButton.Bind(Button.CommandParameterProperty, new Binding());
 
         var content = new StackPanel { Spacing = 3 };
@@ -71,7 +68,7 @@ public partial class SquadAndTacticsView : UserControl
             FontWeight = FontWeight.Bold
         };
         positionText.Bind(TextBlock.TextProperty, new Binding("PositionLabel"));
-        positionText.Bind(TextBlock.ForegroundProperty, new Binding("PositionForeground"));
+        positionText.Bind(TextBlock.ForegroundProperty, new Binding("PositionTextBrush"));
         positionBadge.Child = positionText;
         header.Children.Add(positionBadge);
 
@@ -99,7 +96,7 @@ public partial class SquadAndTacticsView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        nameText.Bind(TextBlock.TextProperty, new Binding("PlayerName"));
+        nameText.Bind(TextBlock.TextProperty, new Binding("DisplayName"));
         content.Children.Add(nameText);
 
         var fitnessTrack = new Border
@@ -118,8 +115,8 @@ public partial class SquadAndTacticsView : UserControl
             Height = 4,
             CornerRadius = new CornerRadius(2)
         };
-        fitnessBar.Bind(Layoutable.WidthProperty, new Binding("FitnessBarWidth"));
-        fitnessBar.Bind(Border.BackgroundProperty, new Binding("FitnessBrush"));
+        fitnessBar.Bind(Layoutable.WidthProperty, new Binding("EnergyBarWidth"));
+        fitnessBar.Bind(Border.BackgroundProperty, new Binding("EnergyBrush"));
         fitnessTrack.Child = fitnessBar;
         content.Children.Add(fitnessTrack);
 
@@ -130,7 +127,7 @@ public partial class SquadAndTacticsView : UserControl
             Padding = new Thickness(3, 0, 3, 0),
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        injuryBadge.Bind(Visual.IsVisibleProperty, new Binding("IsInjured"));
+        injuryBadge.Bind(Visual.IsVisibleProperty, new Binding("HasUnavailableAlert"));
 
         var injuryText = new TextBlock
         {
@@ -138,7 +135,7 @@ public partial class SquadAndTacticsView : UserControl
             FontWeight = FontWeight.Bold,
             Foreground = Brush.Parse("#FECACA")
         };
-        injuryText.Bind(TextBlock.TextProperty, new Binding("InjuryLabel"));
+        injuryText.Bind(TextBlock.TextProperty, new Binding("UnavailableBadge"));
         injuryBadge.Child = injuryText;
         content.Children.Add(injuryBadge);
 
@@ -161,7 +158,7 @@ public partial class SquadAndTacticsView : UserControl
         };
         infoButton.Bind(Visual.IsVisibleProperty, new Binding("HasPlayer"));
         ToolTip.SetTip(infoButton, "Abrir ficha do jogador");
-        infoButton.Bind(Button.CommandProperty, RootBinding("DataContext.OpenPlayerProfileCommand"));
+        infoButton.Bind(Button.CommandProperty, RootBinding("DataContext.InspectBenchSlotCommand"));
         infoButton.Bind(Button.CommandParameterProperty, new Binding());
         infoButton.Content = new TextBlock
         {
