@@ -25,8 +25,8 @@ public partial class PreMatchView : UserControl
             FontSize = 9,
             FontWeight = FontWeight.Bold
         };
-        specialityText.Bind(TextBlock.TextProperty, new Binding(nameof(PreMatchPitchSlotViewModel.Speciality)));
-        specialityText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(PreMatchPitchSlotViewModel.SpecialityBadgeTextBrush)));
+        specialityText.Bind(TextBlock.TextProperty, new Binding(nameof(PreMatchPitchSlotViewModel.SlotPositionLabel)));
+        specialityText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(PreMatchPitchSlotViewModel.SlotTagTextBrush)));
 
         var specialityBadge = new Border
         {
@@ -37,7 +37,7 @@ public partial class PreMatchView : UserControl
             Child = specialityText
         };
         Grid.SetColumn(specialityBadge, 0);
-        specialityBadge.Bind(Border.BackgroundProperty, new Binding(nameof(PreMatchPitchSlotViewModel.SpecialityBadgeBrush)));
+        specialityBadge.Bind(Border.BackgroundProperty, new Binding(nameof(PreMatchPitchSlotViewModel.SlotTagBrush)));
 
         var jersey = new JerseyBadgeControl
         {
@@ -45,10 +45,10 @@ public partial class PreMatchView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center
         };
         Grid.SetColumn(jersey, 1);
-        jersey.Bind(JerseyBadgeControl.PrimaryColorProperty, new Binding(nameof(PreMatchPitchSlotViewModel.JerseyPrimaryColor)));
-        jersey.Bind(JerseyBadgeControl.SecondaryColorProperty, new Binding(nameof(PreMatchPitchSlotViewModel.JerseySecondaryColor)));
-        jersey.Bind(JerseyBadgeControl.CenterTextProperty, new Binding(nameof(PreMatchPitchSlotViewModel.JerseyBadgeText)));
-        jersey.Bind(JerseyBadgeControl.IsGoalkeeperProperty, new Binding(nameof(PreMatchPitchSlotViewModel.IsGoalkeeper)));
+        jersey.Bind(JerseyBadgeControl.PrimaryColorProperty, new Binding(nameof(PreMatchPitchSlotViewModel.ClubPrimaryColor)));
+        jersey.Bind(JerseyBadgeControl.SecondaryColorProperty, new Binding(nameof(PreMatchPitchSlotViewModel.ClubSecondaryColor)));
+        jersey.Bind(JerseyBadgeControl.CenterTextProperty, new Binding(nameof(PreMatchPitchSlotViewModel.OverallText)));
+        jersey.Bind(JerseyBadgeControl.IsGoalkeeperProperty, new Binding(nameof(PreMatchPitchSlotViewModel.IsGoalkeeperSlot)));
 
         var header = new Grid
         {
@@ -71,7 +71,7 @@ public partial class PreMatchView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis
         };
         Grid.SetRow(effortText, 1);
-        effortText.Bind(TextBlock.TextProperty, new Binding(nameof(PreMatchPitchSlotViewModel.Effort100Text)));
+        effortText.Bind(TextBlock.TextProperty, new Binding(nameof(PreMatchPitchSlotViewModel.DisplayName)));
         if (Application.Current?.TryFindResource("TextPrimaryBrush", out var textPrimary) == true && textPrimary is IBrush textPrimaryBrush)
         {
             effortText.Foreground = textPrimaryBrush;
@@ -83,8 +83,8 @@ public partial class PreMatchView : UserControl
             Height = 4,
             CornerRadius = new CornerRadius(2)
         };
-        effortBar.Bind(Layoutable.WidthProperty, new Binding(nameof(PreMatchPitchSlotViewModel.Effort100BarWidth)));
-        effortBar.Bind(Border.BackgroundProperty, new Binding(nameof(PreMatchPitchSlotViewModel.Effort100BarBrush)));
+        effortBar.Bind(Layoutable.WidthProperty, new Binding(nameof(PreMatchPitchSlotViewModel.EnergyBarWidth)));
+        effortBar.Bind(Border.BackgroundProperty, new Binding(nameof(PreMatchPitchSlotViewModel.EnergyBrush)));
 
         var effortTrack = new Border
         {
@@ -115,9 +115,9 @@ public partial class PreMatchView : UserControl
             Padding = new Thickness(4, 3, 4, 3),
             Child = content
         };
-        slot.Bind(Border.BackgroundProperty, new Binding(nameof(PreMatchPitchSlotViewModel.Background)));
-        slot.Bind(Border.BorderBrushProperty, new Binding(nameof(PreMatchPitchSlotViewModel.BorderBrush)));
-        slot.Bind(ToolTip.TipProperty, new Binding(nameof(PreMatchPitchSlotViewModel.Tooltip)));
+        slot.Bind(Border.BackgroundProperty, new Binding(nameof(PreMatchPitchSlotViewModel.CardBackgroundBrush)));
+        slot.Bind(Border.BorderBrushProperty, new Binding(nameof(PreMatchPitchSlotViewModel.CardBorderBrush)));
+        slot.Bind(ToolTip.TipProperty, new Binding(nameof(PreMatchPitchSlotViewModel.TooltipText)));
 
         return slot;
     }

@@ -26,13 +26,13 @@ public partial class LiveMatchView : UserControl
             Padding = new Thickness(6, 5, 6, 5)
         };
         button.Classes.Add("live-player-row");
-        button.Bind(TemplatedControl.BackgroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.RowBackground)));
+        button.Bind(TemplatedControl.BackgroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.RowBackgroundBrush)));
         button.Bind(TemplatedControl.BorderBrushProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.RowBorderBrush)));
         button.Bind(ToolTip.TipProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.ToolTipText)));
-        button.Bind(AutomationProperties.NameProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PlayerName)));
-        button.Bind(Control.TagProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SlotKey)));
+        button.Bind(AutomationProperties.NameProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.Name)));
+        button.Bind(Control.TagProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.DragPayloadKey)));
         DragDrop.SetAllowDrop(button, true);
-        button.Bind(Button.CommandProperty, new Binding("ViewModel.SelectStarterCommand") { Source = this });
+        button.Bind(Button.CommandProperty, new Binding("ViewModel.ClickDraftStarterPlayerCommand") { Source = this });
         button.Bind(Button.CommandParameterProperty, new Binding());
 
         var grid = new Grid
@@ -50,8 +50,8 @@ public partial class LiveMatchView : UserControl
             FontWeight = FontWeight.Bold,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        positionText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PositionLabel)));
-        positionText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PositionForeground)));
+        positionText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SlotPositionCode)));
+        positionText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SlotPositionTextBrush)));
 
         var positionBadge = new Border
         {
@@ -62,8 +62,8 @@ public partial class LiveMatchView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Child = positionText
         };
-        positionBadge.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PositionBackground)));
-        positionBadge.Bind(Border.BorderBrushProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PositionBorderBrush)));
+        positionBadge.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SlotPositionBadgeBrush)));
+        positionBadge.Bind(Border.BorderBrushProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SlotPositionBorderBrush)));
         Grid.SetColumn(positionBadge, 0);
         grid.Children.Add(positionBadge);
 
@@ -86,7 +86,7 @@ public partial class LiveMatchView : UserControl
             LineHeight = 14,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        nameText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PlayerName)));
+        nameText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.Name)));
         namePanel.Children.Add(nameText);
 
         var tagsPanel = new WrapPanel
@@ -100,8 +100,8 @@ public partial class LiveMatchView : UserControl
             FontSize = 9,
             FontWeight = FontWeight.Bold
         };
-        primaryTagText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PrimaryTagText)));
-        primaryTagText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PrimaryTagForeground)));
+        primaryTagText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.EnteredFromBenchText)));
+        primaryTagText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.EnteredBadgeTextBrush)));
 
         var primaryTag = new Border
         {
@@ -111,9 +111,9 @@ public partial class LiveMatchView : UserControl
             Margin = new Thickness(0, 0, 4, 0),
             Child = primaryTagText
         };
-        primaryTag.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PrimaryTagBackground)));
-        primaryTag.Bind(Border.BorderBrushProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PrimaryTagBorderBrush)));
-        primaryTag.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.HasPrimaryTag)));
+        primaryTag.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.EnteredBadgeBrush)));
+        primaryTag.Bind(Border.BorderBrushProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.EnteredBadgeBorderBrush)));
+        primaryTag.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.ShowEnteredFromBenchTag)));
         tagsPanel.Children.Add(primaryTag);
 
         var secondaryTagText = new TextBlock
@@ -121,9 +121,9 @@ public partial class LiveMatchView : UserControl
             FontSize = 9,
             FontWeight = FontWeight.Bold
         };
-        secondaryTagText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SecondaryTagText)));
-        secondaryTagText.Bind(AutomationProperties.NameProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SecondaryTagAutomationName)));
-        secondaryTagText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SecondaryTagForeground)));
+        secondaryTagText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.StatusBadgeText)));
+        secondaryTagText.Bind(AutomationProperties.NameProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.StatusBadgeAccessibleName)));
+        secondaryTagText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.StatusBadgeTextBrush)));
 
         var secondaryTag = new Border
         {
@@ -132,9 +132,9 @@ public partial class LiveMatchView : UserControl
             Padding = new Thickness(4, 0, 4, 0),
             Child = secondaryTagText
         };
-        secondaryTag.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SecondaryTagBackground)));
-        secondaryTag.Bind(Border.BorderBrushProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.SecondaryTagBorderBrush)));
-        secondaryTag.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.HasSecondaryTag)));
+        secondaryTag.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.StatusBadgeBrush)));
+        secondaryTag.Bind(Border.BorderBrushProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.StatusBadgeBorderBrush)));
+        secondaryTag.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.HasStatusBadge)));
         tagsPanel.Children.Add(secondaryTag);
 
         var statusIndicators = new ContentControl
@@ -142,8 +142,8 @@ public partial class LiveMatchView : UserControl
             Margin = new Thickness(4, 0, 0, 0),
             VerticalAlignment = VerticalAlignment.Center
         };
-        statusIndicators.Bind(ContentControl.ContentProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.StatusIndicators)));
-        statusIndicators.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.HasStatusIndicators)));
+        statusIndicators.Bind(ContentControl.ContentProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.YellowCardIndicator)));
+        statusIndicators.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.HasYellowCard)));
         tagsPanel.Children.Add(statusIndicators);
 
         // Role chip
@@ -153,7 +153,7 @@ public partial class LiveMatchView : UserControl
             FontWeight = FontWeight.SemiBold,
             Foreground = new ImmutableSolidColorBrush(0xFFCBD5E1)
         };
-        roleText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.RoleText)));
+        roleText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.PrimaryPositionCode)));
 
         var roleChip = new Border
         {
@@ -177,7 +177,7 @@ public partial class LiveMatchView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center
         };
         ratingText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.RatingText)));
-        ratingText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.RatingForeground)));
+        ratingText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.RatingBrush)));
 
         var ratingCard = new Border
         {
@@ -202,8 +202,8 @@ public partial class LiveMatchView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             HorizontalAlignment = HorizontalAlignment.Right
         };
-        fitnessText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.FitnessText)));
-        fitnessText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.FitnessForeground)));
+        fitnessText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.EnergyText)));
+        fitnessText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsStarterItemViewModel.EnergyBrush)));
         Grid.SetColumn(fitnessText, 4);
         grid.Children.Add(fitnessText);
 

@@ -29,12 +29,12 @@ namespace FenlaNia.Desktop.Views
                     HorizontalContentAlignment = HorizontalAlignment.Stretch,
                     VerticalContentAlignment = VerticalAlignment.Stretch
                 };
-                button.Bind(TemplatedControl.BackgroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.UseBackgroundBrush)));
-                button.Bind(TemplatedControl.BorderBrushProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.UseBorderBrush)));
-                button.Bind(ToolTip.TipProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.DisplayName)));
-                button.Bind(Control.TagProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.DisplayName)));
+                button.Bind(TemplatedControl.BackgroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.CardBackgroundBrush)));
+                button.Bind(TemplatedControl.BorderBrushProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.CardBorderBrush)));
+                button.Bind(ToolTip.TipProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.ToolTipText)));
+                button.Bind(Control.TagProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.DragPayloadKey)));
                 DragDrop.SetAllowDrop(button, true);
-                button.Bind(Button.CommandProperty, new Binding("ViewModel.SelectPitchSlotCommand") { Source = root });
+                button.Bind(Button.CommandProperty, new Binding("ViewModel.ClickDraftPitchSlotCommand") { Source = root });
                 button.Bind(Button.CommandParameterProperty, new Binding());
 
                 var layout = new Grid
@@ -59,7 +59,7 @@ namespace FenlaNia.Desktop.Views
                     VerticalAlignment = VerticalAlignment.Top
                 };
                 Grid.SetColumn(markerBorder, 0);
-                markerBorder.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerBackgroundBrush)));
+                markerBorder.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.SlotTagBrush)));
                 header.Children.Add(markerBorder);
 
                 var markerText = new TextBlock
@@ -67,8 +67,8 @@ namespace FenlaNia.Desktop.Views
                     FontSize = 9,
                     FontWeight = FontWeight.Bold
                 };
-                markerText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerText)));
-                markerText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerForegroundBrush)));
+                markerText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.SlotPositionLabel)));
+                markerText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.SlotTagTextBrush)));
                 markerBorder.Child = markerText;
 
                 var jersey = new JerseyBadgeControl
@@ -77,10 +77,10 @@ namespace FenlaNia.Desktop.Views
                     HorizontalAlignment = HorizontalAlignment.Center
                 };
                 Grid.SetColumn(jersey, 1);
-                jersey.Bind(JerseyBadgeControl.PrimaryColorProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerPrimaryColor)));
-                jersey.Bind(JerseyBadgeControl.SecondaryColorProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerSecondaryColor)));
-                jersey.Bind(JerseyBadgeControl.CenterTextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerCenterText)));
-                jersey.Bind(JerseyBadgeControl.IsGoalkeeperProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerIsGoalkeeper)));
+                jersey.Bind(JerseyBadgeControl.PrimaryColorProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.ClubPrimaryColor)));
+                jersey.Bind(JerseyBadgeControl.SecondaryColorProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.ClubSecondaryColor)));
+                jersey.Bind(JerseyBadgeControl.CenterTextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.OverallText)));
+                jersey.Bind(JerseyBadgeControl.IsGoalkeeperProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.IsGoalkeeperSlot)));
                 header.Children.Add(jersey);
 
                 var tacticNumber = new TextBlock
@@ -91,8 +91,8 @@ namespace FenlaNia.Desktop.Views
                     VerticalAlignment = VerticalAlignment.Top
                 };
                 Grid.SetColumn(tacticNumber, 2);
-                tacticNumber.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerTacticNumberText)));
-                tacticNumber.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerTacticNumberForegroundBrush)));
+                tacticNumber.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.EnergyText)));
+                tacticNumber.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.EnergyBrush)));
                 header.Children.Add(tacticNumber);
 
                 var nameText = new TextBlock
@@ -108,7 +108,7 @@ namespace FenlaNia.Desktop.Views
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
                 Grid.SetRow(nameText, 1);
-                nameText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerDisplayNameText)));
+                nameText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.DisplayName)));
                 if (root.TryFindResource("TextPrimaryBrush", out var textPrimaryBrush))
                 {
                     nameText.Foreground = textPrimaryBrush as IBrush;
@@ -138,8 +138,8 @@ namespace FenlaNia.Desktop.Views
                     Height = 4,
                     CornerRadius = new CornerRadius(2, 2, 2, 2)
                 };
-                injuryBarFill.Bind(Layoutable.WidthProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerLongTermInjuryBarWidth)));
-                injuryBarFill.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerTacticNumberForegroundBrush)));
+                injuryBarFill.Bind(Layoutable.WidthProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.EnergyBarWidth)));
+                injuryBarFill.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.EnergyBrush)));
                 injuryBarTrack.Child = injuryBarFill;
 
                 var indicators = new StackPanel
@@ -156,8 +156,8 @@ namespace FenlaNia.Desktop.Views
                     Padding = new Thickness(4, 0, 4, 0),
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                injuryBadge.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerInjuryBadgeBrush)));
-                injuryBadge.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerHasInjuryBadge)));
+                injuryBadge.Bind(Border.BackgroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.AlertBadgeBrush)));
+                injuryBadge.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.HasAlert)));
                 indicators.Children.Add(injuryBadge);
 
                 var injuryBadgeText = new TextBlock
@@ -165,17 +165,17 @@ namespace FenlaNia.Desktop.Views
                     FontSize = 8,
                     FontWeight = FontWeight.Bold
                 };
-                injuryBadgeText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerInjuryBadgeText)));
-                injuryBadgeText.Bind(AutomationProperties.NameProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerInjuryBadgeAccessibility)));
-                injuryBadgeText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerInjuryBadgeForegroundBrush)));
+                injuryBadgeText.Bind(TextBlock.TextProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.AlertBadgeText)));
+                injuryBadgeText.Bind(AutomationProperties.NameProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.AlertBadgeAccessibleName)));
+                injuryBadgeText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.AlertBadgeTextBrush)));
                 injuryBadge.Child = injuryBadgeText;
 
                 var statusIndicators = new ContentControl
                 {
                     VerticalAlignment = VerticalAlignment.Center
                 };
-                statusIndicators.Bind(ContentControl.ContentProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerStatusIndicators)));
-                statusIndicators.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.MarkerHasStatusIndicators)));
+                statusIndicators.Bind(ContentControl.ContentProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.YellowCardIndicator)));
+                statusIndicators.Bind(Visual.IsVisibleProperty, new Binding(nameof(LiveTacticsPitchSlotViewModel.HasYellowCard)));
                 indicators.Children.Add(statusIndicators);
 
                 return button;

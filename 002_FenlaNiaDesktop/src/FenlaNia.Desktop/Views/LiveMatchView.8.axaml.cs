@@ -21,22 +21,6 @@ namespace FenlaNia.Desktop.Views;
 /// </summary>
 public partial class LiveMatchView : UserControl
 {
-    private ClubCrestPickerWindow? _openHomeCrestPickerForCompare;
-    private ClubCrestPickerWindow? _openAwayCrestPickerForCompare;
-
-    /// <summary>Suppress ClubCustomizeOverlay crest dialogs while an offline on-field swap runs.</summary>
-    internal static bool SuppressLiveMatchClubOverlayCrestDialogs { get; set; }
-
-    public LiveMatchView()
-    {
-        InitializeComponent();
-        LiveSquadSurface.CloseLive += (_, _) => ApplySquadPanelChrome();
-        LiveReferenceCompareOverlay.ComparePutGuideCrestRequested += OnLiveComparePutGuideCrestRequested;
-        LiveReferenceCompareOverlay.CompareReferencePitchCrestRequested += OnLiveCompareReferencePitchCrestRequested;
-        LiveMatchClubCustomizeOverlay.HomePitchCrestRequested += OnLiveHomePitchCrestRequested;
-        LiveMatchClubCustomizeOverlay.AwayPitchCrestRequested += OnLiveAwayPitchCrestRequested;
-    }
-
     /// <summary>Row template for another fixture: home side, score badge, away side.</summary>
     internal IDataTemplate OtherFixtureRowTemplate =>
         new FuncDataTemplate<PostMatchOtherFixtureViewModel>((_, _) => BuildOtherFixtureRow());
@@ -130,7 +114,7 @@ public partial class LiveMatchView : UserControl
             }
         };
         goldBadge.Classes.Add("badge-gold");
-        goldBadge.Bind(Visual.IsVisibleProperty, new Binding("ShowAwayGoldBadge"));
+        goldBadge.Bind(Visual.IsVisibleProperty, new Binding("IsDerby"));
         away.Children.Add(goldBadge);
         grid.Children.Add(away);
 
@@ -148,115 +132,7 @@ public partial class LiveMatchView : UserControl
         crest.Bind(ClubCrestControl.SecondaryColorProperty, new Binding(secondaryColorPath));
         crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding(abbreviationPath));
         crest.Bind(ClubCrestControl.CrestFileProperty, new Binding(crestFilePath));
-        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("CrestPackDirectory"));
+        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("PackDirectory"));
         return crest;
     }
-
-    private MatchReferenceFixtureSummary? ResolveLiveReferenceFixtureForCrest(
-        ClubCrestPickerContext context)
-    {
-        if (DataContext is not LiveMatchViewModel vm)
-            return null;
-        if (vm.LiveMatchActive && vm.ReferenceFixtureSummary != null)
-            return vm.ReferenceFixtureSummary;
-        if (vm.ReferenceFixtureSummary == null
-            && LiveReferenceCompareOverlay.IsVisible
-            && context == ClubCrestPickerContext.ComparePutGuide)
-            return LiveReferenceCompareOverlay.GetReferenceSummaryForSlot(vm.ActiveSlot);
-        return null;
-    }
-
-    private async Task OpenLiveCrestPickerCoreAsync(
-        ClubCrestPickerContext context,
-        string teamKeyOrPitchLetter,
-        string logBucket)
-    {
-        var fx = ResolveLiveReferenceFixtureForCrest(context);
-        await App.OpenClubCrestPickerAsync(this, teamKeyOrPitchLetter, context,
-            fx?.HomeTeamName,
-            fx?.AwayTeamName);
-        App.RefreshMatchReferenceClubVisualsAfterCrestPick();
-        App.LiveCrestList(
-            "Live",
-            $"{logBucket} crest picker closed ({teamKeyOrPitchLetter})",
-            new { fx?.HomeTeamName, fx?.AwayTeamName, fx?.HomeTeamId, fx?.AwayTeamId });
-    }
-
-    private async void OnLiveComparePutGuideCrestRequested(string teamNameKey)
-    {
-        _openAwayCrestPickerForCompare?.Close();
-        _openAwayCrestPickerForCompare = null;
-        try
-        {
-            await OpenLiveCrestPickerCoreAsync(
-                ClubCrestPickerContext.ComparePutGuide,
-                teamNameKey,
-                "compare putguide-live");
-        }
-        catch (Exception ex)
-        {
-            App.LiveCrestList(
-                "Live",
-                "compare putguide-live crest FAILED",
-                new { teamNameKey, ex.GetType().Name, ex.Message, ex.StackTrace });
-        }
-    }
-
-    private async void OnLiveCompareReferencePitchCrestRequested(string pitchLetter)
-    {
-        _openHomeCrestPickerForCompare?.Close();
-        _openHomeCrestPickerForCompare = null;
-        try
-        {
-            await OpenLiveCrestPickerCoreAsync(
-                ClubCrestPickerContext.CompareReferencePitch,
-                pitchLetter,
-                "compare reference-pitch-live");
-        }
-        catch (Exception ex)
-        {
-            App.LiveCrestList(
-                "Live",
-                "compare reference-pitch-live crest FAILED",
-                new { pitchLetter, ex.GetType().Name, ex.Message, ex.StackTrace });
-        }
-    }
-
-    private async void OnLiveHomePitchCrestRequested()
-    {
-        try
-        {
-            await OpenLiveCrestPickerCoreAsync(
-                ClubCrestPickerContext.HomeMatchPitchPrimary,
-                "H",
-                "home pitch-live");
-        }
-        catch (Exception ex)
-        {
-            App.LiveCrestList(
-                "Live",
-                "home pitch-live crest FAILED",
-                new { ex.GetType().Name, ex.Message, ex.StackTrace });
-        }
-    }
-
-    private async void OnLiveAwayPitchCrestRequested()
-    {
-        try
-        {
-            await OpenLiveCrestPickerCoreAsync(
-                ClubCrestPickerContext.AwayMatchPitchPrimary,
-                "A",
-                "away pitch-live");
-        }
-        catch (Exception ex)
-        {
-            App.LiveCrestList(
-                "Live",
-                "away pitch-live crest FAILED",
-                new { ex.GetType().Name, ex.Message, ex.StackTrace });
-        }
-    }
-
-    private void OnLiveSquadPanelClosed(object sender, RoutedEventArgs e) => ApplySquadPanelChrome();
 }

@@ -29,8 +29,6 @@ public partial class LiveMatchView : UserControl
     private static readonly IDataTemplate FeedEventTemplate =
         new FuncDataTemplate<LiveFeedEventViewModel>((_, _) => BuildFeedEventRow());
 
-    private static readonly FuncTemplate<Control> PlayerDetailModalTemplate = new(() => new PlayerDetailModalControl());
-
     private static Control BuildStatRow()
     {
         var header = new Grid { ColumnDefinitions = new ColumnDefinitions("56,*,56") };
@@ -75,7 +73,7 @@ public partial class LiveMatchView : UserControl
             Foreground = StatBarForeground,
             Background = StatBarBackground
         };
-        bar.Bind(RangeBase.ValueProperty, new Binding("HomeShare"));
+        bar.Bind(RangeBase.ValueProperty, new Binding("HomeSharePercent"));
 
         var row = new StackPanel { Spacing = 4 };
         row.Children.Add(header);
@@ -98,7 +96,7 @@ public partial class LiveMatchView : UserControl
             FontWeight = FontWeight.Bold,
             VerticalAlignment = VerticalAlignment.Center
         };
-        minute.Bind(TextBlock.TextProperty, new Binding("MinuteText"));
+        minute.Bind(TextBlock.TextProperty, new Binding("MinuteLabel"));
         Grid.SetColumn(minute, 0);
         row.Children.Add(minute);
 
@@ -108,7 +106,7 @@ public partial class LiveMatchView : UserControl
             FontWeight = FontWeight.Bold
         };
         badgeText.Bind(TextBlock.TextProperty, new Binding("BadgeText"));
-        badgeText.Bind(TextBlock.ForegroundProperty, new Binding("BadgeForeground"));
+        badgeText.Bind(TextBlock.ForegroundProperty, new Binding("BadgeForegroundBrush"));
 
         var badge = new Border
         {
@@ -117,7 +115,7 @@ public partial class LiveMatchView : UserControl
             Padding = new Thickness(6, 2, 6, 2),
             Child = badgeText
         };
-        badge.Bind(Border.BackgroundProperty, new Binding("BadgeBackground"));
+        badge.Bind(Border.BackgroundProperty, new Binding("BadgeBackgroundBrush"));
         badge.Bind(Border.BorderBrushProperty, new Binding("BadgeBorderBrush"));
         Grid.SetColumn(badge, 1);
         row.Children.Add(badge);
@@ -127,7 +125,7 @@ public partial class LiveMatchView : UserControl
             FontWeight = FontWeight.Bold,
             VerticalAlignment = VerticalAlignment.Center
         };
-        team.Bind(TextBlock.TextProperty, new Binding("TeamCode"));
+        team.Bind(TextBlock.TextProperty, new Binding("ClubAbbreviation"));
         team.Classes.Add("caption");
         Grid.SetColumn(team, 2);
         row.Children.Add(team);
@@ -138,7 +136,7 @@ public partial class LiveMatchView : UserControl
             TextWrapping = TextWrapping.Wrap,
             VerticalAlignment = VerticalAlignment.Center
         };
-        description.Bind(TextBlock.TextProperty, new Binding("Description"));
+        description.Bind(TextBlock.TextProperty, new Binding("Narrative"));
         Grid.SetColumn(description, 3);
         row.Children.Add(description);
 

@@ -14,11 +14,6 @@ namespace FenlaNia.Desktop.Views;
 
 public partial class LiveMatchView : UserControl
 {
-    public LiveMatchView()
-    {
-        InitializeComponent();
-    }
-
     private FuncDataTemplate<LivePitchPlayerViewModel> CreateLivePlayerRowTemplate()
     {
         return new FuncDataTemplate<LivePitchPlayerViewModel>((_, _) => BuildLivePlayerRow());
@@ -31,15 +26,9 @@ public partial class LiveMatchView : UserControl
             ClickMode = ClickMode.Press
         };
         row.Classes.Add("live-player-row");
-        row.Bind(Button.BackgroundProperty, new Binding("RowBackground"));
-        row.Bind(Button.CommandProperty, new Binding("DataContext.SelectPlayerCommand")
-        {
-            ElementName = "Root",
-            NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this))
-        });
-        row.Bind(Button.CommandParameterProperty, new Binding());
-        row.Bind(AutomationProperties.NameProperty, new Binding("ToolTipText"));
-        row.Bind(ToolTip.TipProperty, new Binding("ToolTipText"));
+        row.Bind(Button.BackgroundProperty, new Binding("RowBackgroundBrush"));
+        row.Bind(AutomationProperties.NameProperty, new Binding("Name"));
+        row.Bind(ToolTip.TipProperty, new Binding("Name"));
 
         var grid = new Grid
         {
@@ -58,7 +47,7 @@ public partial class LiveMatchView : UserControl
             Padding = new Thickness(0, 2, 0, 2)
         };
         Grid.SetColumn(positionBadge, 0);
-        positionBadge.Bind(Border.BackgroundProperty, new Binding("PositionBackground"));
+        positionBadge.Bind(Border.BackgroundProperty, new Binding("PositionBadgeBrush"));
         positionBadge.Bind(Border.BorderBrushProperty, new Binding("PositionBorderBrush"));
 
         var positionText = new TextBlock
@@ -67,8 +56,8 @@ public partial class LiveMatchView : UserControl
             FontWeight = FontWeight.Bold,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        positionText.Bind(TextBlock.TextProperty, new Binding("PositionLabel"));
-        positionText.Bind(TextBlock.ForegroundProperty, new Binding("PositionForeground"));
+        positionText.Bind(TextBlock.TextProperty, new Binding("PositionCode"));
+        positionText.Bind(TextBlock.ForegroundProperty, new Binding("PositionTextBrush"));
         positionBadge.Child = positionText;
         grid.Children.Add(positionBadge);
 
@@ -123,8 +112,8 @@ public partial class LiveMatchView : UserControl
             Height = 6,
             HorizontalAlignment = HorizontalAlignment.Left
         };
-        staminaFill.Bind(Border.BackgroundProperty, new Binding("StaminaBrush"));
-        staminaFill.Bind(Layoutable.WidthProperty, new Binding("StaminaBarWidth"));
+        staminaFill.Bind(Border.BackgroundProperty, new Binding("EnergyBrush"));
+        staminaFill.Bind(Layoutable.WidthProperty, new Binding("EnergyBarWidth"));
         staminaTrack.Child = staminaFill;
         staminaPanel.Children.Add(staminaTrack);
 
@@ -133,7 +122,7 @@ public partial class LiveMatchView : UserControl
             FontSize = 10,
             HorizontalAlignment = HorizontalAlignment.Right
         };
-        staminaText.Bind(TextBlock.TextProperty, new Binding("StaminaText"));
+        staminaText.Bind(TextBlock.TextProperty, new Binding("EnergyText"));
         BindResource(staminaText, TextBlock.ForegroundProperty, "TextMutedBrush");
         staminaPanel.Children.Add(staminaText);
         grid.Children.Add(staminaPanel);
@@ -157,7 +146,7 @@ public partial class LiveMatchView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center
         };
         ratingText.Bind(TextBlock.TextProperty, new Binding("RatingText"));
-        ratingText.Bind(TextBlock.ForegroundProperty, new Binding("RatingForeground"));
+        ratingText.Bind(TextBlock.ForegroundProperty, new Binding("RatingBrush"));
         ratingBadge.Child = ratingText;
         grid.Children.Add(ratingBadge);
 

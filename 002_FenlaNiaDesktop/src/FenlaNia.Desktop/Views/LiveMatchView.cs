@@ -23,10 +23,10 @@ public partial class LiveMatchView : UserControl
         obj.Classes.Add("choice-card");
         obj.BindClass("selected", new Binding("IsSelected"), null);
         obj.Bind(InputElement.IsEnabledProperty, new Binding("CanSelect"));
-        obj.Bind(Visual.OpacityProperty, new Binding("ActionOpacity"));
+        obj.Bind(Visual.OpacityProperty, new Binding("RowOpacity"));
         obj.Padding = new Thickness(8d, 6d, 8d, 6d);
-        obj.Bind(Control.TagProperty, new Binding("Accessibility"));
-        obj.Bind(Button.CommandProperty, new Binding("ViewModel.DirectSubstitutionCommand")
+        obj.Bind(Control.TagProperty, new Binding("DragPayloadKey"));
+        obj.Bind(Button.CommandProperty, new Binding("ViewModel.ClickDraftBenchPlayerCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -51,8 +51,8 @@ public partial class LiveMatchView : UserControl
             Padding = new Thickness(0d, 2d, 0d, 2d)
         };
         Grid.SetColumn(badge, 0);
-        badge.Bind(Border.BackgroundProperty, new Binding("BadgeBackground"));
-        badge.Bind(Border.BorderBrushProperty, new Binding("BadgeBorder"));
+        badge.Bind(Border.BackgroundProperty, new Binding("PositionBadgeBrush"));
+        badge.Bind(Border.BorderBrushProperty, new Binding("PositionBorderBrush"));
 
         var badgeText = new TextBlock
         {
@@ -60,8 +60,8 @@ public partial class LiveMatchView : UserControl
             FontWeight = FontWeight.Bold,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        badgeText.Bind(TextBlock.TextProperty, new Binding("Badge"));
-        badgeText.Bind(TextBlock.ForegroundProperty, new Binding("BadgeForeground"));
+        badgeText.Bind(TextBlock.TextProperty, new Binding("PositionCode"));
+        badgeText.Bind(TextBlock.ForegroundProperty, new Binding("PositionTextBrush"));
         badge.Child = badgeText;
         grid.Children.Add(badge);
 
@@ -81,7 +81,7 @@ public partial class LiveMatchView : UserControl
             LineHeight = 14d,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        title.Bind(TextBlock.TextProperty, new Binding("Badge"));
+        title.Bind(TextBlock.TextProperty, new Binding("Name"));
         title.Bind(TextBlock.ForegroundProperty, title.GetResourceObservable("TextPrimaryBrush"));
         details.Children.Add(title);
 
@@ -89,7 +89,7 @@ public partial class LiveMatchView : UserControl
         {
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        caption.Bind(TextBlock.TextProperty, new Binding("Name"));
+        caption.Bind(TextBlock.TextProperty, new Binding("Subtitle"));
         caption.Classes.Add("caption");
         details.Children.Add(caption);
 
@@ -100,8 +100,8 @@ public partial class LiveMatchView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(limit, 2);
-        limit.Bind(TextBlock.TextProperty, new Binding("LimitCaption"));
-        limit.Bind(TextBlock.ForegroundProperty, new Binding("LimitCaptionForeground"));
+        limit.Bind(TextBlock.TextProperty, new Binding("EnergyText"));
+        limit.Bind(TextBlock.ForegroundProperty, new Binding("EnergyBrush"));
         grid.Children.Add(limit);
 
         return obj;

@@ -15,11 +15,6 @@ namespace FenlaNia.Desktop.Views;
 
 public partial class PreMatchView : UserControl
 {
-    public PreMatchView()
-    {
-        InitializeComponent();
-    }
-
     private void InitializeComponent()
     {
         var nameScope = new NameScope();
@@ -103,7 +98,7 @@ public partial class PreMatchView : UserControl
         rootGrid.Children.Add(headerBorder);
 
         var accentStrip = new Border { Height = 5 };
-        accentStrip.Bind(Border.BackgroundProperty, new Binding("AccentBrush"));
+        accentStrip.Bind(Border.BackgroundProperty, new Binding("ClubStripeBrush"));
         headerStack.Children.Add(accentStrip);
 
         var headerGrid = new Grid
@@ -155,7 +150,7 @@ public partial class PreMatchView : UserControl
             FontWeight = FontWeight.Bold,
             Foreground = StaticResource<IBrush>("TextSecondaryBrush")
         };
-        roundText.Bind(TextBlock.TextProperty, new Binding("RoundLabel"));
+        roundText.Bind(TextBlock.TextProperty, new Binding("RoundOrStageLabel"));
         badges.Children.Add(new Border
         {
             Classes = { "badge" },
@@ -175,7 +170,7 @@ public partial class PreMatchView : UserControl
                 Foreground = new ImmutableSolidColorBrush(0xFFFCD34D)
             }
         };
-        classicoBadge.Bind(Visual.IsVisibleProperty, new Binding("IsClassico"));
+        classicoBadge.Bind(Visual.IsVisibleProperty, new Binding("IsDerby"));
         badges.Children.Add(classicoBadge);
 
         var venueText = new TextBlock
@@ -183,7 +178,7 @@ public partial class PreMatchView : UserControl
             Classes = { "caption" },
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        venueText.Bind(TextBlock.TextProperty, new Binding("VenueLabel"));
+        venueText.Bind(TextBlock.TextProperty, new Binding("StadiumName"));
         competitionInfo.Children.Add(venueText);
 
         var homeClub = new Grid
@@ -213,7 +208,7 @@ public partial class PreMatchView : UserControl
             HorizontalAlignment = HorizontalAlignment.Right,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        homeClubName.Bind(TextBlock.TextProperty, new Binding("HomeClub.Name"));
+        homeClubName.Bind(TextBlock.TextProperty, new Binding("HomeTeam.Name"));
         homeClubInfo.Children.Add(homeClubName);
 
         var homeClubCaption = new TextBlock
@@ -221,10 +216,10 @@ public partial class PreMatchView : UserControl
             Classes = { "caption" },
             HorizontalAlignment = HorizontalAlignment.Right
         };
-        homeClubCaption.Bind(TextBlock.TextProperty, new Binding("HomeClub.Subtitle"));
+        homeClubCaption.Bind(TextBlock.TextProperty, new Binding("HomeTeam.SideBadgeText"));
         homeClubInfo.Children.Add(homeClubCaption);
 
-        homeClub.Children.Add(CreateCrest("HomeClub", 1));
+        homeClub.Children.Add(CreateCrest("HomeTeam", 1));
 
         var versusText = new TextBlock
         {
@@ -260,7 +255,7 @@ public partial class PreMatchView : UserControl
         Grid.SetColumn(awayClub, 0);
         awaySide.Children.Add(awayClub);
 
-        awayClub.Children.Add(CreateCrest("AwayClub", 0));
+        awayClub.Children.Add(CreateCrest("AwayTeam", 0));
 
         var awayClubInfo = new StackPanel
         {
@@ -278,11 +273,11 @@ public partial class PreMatchView : UserControl
             Foreground = StaticResource<IBrush>("TextPrimaryBrush"),
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        awayClubName.Bind(TextBlock.TextProperty, new Binding("AwayClub.Name"));
+        awayClubName.Bind(TextBlock.TextProperty, new Binding("AwayTeam.Name"));
         awayClubInfo.Children.Add(awayClubName);
 
         var awayClubCaption = new TextBlock { Classes = { "caption" } };
-        awayClubCaption.Bind(TextBlock.TextProperty, new Binding("AwayClub.Subtitle"));
+        awayClubCaption.Bind(TextBlock.TextProperty, new Binding("AwayTeam.SideBadgeText"));
         awayClubInfo.Children.Add(awayClubCaption);
 
         var preMatchBadge = new Border
@@ -399,7 +394,7 @@ public partial class PreMatchView : UserControl
         crest.Bind(ClubCrestControl.SecondaryColorProperty, new Binding(clubPath + ".SecondaryColor"));
         crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding(clubPath + ".Abbreviation"));
         crest.Bind(ClubCrestControl.CrestFileProperty, new Binding(clubPath + ".CrestFile"));
-        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("CrestPackDirectory"));
+        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("PackDirectory"));
         return crest;
     }
 

@@ -22,7 +22,7 @@ public partial class PreMatchView : UserControl
         {
             var card = new Border();
             card.Classes.Add("card");
-            card.Bind(Border.BorderBrushProperty, new Binding("PrimaryBrush"));
+            card.Bind(Border.BorderBrushProperty, new Binding("CardBorderBrush"));
             card.BorderThickness = new Thickness(1.5, 1.5, 1.5, 1.5);
             card.Padding = new Thickness(14, 10, 14, 10);
 
@@ -58,7 +58,7 @@ public partial class PreMatchView : UserControl
 
             var nameText = new TextBlock();
             nameRow.Children.Add(nameText);
-            nameText.Bind(TextBlock.TextProperty, new Binding("DisplayName"));
+            nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
             nameText.FontSize = 16;
             nameText.FontWeight = FontWeight.Bold;
             BindResource(nameText, TextBlock.ForegroundProperty, "TextPrimaryBrush");
@@ -68,7 +68,7 @@ public partial class PreMatchView : UserControl
             nameRow.Children.Add(ownClubBadge);
             ownClubBadge.Classes.Add("badge-emerald");
             ownClubBadge.Padding = new Thickness(6, 1, 6, 1);
-            ownClubBadge.Bind(Visual.IsVisibleProperty, new Binding("IsAssociatedClub"));
+            ownClubBadge.Bind(Visual.IsVisibleProperty, new Binding("IsPlayerClub"));
             ownClubBadge.Child = new TextBlock
             {
                 Text = "SEU CLUBE",
@@ -79,7 +79,7 @@ public partial class PreMatchView : UserControl
 
             var subtitleText = new TextBlock();
             titleStack.Children.Add(subtitleText);
-            subtitleText.Bind(TextBlock.TextProperty, new Binding("SubtitleText"));
+            subtitleText.Bind(TextBlock.TextProperty, new Binding("LeagueLabel"));
             subtitleText.Classes.Add("caption");
 
             var badgeStack = new StackPanel();
@@ -96,7 +96,7 @@ public partial class PreMatchView : UserControl
             positionBadge.Padding = new Thickness(8, 2, 8, 2);
             var positionText = new TextBlock();
             positionBadge.Child = positionText;
-            positionText.Bind(TextBlock.TextProperty, new Binding("PositionSummary"));
+            positionText.Bind(TextBlock.TextProperty, new Binding("FormationLabel"));
             positionText.FontSize = 10;
             positionText.FontWeight = FontWeight.Bold;
             BindResource(positionText, TextBlock.ForegroundProperty, "TextSecondaryBrush");
@@ -108,7 +108,7 @@ public partial class PreMatchView : UserControl
             formScoreBadge.Padding = new Thickness(8, 2, 8, 2);
             var formScoreText = new TextBlock();
             formScoreBadge.Child = formScoreText;
-            formScoreText.Bind(TextBlock.TextProperty, new Binding("FormScoreText"));
+            formScoreText.Bind(TextBlock.TextProperty, new Binding("CompactStandingText"));
             formScoreText.FontSize = 11;
             formScoreText.FontWeight = FontWeight.Bold;
             formScoreText.Foreground = new ImmutableSolidColorBrush(Color.FromArgb(255, 110, 231, 183));
@@ -150,7 +150,7 @@ public partial class PreMatchView : UserControl
             var debutText = new TextBlock { Text = "Estreia na temporada" };
             formStack.Children.Add(debutText);
             debutText.Classes.Add("caption");
-            debutText.Bind(Visual.IsVisibleProperty, new Binding("IsSeasonDebut"));
+            debutText.Bind(Visual.IsVisibleProperty, new Binding("HasNoRecentForm"));
 
             var strengthStack = new StackPanel();
             summaryGrid.Children.Add(strengthStack);
@@ -174,7 +174,7 @@ public partial class PreMatchView : UserControl
 
             var averageValue = new TextBlock();
             averageRow.Children.Add(averageValue);
-            averageValue.Bind(TextBlock.TextProperty, new Binding("AverageStrengthText"));
+            averageValue.Bind(TextBlock.TextProperty, new Binding("AverageOverallText"));
             averageValue.FontSize = 15;
             averageValue.FontWeight = FontWeight.Black;
             averageValue.Foreground = new ImmutableSolidColorBrush(Color.FromArgb(255, 110, 231, 183));
@@ -187,16 +187,16 @@ public partial class PreMatchView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Right
             };
             strengthStack.Children.Add(sectorRow);
-            sectorRow.Children.Add(CreateSectorText("DEF ", "AverageDefense"));
-            sectorRow.Children.Add(CreateSectorText("MEI ", "AverageMidfield"));
-            sectorRow.Children.Add(CreateSectorText("ATA ", "AverageAttack"));
+            sectorRow.Children.Add(CreateSectorText("DEF ", "DefenseStrength"));
+            sectorRow.Children.Add(CreateSectorText("MEI ", "MidfieldStrength"));
+            sectorRow.Children.Add(CreateSectorText("ATA ", "AttackStrength"));
 
             // Team content: starters list and pitch
             var teamContent = new Grid();
             root.Children.Add(teamContent);
             teamContent.Classes.Add("team-content");
-            teamContent.BindClass("sideBySide", new Binding("IsSideBySideLayout"), null!);
-            teamContent.BindClass("home", new Binding("TreatAsHomeScene"), null!);
+            teamContent.BindClass("sideBySide", new Binding("UseSideBySideLayout"), null!);
+            teamContent.BindClass("home", new Binding("IsHome"), null!);
             teamContent.ColumnDefinitions = new ColumnDefinitions("*,*");
             teamContent.RowDefinitions = new RowDefinitions("Auto,Auto");
 
@@ -212,7 +212,7 @@ public partial class PreMatchView : UserControl
 
             var starterItems = new ItemsControl();
             startersPane.Children.Add(starterItems);
-            starterItems.Bind(ItemsControl.ItemsSourceProperty, new Binding("StarterRows"));
+            starterItems.Bind(ItemsControl.ItemsSourceProperty, new Binding("Starters"));
             starterItems.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_4(serviceProvider));
             starterItems.ItemTemplate = new FuncDataTemplate<PreMatchLineupRowViewModel>((_, _) => (Control)Build_5(serviceProvider));
 
@@ -242,8 +242,8 @@ public partial class PreMatchView : UserControl
             slotItems.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_6(serviceProvider));
 
             var slotStyle = new Style(x => x.OfType<ItemsControl>().Child().OfType<ContentPresenter>());
-            slotStyle.Setters.Add(new Setter(Canvas.LeftProperty, new Binding("Left")));
-            slotStyle.Setters.Add(new Setter(Canvas.TopProperty, new Binding("Top")));
+            slotStyle.Setters.Add(new Setter(Canvas.LeftProperty, new Binding("CanvasLeft")));
+            slotStyle.Setters.Add(new Setter(Canvas.TopProperty, new Binding("CanvasTop")));
             slotItems.Styles.Add(slotStyle);
 
             slotItems.ItemTemplate = new FuncDataTemplate<PreMatchPitchSlotViewModel>((_, _) => (Control)Build_7(serviceProvider));
@@ -251,7 +251,7 @@ public partial class PreMatchView : UserControl
             // Bench
             var benchStack = new StackPanel { Spacing = 5 };
             root.Children.Add(benchStack);
-            benchStack.Bind(Visual.IsVisibleProperty, new Binding("HasReservedBench"));
+            benchStack.Bind(Visual.IsVisibleProperty, new Binding("HasBench"));
 
             var benchLabel = new TextBlock { Text = "Banco de Reservas" };
             benchStack.Children.Add(benchLabel);
@@ -260,7 +260,7 @@ public partial class PreMatchView : UserControl
 
             var benchItems = new ItemsControl();
             benchStack.Children.Add(benchItems);
-            benchItems.Bind(ItemsControl.ItemsSourceProperty, new Binding("BenchRows"));
+            benchItems.Bind(ItemsControl.ItemsSourceProperty, new Binding("Bench"));
             benchItems.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_8(serviceProvider));
             benchItems.ItemTemplate = new FuncDataTemplate<PreMatchLineupRowViewModel>((_, _) => (Control)Build_9(serviceProvider));
 

@@ -38,7 +38,7 @@ public partial class PreMatchView : UserControl
         badge.Bind(Border.BackgroundProperty, new Binding(nameof(PreMatchFormBadgeViewModel.BackgroundBrush)));
         badge.Bind(Border.BorderBrushProperty, new Binding(nameof(PreMatchFormBadgeViewModel.BorderBrush)));
         badge.BorderThickness = new Thickness(1);
-        badge.Bind(ToolTip.TipProperty, new Binding(nameof(PreMatchFormBadgeViewModel.Tooltip)));
+        badge.Bind(ToolTip.TipProperty, new Binding(nameof(PreMatchFormBadgeViewModel.TooltipText)));
 
         var letter = new TextBlock();
         badge.Child = letter;

@@ -37,11 +37,11 @@ public partial class PreMatchView : UserControl
         };
         badge.Bind(
             TextBlock.TextProperty,
-            new Binding(nameof(PreMatchLineupRowViewModel.Badge)) { Mode = BindingMode.OneWay }
+            new Binding(nameof(PreMatchLineupRowViewModel.PositionCode)) { Mode = BindingMode.OneWay }
         );
         badge.Bind(
             TextBlock.ForegroundProperty,
-            new Binding(nameof(PreMatchLineupRowViewModel.BadgeForeground)) { Mode = BindingMode.OneWay }
+            new Binding(nameof(PreMatchLineupRowViewModel.PositionTextBrush)) { Mode = BindingMode.OneWay }
         );
         panel.Children.Add(badge);
 
@@ -67,7 +67,7 @@ public partial class PreMatchView : UserControl
         };
         position.Bind(
             TextBlock.TextProperty,
-            new Binding(nameof(PreMatchLineupRowViewModel.PositionLabel)) { Mode = BindingMode.OneWay }
+            new Binding(nameof(PreMatchLineupRowViewModel.OverallText)) { Mode = BindingMode.OneWay }
         );
         panel.Children.Add(position);
 

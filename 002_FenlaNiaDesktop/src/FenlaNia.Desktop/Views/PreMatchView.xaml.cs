@@ -38,8 +38,8 @@ public partial class PreMatchView : UserControl
             Padding         = new Thickness(0, 1.5, 0, 1.5)
         };
         Grid.SetColumn(positionBadge, 0);
-        positionBadge.Bind(Border.BackgroundProperty, new Binding("BadgeBackground"));
-        positionBadge.Bind(Border.BorderBrushProperty, new Binding("BadgeBorderBrush"));
+        positionBadge.Bind(Border.BackgroundProperty, new Binding("PositionBadgeBrush"));
+        positionBadge.Bind(Border.BorderBrushProperty, new Binding("PositionBorderBrush"));
 
         var badgeText = new TextBlock
         {
@@ -47,8 +47,8 @@ public partial class PreMatchView : UserControl
             FontWeight          = FontWeight.Bold,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        badgeText.Bind(TextBlock.TextProperty, new Binding("BadgeLetter"));
-        badgeText.Bind(TextBlock.ForegroundProperty, new Binding("BadgeForeground"));
+        badgeText.Bind(TextBlock.TextProperty, new Binding("PositionCode"));
+        badgeText.Bind(TextBlock.ForegroundProperty, new Binding("PositionTextBrush"));
         positionBadge.Child = badgeText;
         grid.Children.Add(positionBadge);
 
@@ -67,7 +67,7 @@ public partial class PreMatchView : UserControl
         Grid.SetColumn(nameText, 1);
 
         var nameRun = new Run();
-        nameRun.Bind(Run.TextProperty, new Binding("PlayerName"));
+        nameRun.Bind(Run.TextProperty, new Binding("Name"));
         nameText.Inlines!.Add(nameRun);
         nameText.Inlines.Add(" ");
 
@@ -76,7 +76,7 @@ public partial class PreMatchView : UserControl
             Foreground = new ImmutableSolidColorBrush(0xFFFCD34D),
             FontWeight = FontWeight.Normal
         };
-        tagRun.Bind(Run.TextProperty, new Binding("Role"));
+        tagRun.Bind(Run.TextProperty, new Binding("NaturalPositionSuffix"));
         nameText.Inlines.Add(tagRun);
         grid.Children.Add(nameText);
 
@@ -88,7 +88,7 @@ public partial class PreMatchView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(infoText, 2);
-        infoText.Bind(TextBlock.TextProperty, new Binding("Age"));
+        infoText.Bind(TextBlock.TextProperty, new Binding("EnergyText"));
         grid.Children.Add(infoText);
 
         // Rating badge
@@ -107,7 +107,7 @@ public partial class PreMatchView : UserControl
             Foreground          = this.FindResource("TextPrimaryBrush") as IBrush,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        ratingText.Bind(TextBlock.TextProperty, new Binding("RatingText"));
+        ratingText.Bind(TextBlock.TextProperty, new Binding("OverallText"));
         ratingBadge.Child = ratingText;
         grid.Children.Add(ratingBadge);
 

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 
@@ -15,7 +16,7 @@ public partial class LiveMatchView
 
     private Button CreateStyleChoiceButton()
     {
-        return CreateTacticalPill("IsSelected", "ViewModel.SelectStyleCommand", "Style", "Label");
+        return CreateTacticalPill("IsSelected", "ViewModel.ChangeStyleCommand", "Value", "Label");
     }
 
     private static StackPanel CreatePostureChoicesPanel()
@@ -25,7 +26,7 @@ public partial class LiveMatchView
 
     private Button CreatePostureChoiceButton()
     {
-        return CreateTacticalPill("IsSelected", "ViewModel.SelectPostureCommand", "Posture", "Label");
+        return CreateTacticalPill("IsSelected", "ViewModel.ChangePostureCommand", "Value", "Label");
     }
 
     private static StackPanel CreateIntensityChoicesPanel()
@@ -35,7 +36,7 @@ public partial class LiveMatchView
 
     private Button CreateIntensityChoiceButton()
     {
-        return CreateTacticalPill("IsSelected", "ViewModel.SelectIntensityCommand", "Intensity", "Label");
+        return CreateTacticalPill("IsSelected", "ViewModel.ChangeIntensityCommand", "Value", "Label");
     }
 
     private static TextBlock CreateStyleChoiceText()
@@ -52,7 +53,7 @@ public partial class LiveMatchView
         button.BindClass("selected", new Binding(selectedPath), null);
         button.Padding = new Thickness(9, 6, 9, 6);
         button.MinHeight = 34;
-        button.Bind(InputElement.IsEnabledProperty, new Binding("ViewModel.CanChangeTactics") { Source = this });
+        button.Bind(InputElement.IsEnabledProperty, new Binding("ViewModel.CanChangeLiveTactics") { Source = this });
         button.Bind(Button.CommandProperty, new Binding(commandPath) { Source = this });
         button.Bind(Button.CommandParameterProperty, new Binding(parameterPath));
 

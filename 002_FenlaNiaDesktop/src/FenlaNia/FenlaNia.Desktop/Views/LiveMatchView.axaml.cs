@@ -21,8 +21,8 @@ public partial class LiveMatchView : UserControl
             FontWeight = FontWeight.Bold,
             HorizontalAlignment = HorizontalAlignment.Center,
         };
-        positionText.Bind(TextBlock.TextProperty, new Binding("PositionLabel"));
-        positionText.Bind(TextBlock.ForegroundProperty, new Binding("PositionForeground"));
+        positionText.Bind(TextBlock.TextProperty, new Binding("PositionCode"));
+        positionText.Bind(TextBlock.ForegroundProperty, new Binding("PositionTextBrush"));
 
         var positionBadge = new Border
         {
@@ -33,8 +33,8 @@ public partial class LiveMatchView : UserControl
             Child = positionText,
         };
         Grid.SetColumn(positionBadge, 0);
-        positionBadge.Bind(Border.BackgroundProperty, new Binding("PositionBackground"));
-        positionBadge.Bind(Border.BorderBrushProperty, new Binding("PositionBorder"));
+        positionBadge.Bind(Border.BackgroundProperty, new Binding("PositionBadgeBrush"));
+        positionBadge.Bind(Border.BorderBrushProperty, new Binding("PositionBorderBrush"));
 
         var nameText = new TextBlock
         {
@@ -45,11 +45,11 @@ public partial class LiveMatchView : UserControl
             LineHeight = 14.5,
             TextTrimming = TextTrimming.CharacterEllipsis,
         };
-        nameText.Bind(TextBlock.TextProperty, new Binding("PlayerName"));
+        nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
 
         var statusIndicators = new ContentControl();
-        statusIndicators.Bind(ContentControl.ContentProperty, new Binding("StatusIndicators"));
-        statusIndicators.Bind(Visual.IsVisibleProperty, new Binding("StatusIndicators.HasAny"));
+        statusIndicators.Bind(ContentControl.ContentProperty, new Binding("BadgeIndicators"));
+        statusIndicators.Bind(Visual.IsVisibleProperty, new Binding("BadgeIndicators.HasAny"));
 
         var nameColumn = new StackPanel { Spacing = 0 };
         Grid.SetColumn(nameColumn, 1);
@@ -62,7 +62,7 @@ public partial class LiveMatchView : UserControl
         };
         Grid.SetColumn(captionText, 2);
         captionText.Classes.Add("caption");
-        captionText.Bind(TextBlock.TextProperty, new Binding("Caption"));
+        captionText.Bind(TextBlock.TextProperty, new Binding("MinutesText"));
 
         var ratingText = new TextBlock
         {
@@ -74,7 +74,7 @@ public partial class LiveMatchView : UserControl
         };
         Grid.SetColumn(ratingText, 3);
         ratingText.Bind(TextBlock.TextProperty, new Binding("RatingText"));
-        ratingText.Bind(TextBlock.ForegroundProperty, new Binding("RatingForeground"));
+        ratingText.Bind(TextBlock.ForegroundProperty, new Binding("RatingBrush"));
 
         var grid = new Grid
         {
@@ -94,7 +94,7 @@ public partial class LiveMatchView : UserControl
             Padding = new Thickness(8, 5),
             Child = grid,
         };
-        row.Bind(Border.BackgroundProperty, new Binding("RowBackground"));
+        row.Bind(Border.BackgroundProperty, new Binding("RowBackgroundBrush"));
         row.Bind(Border.BorderBrushProperty, row.GetResourceObservable("BorderSubtleBrush"));
         return row;
     }

@@ -30,8 +30,8 @@ namespace FenlaNia.Desktop.Views {
 
                 return CreatePillButton(
                     nameof(FormationChoiceViewModel.IsSelected),
-                    "ViewModel." + nameof(MatchWorkspaceViewModel.ApplyFormationCommand),
-                    nameof(FormationChoiceViewModel.Formation),
+                    "ViewModel." + nameof(LiveMatchViewModel.SelectDraftFormationCommand),
+                    nameof(FormationChoiceViewModel.Value),
                     label);
             }
 
@@ -44,8 +44,8 @@ namespace FenlaNia.Desktop.Views {
             {
                 return CreatePillButton(
                     nameof(StyleChoiceViewModel.IsSelected),
-                    "ViewModel." + nameof(MatchWorkspaceViewModel.ApplyStyleCommand),
-                    nameof(StyleChoiceViewModel.Style),
+                    "ViewModel." + nameof(LiveMatchViewModel.SelectDraftStyleCommand),
+                    nameof(StyleChoiceViewModel.Value),
                     CreateWrappedLabel(nameof(StyleChoiceViewModel.Label)));
             }
 
@@ -58,8 +58,8 @@ namespace FenlaNia.Desktop.Views {
             {
                 return CreatePillButton(
                     nameof(PostureChoiceViewModel.IsSelected),
-                    "ViewModel." + nameof(MatchWorkspaceViewModel.ApplyPostureCommand),
-                    nameof(PostureChoiceViewModel.Posture),
+                    "ViewModel." + nameof(LiveMatchViewModel.SelectDraftPostureCommand),
+                    nameof(PostureChoiceViewModel.Value),
                     CreateWrappedLabel(nameof(PostureChoiceViewModel.Label)));
             }
 
@@ -93,7 +93,7 @@ namespace FenlaNia.Desktop.Views {
                     Margin = new Thickness(0.0, 0.0, 6.0, 6.0),
                     Padding = new Thickness(6.0, 7.0, 6.0, 7.0),
                     MinHeight = 34.0,
-                    [!Button.CommandProperty] = new Binding(commandPath) { ElementName = "Root" },
+                    [!Button.CommandProperty] = new Binding(commandPath) { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(LiveMatchView) } },
                     [!Button.CommandParameterProperty] = new Binding(parameterPath),
                     Content = content,
                 };

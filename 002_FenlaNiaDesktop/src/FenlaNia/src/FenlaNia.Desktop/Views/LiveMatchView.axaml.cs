@@ -25,6 +25,7 @@ public partial class LiveMatchView : UserControl
 
     private void InitializeComponent()
     {
+        BuildLayout();
     }
 
     private static Control BuildPlayerStatusIndicators()
@@ -41,8 +42,8 @@ public partial class LiveMatchView : UserControl
             FontSize = 10,
             VerticalAlignment = VerticalAlignment.Center
         };
-        goalsText.Bind(TextBlock.TextProperty, new Binding("GoalsText"));
-        goalsText.Bind(Visual.IsVisibleProperty, new Binding("HasGoals"));
+        goalsText.Bind(TextBlock.TextProperty, new Binding("LeadingText"));
+        goalsText.Bind(Visual.IsVisibleProperty, new Binding("HasLeadingText"));
         panel.Children.Add(goalsText);
 
         var yellowCard = new Border
@@ -65,8 +66,8 @@ public partial class LiveMatchView : UserControl
             FontSize = 10,
             VerticalAlignment = VerticalAlignment.Center
         };
-        substitutionText.Bind(TextBlock.TextProperty, new Binding("SubstitutionText"));
-        substitutionText.Bind(Visual.IsVisibleProperty, new Binding("HasSubstitution"));
+        substitutionText.Bind(TextBlock.TextProperty, new Binding("TrailingText"));
+        substitutionText.Bind(Visual.IsVisibleProperty, new Binding("HasTrailingText"));
         panel.Children.Add(substitutionText);
 
         return panel;
