@@ -54,7 +54,7 @@ public partial class LiveMatchView : UserControl
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
             Grid.SetColumn(scorer, 1);
-            scorer.Bind(TextBlock.TextProperty, new Binding("Text"));
+            scorer.Bind(TextBlock.TextProperty, new Binding("DisplayText"));
             grid.Children.Add(scorer);
 
             return grid;
@@ -92,7 +92,7 @@ public partial class LiveMatchView : UserControl
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
             Grid.SetColumn(scorer, 0);
-            scorer.Bind(TextBlock.TextProperty, new Binding("Text"));
+            scorer.Bind(TextBlock.TextProperty, new Binding("DisplayText"));
             grid.Children.Add(scorer);
 
             var ball = new TextBlock
