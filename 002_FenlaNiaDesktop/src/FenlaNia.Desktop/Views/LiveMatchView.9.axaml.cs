@@ -29,6 +29,8 @@ public partial class LiveMatchView : UserControl
     private static readonly IDataTemplate FeedEventTemplate =
         new FuncDataTemplate<LiveFeedEventViewModel>((_, _) => BuildFeedEventRow());
 
+    private static readonly FuncTemplate<Control> PlayerDetailModalTemplate = new(() => new PlayerDetailModalControl());
+
     private static Control BuildStatRow()
     {
         var header = new Grid { ColumnDefinitions = new ColumnDefinitions("56,*,56") };

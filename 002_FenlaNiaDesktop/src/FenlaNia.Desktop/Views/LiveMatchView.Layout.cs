@@ -58,7 +58,13 @@ public partial class LiveMatchView
         Grid.SetRow(footer, 2);
         live.Children.Add(footer);
 
-        Content = new Panel { Children = { live, BuildTacticsModal(), BuildPostMatch() } };
+        var playerDetail = new ContentControl
+        {
+            ContentTemplate = new FuncDataTemplate<PlayerDetailModalViewModel>((_, _) => PlayerDetailModalTemplate.Build())
+        };
+        playerDetail.Bind(ContentProperty, new Binding("SelectedPlayerDetail"));
+        playerDetail.Bind(IsVisibleProperty, new Binding("HasSelectedPlayerDetail"));
+        Content = new Panel { Children = { live, BuildTacticsModal(), BuildPostMatch(), playerDetail } };
         nameScope.Complete();
     }
 

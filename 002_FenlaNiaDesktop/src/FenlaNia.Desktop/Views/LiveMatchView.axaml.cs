@@ -27,6 +27,8 @@ public partial class LiveMatchView : UserControl
         };
         row.Classes.Add("live-player-row");
         row.Bind(Button.BackgroundProperty, new Binding("RowBackgroundBrush"));
+        row.Bind(Button.CommandProperty, new Binding("DataContext.OpenPlayerDetailCommand") { Source = this });
+        row.Bind(Button.CommandParameterProperty, new Binding());
         row.Bind(AutomationProperties.NameProperty, new Binding("Name"));
         row.Bind(ToolTip.TipProperty, new Binding("Name"));
 
