@@ -14,19 +14,15 @@ namespace FenlaNia.Desktop.Views;
 
 public partial class ChampionshipView : UserControl
 {
-    public ChampionshipView()
-    {
-    }
-
     // One row of the full standings table, bound to a StandingsFullRowViewModel.
     private Control BuildStandingsRow()
     {
         var row = new Button();
         row.Classes.Add("standings-row");
-        row[!Button.BackgroundProperty] = new Binding("RowBackground");
+        row[!Button.BackgroundProperty] = new Binding("RowBackgroundBrush");
         ToolTip.SetTip(row, "Clique para ver elenco e tática do clube");
-        row[!AutomationProperties.NameProperty] = new Binding("ClubName");
-        row[!Button.CommandProperty] = new Binding("DataContext.OpenClubDetailsCommand") { Source = this };
+        row[!AutomationProperties.NameProperty] = new Binding("ClubShortName");
+        row[!Button.CommandProperty] = new Binding("DataContext.OpenClubDetailCommand") { Source = this };
         row[!Button.CommandParameterProperty] = new Binding();
 
         var grid = new Grid
@@ -83,11 +79,11 @@ public partial class ChampionshipView : UserControl
             FontWeight = FontWeight.SemiBold,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        clubName[!TextBlock.TextProperty] = new Binding("ClubName");
+        clubName[!TextBlock.TextProperty] = new Binding("ClubShortName");
         clubPanel.Children.Add(clubName);
         var ownClubBadge = new Border { Padding = new Thickness(6, 1, 6, 1) };
         ownClubBadge.Classes.Add("badge-emerald");
-        ownClubBadge[!Visual.IsVisibleProperty] = new Binding("IsUserClub");
+        ownClubBadge[!Visual.IsVisibleProperty] = new Binding("IsPlayerClub");
         ownClubBadge.Child = new TextBlock
         {
             Text = "SEU CLUBE",
@@ -143,15 +139,15 @@ public partial class ChampionshipView : UserControl
         Grid.SetColumn(formPanel, 10);
         var form = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(BuildFormItemsPanel),
-            ItemTemplate = new FuncDataTemplate<FormBadgeViewModel>((_, _) => BuildFormBadge()),
+            ItemsPanel = new FuncTemplate<Panel?>(CreateFormBadgesPanel),
+            ItemTemplate = new FuncDataTemplate<FormBadgeViewModel>((_, _) => CreateFormBadge()),
         };
         form[!ItemsControl.ItemsSourceProperty] = new Binding("RecentForm");
-        form[!Visual.IsVisibleProperty] = new Binding("HasForm");
+        form[!Visual.IsVisibleProperty] = new Binding("HasRecentForm");
         formPanel.Children.Add(form);
         var noForm = new TextBlock { Text = "—" };
         noForm.Classes.Add("caption");
-        noForm[!Visual.IsVisibleProperty] = new Binding("!HasForm");
+        noForm[!Visual.IsVisibleProperty] = new Binding("!HasRecentForm");
         formPanel.Children.Add(noForm);
         grid.Children.Add(formPanel);
 

@@ -24,16 +24,16 @@ public partial class ChampionshipView
             Height = 20,
             CornerRadius = new CornerRadius(4),
         };
-        badge.Bind(Border.BackgroundProperty, new Binding("Background"));
+        badge.Bind(Border.BackgroundProperty, new Binding("BackgroundBrush"));
         badge.Bind(Border.BorderBrushProperty, new Binding("BorderBrush"));
         badge.BorderThickness = new Thickness(1);
 
         var text = new TextBlock();
         badge.Child = text;
-        text.Bind(TextBlock.TextProperty, new Binding("Text"));
+        text.Bind(TextBlock.TextProperty, new Binding("Letter"));
         text.FontSize = 10;
         text.FontWeight = FontWeight.Bold;
-        text.Bind(TextBlock.ForegroundProperty, new Binding("Foreground"));
+        text.Bind(TextBlock.ForegroundProperty, new Binding("ForegroundBrush"));
         text.HorizontalAlignment = HorizontalAlignment.Center;
         text.VerticalAlignment = VerticalAlignment.Center;
 

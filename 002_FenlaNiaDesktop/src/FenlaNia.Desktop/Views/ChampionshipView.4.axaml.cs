@@ -17,8 +17,8 @@ public partial class ChampionshipView : UserControl
         var playedRow = new Button { Content = CreateFixtureGrid(CreatePlayedScore(), CreatePlayedDetails()) };
         playedRow.Classes.Add("fixture-row");
         playedRow.BindClass("player-match", new Binding("IsPlayerMatch"), null!);
-        playedRow.Bind(Visual.IsVisibleProperty, new Binding("IsPlayed"));
-        playedRow.Bind(Button.CommandProperty, new Binding("DataContext.OpenFixtureCommand") { ElementName = "Root" });
+        playedRow.Bind(Visual.IsVisibleProperty, new Binding("IsCompleted"));
+        playedRow.Bind(Button.CommandProperty, new Binding("DataContext.OpenMatchDetailCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ChampionshipView) } });
         playedRow.Bind(Button.CommandParameterProperty, new Binding());
         root.Children.Add(playedRow);
 
@@ -31,7 +31,7 @@ public partial class ChampionshipView : UserControl
             Padding = new Thickness(14, 10),
             Child = CreateFixtureGrid(CreatePendingScore(), CreatePendingDetails()),
         };
-        pendingRow.Bind(Visual.IsVisibleProperty, new Binding("IsPending"));
+        pendingRow.Bind(Visual.IsVisibleProperty, new Binding("IsScheduled"));
         root.Children.Add(pendingRow);
 
         return root;
@@ -73,7 +73,7 @@ public partial class ChampionshipView : UserControl
             FontSize = 14,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        name.Bind(TextBlock.TextProperty, new Binding(side + "Name"));
+        name.Bind(TextBlock.TextProperty, new Binding(side + "ClubShortName"));
 
         var crest = new ClubCrestControl { CrestSize = 28 };
         crest.Bind(ClubCrestControl.PrimaryColorProperty, new Binding(side + "PrimaryColor"));
@@ -104,7 +104,7 @@ public partial class ChampionshipView : UserControl
             FontWeight = FontWeight.Bold,
             HorizontalAlignment = HorizontalAlignment.Center,
         };
-        scoreText.Bind(TextBlock.TextProperty, new Binding("ScoreText"));
+        scoreText.Bind(TextBlock.TextProperty, new Binding("ScoreDisplay"));
 
         return new Border
         {
@@ -127,7 +127,7 @@ public partial class ChampionshipView : UserControl
             Foreground = FindBrush("TextMutedBrush"),
             HorizontalAlignment = HorizontalAlignment.Center,
         };
-        scoreText.Bind(TextBlock.TextProperty, new Binding("ScoreText"));
+        scoreText.Bind(TextBlock.TextProperty, new Binding("ScoreDisplay"));
 
         var score = new Border
         {
@@ -150,7 +150,7 @@ public partial class ChampionshipView : UserControl
             FontWeight = FontWeight.Bold,
             Foreground = FindBrush("InfoBrush"),
         };
-        status.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        status.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
         badges.Children.Add(status);
 
         return CreateDetails(badges);
@@ -164,7 +164,7 @@ public partial class ChampionshipView : UserControl
 
         var status = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         status.Classes.Add("caption");
-        status.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+        status.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
         badges.Children.Add(status);
 
         return CreateDetails(badges);
@@ -192,7 +192,7 @@ public partial class ChampionshipView : UserControl
 
         var detailText = new TextBlock { HorizontalAlignment = HorizontalAlignment.Right };
         detailText.Classes.Add("caption");
-        detailText.Bind(TextBlock.TextProperty, new Binding("DetailText"));
+        detailText.Bind(TextBlock.TextProperty, new Binding("SubtitleText"));
         details.Children.Add(detailText);
 
         return details;

@@ -30,7 +30,7 @@ namespace FenlaNia.Desktop.Views
             panel.Children.Add(scorers);
 
             var homeRun = new Run();
-            homeRun.Bind(Run.TextProperty, new Binding(nameof(MatchGoalLineViewModel.HomeScorerLine)));
+            homeRun.Bind(Run.TextProperty, new Binding(nameof(MatchGoalLineViewModel.MinuteLabel)));
             homeRun.Foreground = new ImmutableSolidColorBrush(0xFF6EE7B7);
             scorers.Inlines.Add(homeRun);
             scorers.Inlines.Add(" ");
@@ -38,12 +38,12 @@ namespace FenlaNia.Desktop.Views
             scorers.Inlines.Add(" ");
 
             var awayRun = new Run();
-            awayRun.Bind(Run.TextProperty, new Binding(nameof(MatchGoalLineViewModel.AwayScorerLine)));
+            awayRun.Bind(Run.TextProperty, new Binding(nameof(MatchGoalLineViewModel.ScorerName)));
             scorers.Inlines.Add(awayRun);
 
             var detail = new TextBlock();
             panel.Children.Add(detail);
-            detail.Bind(TextBlock.TextProperty, new Binding(nameof(MatchGoalLineViewModel.DetailSummary)));
+            detail.Bind(TextBlock.TextProperty, new Binding(nameof(MatchGoalLineViewModel.DetailText)));
             detail.Classes.Add("caption");
             detail.TextWrapping = TextWrapping.Wrap;
 
@@ -70,7 +70,7 @@ namespace FenlaNia.Desktop.Views
             panel.Children.Add(scorers);
 
             var homeRun = new Run();
-            homeRun.Bind(Run.TextProperty, new Binding(nameof(MatchGoalLineViewModel.HomeScorerLine)));
+            homeRun.Bind(Run.TextProperty, new Binding(nameof(MatchGoalLineViewModel.MinuteLabel)));
             homeRun.Foreground = new ImmutableSolidColorBrush(0xFF7DD3FC);
             scorers.Inlines.Add(homeRun);
             scorers.Inlines.Add(" ");
@@ -78,12 +78,12 @@ namespace FenlaNia.Desktop.Views
             scorers.Inlines.Add(" ");
 
             var awayRun = new Run();
-            awayRun.Bind(Run.TextProperty, new Binding(nameof(MatchGoalLineViewModel.AwayScorerLine)));
+            awayRun.Bind(Run.TextProperty, new Binding(nameof(MatchGoalLineViewModel.ScorerName)));
             scorers.Inlines.Add(awayRun);
 
             var detail = new TextBlock();
             panel.Children.Add(detail);
-            detail.Bind(TextBlock.TextProperty, new Binding(nameof(MatchGoalLineViewModel.DetailSummary)));
+            detail.Bind(TextBlock.TextProperty, new Binding(nameof(MatchGoalLineViewModel.DetailText)));
             detail.Classes.Add("caption");
             detail.TextWrapping = TextWrapping.Wrap;
 

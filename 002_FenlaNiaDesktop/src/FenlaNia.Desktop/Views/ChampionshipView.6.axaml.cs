@@ -6,7 +6,6 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using FenlaNia.Desktop.NamedPipe;
 using FenlaNia.Desktop.ViewModels;
 namespace FenlaNia.Desktop.Views;
 public partial class ChampionshipView : UserControl
@@ -32,7 +31,7 @@ public partial class ChampionshipView : UserControl
             FontSize = 12,
             VerticalAlignment = VerticalAlignment.Center
         };
-        minute.Bind(TextBlock.TextProperty, new Binding(nameof(MatchTimelineRowViewModel.Minute)));
+        minute.Bind(TextBlock.TextProperty, new Binding(nameof(MatchTimelineRowViewModel.MinuteLabel)));
         Grid.SetColumn(minute, 0);
         grid.Children.Add(minute);
 
@@ -41,8 +40,8 @@ public partial class ChampionshipView : UserControl
             FontSize = 10,
             FontWeight = FontWeight.Bold
         };
-        badgeText.Bind(TextBlock.TextProperty, new Binding(nameof(MatchTimelineRowViewModel.KindLabel)));
-        badgeText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(MatchTimelineRowViewModel.KindForeground)));
+        badgeText.Bind(TextBlock.TextProperty, new Binding(nameof(MatchTimelineRowViewModel.BadgeText)));
+        badgeText.Bind(TextBlock.ForegroundProperty, new Binding(nameof(MatchTimelineRowViewModel.BadgeForeground)));
 
         var badge = new Border
         {
@@ -50,7 +49,7 @@ public partial class ChampionshipView : UserControl
             Padding = new Thickness(6, 2, 6, 2),
             Child = badgeText
         };
-        badge.Bind(Border.BackgroundProperty, new Binding(nameof(MatchTimelineRowViewModel.KindBackground)));
+        badge.Bind(Border.BackgroundProperty, new Binding(nameof(MatchTimelineRowViewModel.BadgeBackground)));
         Grid.SetColumn(badge, 1);
         grid.Children.Add(badge);
 
@@ -59,7 +58,7 @@ public partial class ChampionshipView : UserControl
             FontWeight = FontWeight.Bold,
             VerticalAlignment = VerticalAlignment.Center
         };
-        team.Bind(TextBlock.TextProperty, new Binding(nameof(MatchTimelineRowViewModel.TeamName)));
+        team.Bind(TextBlock.TextProperty, new Binding(nameof(MatchTimelineRowViewModel.ClubAbbreviation)));
         team.Classes.Add("caption");
         Grid.SetColumn(team, 2);
         grid.Children.Add(team);

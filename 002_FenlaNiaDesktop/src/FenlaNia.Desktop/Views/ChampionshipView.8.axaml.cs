@@ -16,19 +16,19 @@ public partial class ChampionshipView : UserControl
         new(() => new StackPanel { Spacing = 4 });
 
     private static readonly FuncDataTemplate<LeaderPlayerRowViewModel> LeaderPlayerRowTemplate =
-        new((_, _) => BuildLeaderPlayerRow());
+        new((_, _) => BuildLeaderPlayerRow("Goals"));
 
     private static readonly FuncTemplate<Panel?> SecondaryLeaderRowsPanelTemplate =
         new(() => new StackPanel { Spacing = 4 });
 
-    private static Control BuildLeaderPlayerRow()
+    private static Control BuildLeaderPlayerRow(string valuePath)
     {
         var border = new Border
         {
             CornerRadius = new CornerRadius(6),
             Padding = new Thickness(8, 6, 8, 6)
         };
-        border.Bind(Border.BackgroundProperty, new Binding("RowBackground"));
+        border.Bind(Border.BackgroundProperty, new Binding("RowBackgroundBrush"));
 
         var grid = new Grid
         {
@@ -63,7 +63,7 @@ public partial class ChampionshipView : UserControl
         var caption = new TextBlock();
         caption.Classes.Add("caption");
         var clubRun = new Run();
-        clubRun.Bind(Run.TextProperty, new Binding("ClubName"));
+        clubRun.Bind(Run.TextProperty, new Binding("ClubShortName"));
         caption.Inlines!.Add(clubRun);
         caption.Inlines.Add(" ");
         caption.Inlines.Add(new Run { Text = " • " });
@@ -75,11 +75,11 @@ public partial class ChampionshipView : UserControl
 
         var crest = new ClubCrestControl { CrestSize = 22 };
         Grid.SetColumn(crest, 2);
-        crest.Bind(ClubCrestControl.PrimaryColorProperty, new Binding("ClubPrimaryColor"));
-        crest.Bind(ClubCrestControl.SecondaryColorProperty, new Binding("ClubSecondaryColor"));
+        crest.Bind(ClubCrestControl.PrimaryColorProperty, new Binding("PrimaryColor"));
+        crest.Bind(ClubCrestControl.SecondaryColorProperty, new Binding("SecondaryColor"));
         crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding("ClubAbbreviation"));
-        crest.Bind(ClubCrestControl.CrestFileProperty, new Binding("ClubCrestFile"));
-        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("CrestPackDirectory"));
+        crest.Bind(ClubCrestControl.CrestFileProperty, new Binding("CrestFile"));
+        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("PackDirectory"));
         grid.Children.Add(crest);
 
         var value = new TextBlock
@@ -91,7 +91,7 @@ public partial class ChampionshipView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(value, 3);
-        value.Bind(TextBlock.TextProperty, new Binding("Value"));
+        value.Bind(TextBlock.TextProperty, new Binding(valuePath));
         grid.Children.Add(value);
 
         return border;

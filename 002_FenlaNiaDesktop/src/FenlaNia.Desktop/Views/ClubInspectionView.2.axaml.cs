@@ -23,11 +23,11 @@ public partial class ClubInspectionView : AControls.UserControl
                 HorizontalContentAlignment = Avalonia.Layout.HorizontalAlignment.Stretch,
                 Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand),
                 [AControls.ToolTip.TipProperty] = "Clique para abrir a ficha do atleta",
-                [!AControls.Button.CommandProperty] = new Binding("NavigateAsync.Root") { ElementName = "Root" },
+                [!AControls.Button.CommandProperty] = new Binding("DataContext.OpenPlayerDetailCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ClubInspectionView) } },
                 [!AControls.Button.CommandParameterProperty] = new Binding(),
                 Content = new AControls.Border
                 {
-                    [!AControls.Border.BackgroundProperty] = new Binding("Background"),
+                    [!AControls.Border.BackgroundProperty] = new Binding("RowBackgroundBrush"),
                     BorderBrush = FindBrush("BorderSubtleBrush"),
                     BorderThickness = new Avalonia.Thickness(1, 1, 1, 1),
                     CornerRadius = new Avalonia.CornerRadius(8, 8, 8, 8),
@@ -47,18 +47,18 @@ public partial class ClubInspectionView : AControls.UserControl
                             new AControls.Border
                             {
                                 [AControls.Grid.ColumnProperty] = 0,
-                                [!AControls.Border.BackgroundProperty] = new Binding("NumberChipBackground"),
-                                [!AControls.Border.BorderBrushProperty] = new Binding("NumberChipBorder"),
+                                [!AControls.Border.BackgroundProperty] = new Binding("LineupRoleBrush"),
+                                [!AControls.Border.BorderBrushProperty] = new Binding("LineupRoleBorderBrush"),
                                 BorderThickness = new Avalonia.Thickness(1, 1, 1, 1),
                                 CornerRadius = new Avalonia.CornerRadius(6, 6, 6, 6),
                                 Padding = new Avalonia.Thickness(4, 4, 4, 4),
                                 VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
                                 Child = new AControls.TextBlock
                                 {
-                                    [!AControls.TextBlock.TextProperty] = new Binding("NumberText"),
+                                    [!AControls.TextBlock.TextProperty] = new Binding("LineupRoleLabel"),
                                     FontSize = 11,
                                     FontWeight = Avalonia.Media.FontWeight.Bold,
-                                    [!AControls.TextBlock.ForegroundProperty] = new Binding("NumberChipText"),
+                                    [!AControls.TextBlock.ForegroundProperty] = new Binding("LineupRoleTextBrush"),
                                     HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center,
                                 },
                             },
@@ -87,8 +87,8 @@ public partial class ClubInspectionView : AControls.UserControl
                                         {
                                             new AControls.Border
                                             {
-                                                [!AControls.Border.BackgroundProperty] = new Binding("PositionChipBackground"),
-                                                [!AControls.Border.BorderBrushProperty] = new Binding("PositionChipBorder"),
+                                                [!AControls.Border.BackgroundProperty] = new Binding("PositionBadgeBrush"),
+                                                [!AControls.Border.BorderBrushProperty] = new Binding("PositionBorderBrush"),
                                                 BorderThickness = new Avalonia.Thickness(1, 1, 1, 1),
                                                 CornerRadius = new Avalonia.CornerRadius(4, 4, 4, 4),
                                                 Padding = new Avalonia.Thickness(5, 1, 5, 1),
@@ -99,7 +99,7 @@ public partial class ClubInspectionView : AControls.UserControl
                                                     [!AControls.TextBlock.TextProperty] = new Binding("PositionCode"),
                                                     FontSize = 9,
                                                     FontWeight = Avalonia.Media.FontWeight.Bold,
-                                                    [!AControls.TextBlock.ForegroundProperty] = new Binding("PositionChipText"),
+                                                    [!AControls.TextBlock.ForegroundProperty] = new Binding("PositionTextBrush"),
                                                 },
                                             },
                                             new AControls.Border
@@ -110,10 +110,10 @@ public partial class ClubInspectionView : AControls.UserControl
                                                 CornerRadius = new Avalonia.CornerRadius(4, 4, 4, 4),
                                                 Padding = new Avalonia.Thickness(5, 1, 5, 1),
                                                 Margin = new Avalonia.Thickness(0, 0, 5, 0),
-                                                [!Avalonia.Visual.IsVisibleProperty] = new Binding("HasRatingInPosition"),
+                                                [!Avalonia.Visual.IsVisibleProperty] = new Binding("IsUnavailable"),
                                                 Child = new AControls.TextBlock
                                                 {
-                                                    [!AControls.TextBlock.TextProperty] = new Binding("BestOptionalPositionRatingText"),
+                                                    [!AControls.TextBlock.TextProperty] = new Binding("UnavailableLabel"),
                                                     FontSize = 9,
                                                     FontWeight = Avalonia.Media.FontWeight.Bold,
                                                     Foreground = new Avalonia.Media.Immutable.ImmutableSolidColorBrush(4294888138),
@@ -123,7 +123,7 @@ public partial class ClubInspectionView : AControls.UserControl
                                             {
                                                 Classes = { "badge-gold" },
                                                 Padding = new Avalonia.Thickness(5, 1, 5, 1),
-                                                [!Avalonia.Visual.IsVisibleProperty] = new Binding("HasMentalityLevel"),
+                                                [!Avalonia.Visual.IsVisibleProperty] = new Binding("IsListedForSale"),
                                                 Child = new AControls.TextBlock
                                                 {
                                                     Text = "À VENDA",
@@ -136,7 +136,7 @@ public partial class ClubInspectionView : AControls.UserControl
                                     },
                                     new AControls.TextBlock
                                     {
-                                        [!AControls.TextBlock.TextProperty] = new Binding("ClubText"),
+                                        [!AControls.TextBlock.TextProperty] = new Binding("StatsSummaryText"),
                                         Classes = { "caption" },
                                         TextTrimming = Avalonia.Media.TextTrimming.CharacterEllipsis,
                                     },
@@ -150,7 +150,7 @@ public partial class ClubInspectionView : AControls.UserControl
                                 VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
                                 Child = new AControls.TextBlock
                                 {
-                                    [!AControls.TextBlock.TextProperty] = new Binding("AveragesLabel"),
+                                    [!AControls.TextBlock.TextProperty] = new Binding("Overall"),
                                     FontSize = 13,
                                     FontWeight = Avalonia.Media.FontWeight.Bold,
                                     Foreground = FindBrush("TextPrimaryBrush"),

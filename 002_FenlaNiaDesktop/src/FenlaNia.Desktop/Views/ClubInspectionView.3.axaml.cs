@@ -36,14 +36,13 @@ public partial class ClubInspectionView : UserControl
             HorizontalContentAlignment = HorizontalAlignment.Stretch,
             VerticalContentAlignment = VerticalAlignment.Stretch,
         };
-        chip.Bind(Button.BackgroundProperty, new Binding("ChipBackground"));
-        chip.Bind(Button.BorderBrushProperty, new Binding("ChipBorderBrush"));
-        chip.Bind(ToolTip.TipProperty, new Binding("ChipTooltip"));
-        chip.Bind(Button.IsEnabledProperty, new Binding("IsClickable"));
-        chip.Bind(Button.CommandProperty, new Binding("DataContext.SelectSlotCommand")
+        chip.Bind(Button.BackgroundProperty, new Binding("CardBackgroundBrush"));
+        chip.Bind(Button.BorderBrushProperty, new Binding("CardBorderBrush"));
+        chip.Bind(ToolTip.TipProperty, new Binding("ToolTipText"));
+        chip.Bind(Button.IsEnabledProperty, new Binding("HasPlayer"));
+        chip.Bind(Button.CommandProperty, new Binding("DataContext.OpenPitchPlayerDetailCommand")
         {
-            ElementName = "Root",
-            NameScope = new WeakReference<INameScope?>(nameScope),
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ClubInspectionView) },
         });
         chip.Bind(Button.CommandParameterProperty, new Binding());
 
@@ -70,7 +69,7 @@ public partial class ClubInspectionView : UserControl
             Padding = new Thickness(3, 1, 3, 1),
         };
         Grid.SetColumn(positionTag, 0);
-        positionTag.Bind(Border.BackgroundProperty, new Binding("PositionTagBackground"));
+        positionTag.Bind(Border.BackgroundProperty, new Binding("SlotTagBrush"));
         header.Children.Add(positionTag);
 
         var positionText = new TextBlock
@@ -78,8 +77,8 @@ public partial class ClubInspectionView : UserControl
             FontSize = 9,
             FontWeight = FontWeight.Bold,
         };
-        positionText.Bind(TextBlock.TextProperty, new Binding("PositionTagText"));
-        positionText.Bind(TextBlock.ForegroundProperty, new Binding("PositionTagForeground"));
+        positionText.Bind(TextBlock.TextProperty, new Binding("SlotPositionLabel"));
+        positionText.Bind(TextBlock.ForegroundProperty, new Binding("SlotTagTextBrush"));
         positionTag.Child = positionText;
 
         var jersey = new JerseyBadgeControl
@@ -88,10 +87,10 @@ public partial class ClubInspectionView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
         };
         Grid.SetColumn(jersey, 1);
-        jersey.Bind(JerseyBadgeControl.PrimaryColorProperty, new Binding("PrimaryColor"));
-        jersey.Bind(JerseyBadgeControl.SecondaryColorProperty, new Binding("SecondaryColor"));
-        jersey.Bind(JerseyBadgeControl.CenterTextProperty, new Binding("ShirtNumberDisplay"));
-        jersey.Bind(JerseyBadgeControl.IsGoalkeeperProperty, new Binding("IsGoalkeeper"));
+        jersey.Bind(JerseyBadgeControl.PrimaryColorProperty, new Binding("ClubPrimaryColor"));
+        jersey.Bind(JerseyBadgeControl.SecondaryColorProperty, new Binding("ClubSecondaryColor"));
+        jersey.Bind(JerseyBadgeControl.CenterTextProperty, new Binding("OverallText"));
+        jersey.Bind(JerseyBadgeControl.IsGoalkeeperProperty, new Binding("IsGoalkeeperSlot"));
         header.Children.Add(jersey);
 
         // Meio: nome do jogador, até duas linhas.
@@ -136,8 +135,8 @@ public partial class ClubInspectionView : UserControl
             Height = 4,
             CornerRadius = new CornerRadius(2),
         };
-        ratingFill.Bind(Border.WidthProperty, new Binding("RatingBarWidth"));
-        ratingFill.Bind(Border.BackgroundProperty, new Binding("RatingBarBrush"));
+        ratingFill.Bind(Border.WidthProperty, new Binding("EnergyBarWidth"));
+        ratingFill.Bind(Border.BackgroundProperty, new Binding("EnergyBrush"));
         ratingTrack.Child = ratingFill;
 
         var outOfPositionTag = new Border
@@ -146,8 +145,8 @@ public partial class ClubInspectionView : UserControl
             Padding = new Thickness(4, 0, 4, 0),
             HorizontalAlignment = HorizontalAlignment.Center,
         };
-        outOfPositionTag.Bind(Border.BackgroundProperty, new Binding("OutOfPositionBadgeBackground"));
-        outOfPositionTag.Bind(Border.IsVisibleProperty, new Binding("IsOutOfPosition"));
+        outOfPositionTag.Bind(Border.BackgroundProperty, new Binding("AlertBadgeBrush"));
+        outOfPositionTag.Bind(Border.IsVisibleProperty, new Binding("HasAlert"));
         footer.Children.Add(outOfPositionTag);
 
         var outOfPositionText = new TextBlock
@@ -155,8 +154,8 @@ public partial class ClubInspectionView : UserControl
             FontSize = 8,
             FontWeight = FontWeight.Bold,
         };
-        outOfPositionText.Bind(TextBlock.TextProperty, new Binding("OutOfPositionBadgeText"));
-        outOfPositionText.Bind(TextBlock.ForegroundProperty, new Binding("OutOfPositionBadgeForeground"));
+        outOfPositionText.Bind(TextBlock.TextProperty, new Binding("AlertBadgeText"));
+        outOfPositionText.Bind(TextBlock.ForegroundProperty, new Binding("AlertBadgeTextBrush"));
         outOfPositionTag.Child = outOfPositionText;
 
         return chip;

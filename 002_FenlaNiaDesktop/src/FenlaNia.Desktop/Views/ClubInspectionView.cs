@@ -41,9 +41,11 @@ public partial class ClubInspectionView : UserControl
         };
 
         var modalLayer = new Panel();
-        modalLayer.Bind(Visual.IsVisibleProperty, new Binding("IsPlayerDetailOpen"));
-        var playerDetailModal = new PlayerDetailModalControl();
-        playerDetailModal.Bind(DataContextProperty, new Binding("PlayerDetail"));
+        modalLayer.Bind(Visual.IsVisibleProperty, new Binding("HasSelectedPlayerDetail"));
+        // PLACEHOLDER (screens-9): PlayerDetailModalControl (issue 7) is not in this build; restore
+        // "var playerDetailModal = new PlayerDetailModalControl();" when it is merged.
+        var playerDetailModal = new ContentControl();
+        playerDetailModal.Bind(DataContextProperty, new Binding("SelectedPlayerDetail"));
         modalLayer.Children.Add(playerDetailModal);
 
         var root = new Panel();
@@ -86,7 +88,7 @@ public partial class ClubInspectionView : UserControl
             }
         };
         ownClubBadge.Classes.Add("badge-emerald");
-        ownClubBadge.Bind(Visual.IsVisibleProperty, new Binding("IsUserClub"));
+        ownClubBadge.Bind(Visual.IsVisibleProperty, new Binding("IsPlayerClub"));
 
         var titleRow = new StackPanel
         {
@@ -100,13 +102,13 @@ public partial class ClubInspectionView : UserControl
         var subtitle = new TextBlock();
         subtitle.Classes.Add("subtitle");
         var leagueRun = new Run();
-        leagueRun.Bind(Run.TextProperty, new Binding("LeagueName"));
+        leagueRun.Bind(Run.TextProperty, new Binding("CompetitionName"));
         subtitle.Inlines!.Add(leagueRun);
         subtitle.Inlines.Add(" ");
         subtitle.Inlines.Add(new Run { Text = " • " });
         subtitle.Inlines.Add(" ");
         var standingRun = new Run();
-        standingRun.Bind(Run.TextProperty, new Binding("StandingLabel"));
+        standingRun.Bind(Run.TextProperty, new Binding("StandingBadgeText"));
         subtitle.Inlines.Add(standingRun);
 
         var titleStack = new StackPanel
@@ -130,14 +132,14 @@ public partial class ClubInspectionView : UserControl
         var ratingBadge = new Border
         {
             VerticalAlignment = VerticalAlignment.Center,
-            Child = CreateBoundText("RatingLabel", 12, FontWeight.Bold, EmeraldTextBrush)
+            Child = CreateBoundText("ReputationBadgeText", 12, FontWeight.Bold, EmeraldTextBrush)
         };
         ratingBadge.Classes.Add("badge-emerald");
 
         var recordBadge = new Border
         {
             VerticalAlignment = VerticalAlignment.Center,
-            Child = CreateBoundText("RecordLabel", 12, FontWeight.SemiBold, FindSecondaryTextBrush())
+            Child = CreateBoundText("StadiumSummaryText", 12, FontWeight.SemiBold, FindSecondaryTextBrush())
         };
         recordBadge.Classes.Add("badge");
 
@@ -188,7 +190,7 @@ public partial class ClubInspectionView : UserControl
         squadTitle.Classes.Add("h2");
 
         var squadSummary = new TextBlock();
-        squadSummary.Bind(TextBlock.TextProperty, new Binding("SquadSummary"));
+        squadSummary.Bind(TextBlock.TextProperty, new Binding("FilteredSquadSubtitle"));
         squadSummary.Classes.Add("caption");
 
         var titleStack = new StackPanel { Spacing = 2 };
@@ -198,7 +200,7 @@ public partial class ClubInspectionView : UserControl
         var squadCountBadge = new Border
         {
             VerticalAlignment = VerticalAlignment.Center,
-            Child = CreateBoundText("SquadCountLabel", 12, FontWeight.SemiBold, FindSecondaryTextBrush())
+            Child = CreateBoundText("SquadCountBadge", 12, FontWeight.SemiBold, FindSecondaryTextBrush())
         };
         squadCountBadge.Classes.Add("badge");
         Grid.SetColumn(squadCountBadge, 1);
@@ -217,7 +219,7 @@ public partial class ClubInspectionView : UserControl
             ItemsPanel = new FuncTemplate<Panel>(() => BuildPositionFilterPanel()),
             ItemTemplate = new FuncDataTemplate<PositionFilterChipViewModel>((_, _) => BuildPositionFilterChip())
         };
-        positionFilters.Bind(ItemsControl.ItemsSourceProperty, new Binding("PositionFilters"));
+        positionFilters.Bind(ItemsControl.ItemsSourceProperty, new Binding("PositionFilterChips"));
         Grid.SetRow(positionFilters, 1);
 
         var players = new ItemsControl
@@ -225,7 +227,7 @@ public partial class ClubInspectionView : UserControl
             ItemsPanel = new FuncTemplate<Panel>(() => BuildSquadListPanel()),
             ItemTemplate = new FuncDataTemplate<ClubInspectionPlayerItemViewModel>((_, _) => BuildSquadPlayerRow())
         };
-        players.Bind(ItemsControl.ItemsSourceProperty, new Binding("Players"));
+        players.Bind(ItemsControl.ItemsSourceProperty, new Binding("FilteredPlayers"));
 
         var playersScroll = new ScrollViewer
         {
@@ -257,11 +259,11 @@ public partial class ClubInspectionView : UserControl
     private Control BuildLineupCard()
     {
         var lineupTitle = new TextBlock();
-        lineupTitle.Bind(TextBlock.TextProperty, new Binding("LineupTitle"));
+        lineupTitle.Bind(TextBlock.TextProperty, new Binding("TacticsTitle"));
         lineupTitle.Classes.Add("h2");
 
         var lineupDescription = new TextBlock { TextWrapping = TextWrapping.Wrap };
-        lineupDescription.Bind(TextBlock.TextProperty, new Binding("LineupDescription"));
+        lineupDescription.Bind(TextBlock.TextProperty, new Binding("TacticalContextLabel"));
         lineupDescription.Classes.Add("caption");
 
         var titleStack = new StackPanel { Spacing = 2 };
@@ -271,7 +273,7 @@ public partial class ClubInspectionView : UserControl
         var formationBadge = new Border
         {
             VerticalAlignment = VerticalAlignment.Center,
-            Child = CreateBoundText("FormationName", 13, FontWeight.Bold, EmeraldTextBrush)
+            Child = CreateBoundText("FormationLabel", 13, FontWeight.Bold, EmeraldTextBrush)
         };
         formationBadge.Classes.Add("badge-emerald");
         Grid.SetColumn(formationBadge, 1);
@@ -287,17 +289,17 @@ public partial class ClubInspectionView : UserControl
         var lineupRatingBadge = new Border
         {
             Padding = new Thickness(8, 3, 8, 3),
-            Child = CreateBoundText("LineupRatingLabel", 11, FontWeight.SemiBold, FindSecondaryTextBrush())
+            Child = CreateBoundText("StyleLabel", 11, FontWeight.SemiBold, FindSecondaryTextBrush())
         };
         lineupRatingBadge.Classes.Add("badge");
 
         var tacticBadge = new Border
         {
             Padding = new Thickness(8, 3, 8, 3),
-            Child = CreateBoundText("TacticLabel", 11, FontWeight.SemiBold, FindSecondaryTextBrush())
+            Child = CreateBoundText("PostureLabel", 11, FontWeight.SemiBold, FindSecondaryTextBrush())
         };
         tacticBadge.Classes.Add("badge");
-        tacticBadge.Bind(Visual.IsVisibleProperty, new Binding("HasTacticLabel"));
+        tacticBadge.Bind(Visual.IsVisibleProperty, new Binding("ShowPosture"));
 
         var lineupBadges = new StackPanel
         {
@@ -317,8 +319,8 @@ public partial class ClubInspectionView : UserControl
         pitchSlots.Bind(ItemsControl.ItemsSourceProperty, new Binding("PitchSlots"));
 
         var slotPositionStyle = new Style(x => x.OfType<ItemsControl>().Child().OfType<ContentPresenter>());
-        slotPositionStyle.Setters.Add(new Setter(Canvas.LeftProperty, new Binding("Left")));
-        slotPositionStyle.Setters.Add(new Setter(Canvas.TopProperty, new Binding("Top")));
+        slotPositionStyle.Setters.Add(new Setter(Canvas.LeftProperty, new Binding("CanvasLeft")));
+        slotPositionStyle.Setters.Add(new Setter(Canvas.TopProperty, new Binding("CanvasTop")));
         pitchSlots.Styles.Add(slotPositionStyle);
 
         var pitchGrid = new Grid

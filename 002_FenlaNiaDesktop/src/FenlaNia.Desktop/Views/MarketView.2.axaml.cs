@@ -41,7 +41,7 @@ public partial class MarketView : UserControl
         };
         detailsButton.Classes.Add("ghost");
         ToolTip.SetTip(detailsButton, "Ver ficha completa do jogador");
-        detailsButton.Bind(Button.CommandProperty, RootBinding("OpenPlayerCommand"));
+        detailsButton.Bind(Button.CommandProperty, RootBinding("OpenPlayerDetailCommand"));
         detailsButton.Bind(Button.CommandParameterProperty, new Binding());
         Grid.SetColumn(detailsButton, 0);
         layout.Children.Add(detailsButton);
@@ -70,7 +70,7 @@ public partial class MarketView : UserControl
             Foreground = new SolidColorBrush(Color.Parse("#0B111E")),
             HorizontalAlignment = HorizontalAlignment.Center,
         };
-        positionText.Bind(TextBlock.TextProperty, new Binding("Position"));
+        positionText.Bind(TextBlock.TextProperty, new Binding("PositionLabel"));
         positionBorder.Child = positionText;
         Grid.SetColumn(positionBorder, 0);
         info.Children.Add(positionBorder);
@@ -84,7 +84,7 @@ public partial class MarketView : UserControl
             Padding = new Thickness(6, 4, 6, 4),
             VerticalAlignment = VerticalAlignment.Center,
         };
-        ratingBorder.Bind(Border.BorderBrushProperty, new Binding("RatingBrush"));
+        ratingBorder.Bind(Border.BorderBrushProperty, new Binding("OverallBrush"));
         var ratingText = new TextBlock
         {
             FontSize = 14,
@@ -92,7 +92,7 @@ public partial class MarketView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
         };
         ratingText.Bind(TextBlock.TextProperty, new Binding("Overall"));
-        ratingText.Bind(TextBlock.ForegroundProperty, new Binding("RatingBrush"));
+        ratingText.Bind(TextBlock.ForegroundProperty, new Binding("OverallBrush"));
         ratingBorder.Child = ratingText;
         Grid.SetColumn(ratingBorder, 1);
         info.Children.Add(ratingBorder);
@@ -124,7 +124,7 @@ public partial class MarketView : UserControl
 
         var forSaleBadge = new Border { Padding = new Thickness(6, 1, 6, 1) };
         forSaleBadge.Classes.Add("badge-gold");
-        forSaleBadge.Bind(Visual.IsVisibleProperty, new Binding("IsForSale"));
+        forSaleBadge.Bind(Visual.IsVisibleProperty, new Binding("IsListedForSale"));
         forSaleBadge.Child = new TextBlock
         {
             Text = "À VENDA",
@@ -136,7 +136,7 @@ public partial class MarketView : UserControl
 
         var rivalBadge = new Border { Padding = new Thickness(6, 1, 6, 1) };
         rivalBadge.Classes.Add("badge");
-        rivalBadge.Bind(Visual.IsVisibleProperty, new Binding("IsRival"));
+        rivalBadge.Bind(Visual.IsVisibleProperty, new Binding("IsRivalClub"));
         rivalBadge.Child = new TextBlock
         {
             Text = "RIVAL",
@@ -180,7 +180,7 @@ public partial class MarketView : UserControl
         detailsText.Inlines.Add(new Run { Text = " anos • " });
         detailsText.Inlines.Add(" ");
         var nationalityRun = new Run();
-        nationalityRun.Bind(Run.TextProperty, new Binding("Nationality"));
+        nationalityRun.Bind(Run.TextProperty, new Binding("PreferredFootLabel"));
         detailsText.Inlines.Add(nationalityRun);
         detailsText.Inlines.Add(" ");
         detailsText.Inlines.Add(new Run { Text = " • Pot. " });
@@ -191,9 +191,9 @@ public partial class MarketView : UserControl
         detailsRow.Children.Add(detailsText);
 
         var statusText = new TextBlock();
-        statusText.Bind(TextBlock.TextProperty, new Binding("StatusNote"));
+        statusText.Bind(TextBlock.TextProperty, new Binding("SecondaryPositionsText"));
         statusText.Classes.Add("caption");
-        statusText.Bind(Visual.IsVisibleProperty, new Binding("HasStatusNote"));
+        statusText.Bind(Visual.IsVisibleProperty, new Binding("HasSecondaryPositions"));
         detailsRow.Children.Add(statusText);
 
         // Club
@@ -211,7 +211,7 @@ public partial class MarketView : UserControl
         crest.Bind(ClubCrestControl.SecondaryColorProperty, new Binding("ClubSecondaryColor"));
         crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding("ClubAbbreviation"));
         crest.Bind(ClubCrestControl.CrestFileProperty, new Binding("ClubCrestFile"));
-        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("CrestPackDirectory"));
+        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("PackDirectory"));
         clubColumn.Children.Add(crest);
 
         var clubText = new StackPanel
@@ -227,11 +227,11 @@ public partial class MarketView : UserControl
             FontWeight = FontWeight.SemiBold,
             Foreground = FindStaticResource("TextPrimaryBrush") as IBrush,
         };
-        clubName.Bind(TextBlock.TextProperty, new Binding("ClubName"));
+        clubName.Bind(TextBlock.TextProperty, new Binding("ClubShortName"));
         clubText.Children.Add(clubName);
 
         var leagueName = new TextBlock();
-        leagueName.Bind(TextBlock.TextProperty, new Binding("LeagueName"));
+        leagueName.Bind(TextBlock.TextProperty, new Binding("ContractDisplay"));
         leagueName.Classes.Add("caption");
         clubText.Children.Add(leagueName);
 
@@ -252,11 +252,11 @@ public partial class MarketView : UserControl
             Foreground = new SolidColorBrush(Color.Parse("#34D399")),
             HorizontalAlignment = HorizontalAlignment.Right,
         };
-        valueText.Bind(TextBlock.TextProperty, new Binding("ValueText"));
+        valueText.Bind(TextBlock.TextProperty, new Binding("MarketValueDisplay"));
         moneyColumn.Children.Add(valueText);
 
         var wageText = new TextBlock { HorizontalAlignment = HorizontalAlignment.Right };
-        wageText.Bind(TextBlock.TextProperty, new Binding("WageText"));
+        wageText.Bind(TextBlock.TextProperty, new Binding("SalaryDisplay"));
         wageText.Classes.Add("caption");
         moneyColumn.Children.Add(wageText);
 
@@ -277,8 +277,8 @@ public partial class MarketView : UserControl
         };
         actionButton.Classes.Add("primary");
         actionButton.Bind(ContentControl.ContentProperty, new Binding("ActionLabel"));
-        actionButton.Bind(InputElement.IsEnabledProperty, new Binding("IsActionEnabled"));
-        actionButton.Bind(Button.CommandProperty, RootBinding("PrimaryActionCommand"));
+        actionButton.Bind(InputElement.IsEnabledProperty, new Binding("CanMakeOffer"));
+        actionButton.Bind(Button.CommandProperty, RootBinding("OpenOfferModalCommand"));
         actionButton.Bind(Button.CommandParameterProperty, new Binding());
         actionColumn.Children.Add(actionButton);
 
@@ -287,9 +287,9 @@ public partial class MarketView : UserControl
             FontSize = 10,
             HorizontalAlignment = HorizontalAlignment.Center,
         };
-        actionNote.Bind(TextBlock.TextProperty, new Binding("ActionNote"));
+        actionNote.Bind(TextBlock.TextProperty, new Binding("OfferDisabledReason"));
         actionNote.Classes.Add("caption");
-        actionNote.Bind(Visual.IsVisibleProperty, new Binding("!IsActionNoteHidden"));
+        actionNote.Bind(Visual.IsVisibleProperty, new Binding("!CanMakeOffer"));
         actionColumn.Children.Add(actionNote);
 
         return root;
@@ -297,8 +297,7 @@ public partial class MarketView : UserControl
 
     private Binding RootBinding(string path) => new Binding("DataContext." + path)
     {
-        ElementName = "Root",
-        NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this)),
+        RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(MarketView) },
     };
 
     private object? FindStaticResource(string key) =>

@@ -13,11 +13,6 @@ namespace FenlaNia.Desktop.Views;
 
 public partial class MarketView : UserControl
 {
-    public MarketView()
-    {
-        InitializeComponent();
-    }
-
     private IDataTemplate CreateIncomingOfferTemplate()
     {
         return new FuncDataTemplate<IncomingOfferItemViewModel>((_, _) => BuildIncomingOfferCard());
@@ -29,9 +24,9 @@ public partial class MarketView : UserControl
         Grid.SetColumn(crest, 0);
         crest.Bind(ClubCrestControl.PrimaryColorProperty, new Binding("BuyerPrimaryColor"));
         crest.Bind(ClubCrestControl.SecondaryColorProperty, new Binding("BuyerSecondaryColor"));
-        crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding("BuyerAbbreviation"));
+        crest.Bind(ClubCrestControl.AbbreviationProperty, new Binding("BuyerClubAbbreviation"));
         crest.Bind(ClubCrestControl.CrestFileProperty, new Binding("BuyerCrestFile"));
-        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("BuyerPackDirectory"));
+        crest.Bind(ClubCrestControl.PackDirectoryProperty, new Binding("PackDirectory"));
 
         var buyerName = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         buyerName.Bind(TextBlock.TextProperty, new Binding("BuyerClubName"));
@@ -53,11 +48,11 @@ public partial class MarketView : UserControl
         playerName.Classes.Add("h3");
 
         var badgeText = new TextBlock { FontSize = 11, FontWeight = FontWeight.Bold };
-        badgeText.Inlines!.Add(BoundRun("Position"));
+        badgeText.Inlines!.Add(BoundRun("PositionLabel"));
         badgeText.Inlines.Add(" ");
         badgeText.Inlines.Add(new Run { Text = " • OVR " });
         badgeText.Inlines.Add(" ");
-        badgeText.Inlines.Add(BoundRun("Overall"));
+        badgeText.Inlines.Add(BoundRun("PlayerOverall"));
 
         var badge = new Border
         {
@@ -85,14 +80,14 @@ public partial class MarketView : UserControl
         };
         playerButton.Classes.Add("ghost");
         ToolTip.SetTip(playerButton, "Ver ficha completa do jogador");
-        BindOfferCommand(playerButton, "OpenPlayerCommand");
+        BindOfferCommand(playerButton, "OpenIncomingOfferPlayerDetailCommand");
 
         var header = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         header.Children.Add(buyerName);
         header.Children.Add(wantsToHire);
         header.Children.Add(playerButton);
 
-        var offerAmount = BoundRun("OfferAmountText");
+        var offerAmount = BoundRun("OfferedFeeDisplay");
         offerAmount.FontWeight = FontWeight.Bold;
         offerAmount.Foreground = Brush.Parse("#34D399");
 
@@ -104,15 +99,15 @@ public partial class MarketView : UserControl
         details.Inlines.Add(" ");
         details.Inlines.Add(new Run { Text = "  •  Valor justo: " });
         details.Inlines.Add(" ");
-        details.Inlines.Add(BoundRun("FairValueText"));
+        details.Inlines.Add(BoundRun("FairValueDisplay"));
         details.Inlines.Add(" ");
         details.Inlines.Add(new Run { Text = "  •  Salário proposto: " });
         details.Inlines.Add(" ");
-        details.Inlines.Add(BoundRun("ProposedWageText"));
+        details.Inlines.Add(BoundRun("OfferedSalaryDisplay"));
         details.Inlines.Add(" ");
         details.Inlines.Add(new Run { Text = " (" });
         details.Inlines.Add(" ");
-        details.Inlines.Add(BoundRun("WageComparisonText"));
+        details.Inlines.Add(BoundRun("ContractDisplay"));
         details.Inlines.Add(" ");
         details.Inlines.Add(new Run { Text = ")" });
 
@@ -129,7 +124,7 @@ public partial class MarketView : UserControl
         var counterButton = new Button { Content = "Contrapropor" };
         Grid.SetColumn(counterButton, 3);
         counterButton.Classes.Add("secondary");
-        BindOfferCommand(counterButton, "CounterIncomingOfferCommand");
+        BindOfferCommand(counterButton, "OpenIncomingCounterModalCommand");
 
         var rejectButton = new Button { Content = "Recusar" };
         Grid.SetColumn(rejectButton, 4);

@@ -7,18 +7,12 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using FenlaNia.Core.Enums;
 using FenlaNia.Desktop.ViewModels;
 
 namespace FenlaNia.Desktop.Views;
 
 public partial class MarketView : UserControl
 {
-    public MarketView()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Linha de uma transferência da liga (LeagueTransferItemViewModel).
     /// </summary>
@@ -48,7 +42,7 @@ public partial class MarketView : UserControl
 
         // Coluna 0: tipo da transferência
         var badgeText = new TextBlock { FontSize = 11, FontWeight = FontWeight.Bold };
-        badgeText[!TextBlock.TextProperty] = new Binding("KindLabel");
+        badgeText[!TextBlock.TextProperty] = new Binding("RoundBadge");
         var badge = new Border { HorizontalAlignment = HorizontalAlignment.Center, Child = badgeText };
         badge.Classes.Add("badge");
         Grid.SetColumn(badge, 0);
@@ -61,8 +55,8 @@ public partial class MarketView : UserControl
             FontWeight = FontWeight.Bold,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        positionText[!TextBlock.TextProperty] = new Binding("Position");
-        positionText[!TextBlock.ForegroundProperty] = new Binding("PositionForeground");
+        positionText[!TextBlock.TextProperty] = new Binding("KindBadge");
+        positionText[!TextBlock.ForegroundProperty] = new Binding("KindBadgeTextBrush");
         var positionChip = new Border
         {
             CornerRadius = new CornerRadius(6),
@@ -71,7 +65,7 @@ public partial class MarketView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Child = positionText
         };
-        positionChip[!Border.BackgroundProperty] = new Binding("PositionBackground");
+        positionChip[!Border.BackgroundProperty] = new Binding("KindBadgeBrush");
         Grid.SetColumn(positionChip, 1);
         grid.Children.Add(positionChip);
 
@@ -79,7 +73,7 @@ public partial class MarketView : UserControl
         var nameRun = new Run();
         nameRun[!Run.TextProperty] = new Binding("PlayerName");
         var detailRun = Muted(new Run());
-        detailRun[!Run.TextProperty] = new Binding("DetailText");
+        detailRun[!Run.TextProperty] = new Binding("PositionLabel");
         var overallRun = Muted(new Run());
         overallRun[!Run.TextProperty] = new Binding("Overall");
 
@@ -113,7 +107,7 @@ public partial class MarketView : UserControl
         };
         playerButton.Classes.Add("ghost");
         ToolTip.SetTip(playerButton, "Ver ficha completa do jogador");
-        playerButton[!Button.CommandProperty] = new Binding("DataContext.OpenPlayerCommand") { ElementName = "Root" };
+        playerButton[!Button.CommandProperty] = new Binding("DataContext.OpenTransferPlayerDetailCommand") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(MarketView) } };
         playerButton[!Button.CommandParameterProperty] = new Binding();
         Grid.SetColumn(playerButton, 2);
         grid.Children.Add(playerButton);
@@ -133,10 +127,10 @@ public partial class MarketView : UserControl
             Foreground = new ImmutableSolidColorBrush(Color.FromUInt32(0xFF34D399)),
             HorizontalAlignment = HorizontalAlignment.Right
         };
-        feeText[!TextBlock.TextProperty] = new Binding("FeeText");
+        feeText[!TextBlock.TextProperty] = new Binding("FeeDisplay");
 
         var captionText = new TextBlock { HorizontalAlignment = HorizontalAlignment.Right };
-        captionText[!TextBlock.TextProperty] = new Binding("CaptionText");
+        captionText[!TextBlock.TextProperty] = new Binding("SalaryDisplay");
         captionText.Classes.Add("caption");
 
         var amountPanel = new StackPanel
@@ -157,7 +151,7 @@ public partial class MarketView : UserControl
             Padding = new Thickness(12, 9, 12, 9),
             Child = grid
         };
-        row[!Border.BackgroundProperty] = new Binding("RowBackground");
+        row[!Border.BackgroundProperty] = new Binding("RowBackgroundBrush");
 
         return row;
     }
