@@ -46,6 +46,9 @@ public sealed class ChampionshipMarketScreenTests(SessionFixture f) : IClassFixt
         Assert.All(shell.Championship.SelectedClub.FilteredPlayers, p => Assert.Equal("ZAG", p.PositionCode));
         Click(window, Visible<Button>(inspection).First(b => b.DataContext is ClubInspectionPlayerItemViewModel));
         Assert.True(shell.Championship.SelectedClub.HasSelectedPlayerDetail);
+        Assert.Contains(shell.Championship.SelectedClub.SelectedPlayerDetail!.Name, Texts(inspection));
+        Click(window, Visible<Button>(inspection).Single(b => b.Content as string == "Fechar"));
+        Assert.False(shell.Championship.SelectedClub.HasSelectedPlayerDetail);
 
         Click(window, Visible<Button>(inspection).Single(b => b.Content as string == "← Voltar"));
         Assert.Empty(Visible<ClubInspectionView>(window));

@@ -42,9 +42,7 @@ public partial class ClubInspectionView : UserControl
 
         var modalLayer = new Panel();
         modalLayer.Bind(Visual.IsVisibleProperty, new Binding("HasSelectedPlayerDetail"));
-        // PLACEHOLDER (screens-9): PlayerDetailModalControl (issue 7) is not in this build; restore
-        // "var playerDetailModal = new PlayerDetailModalControl();" when it is merged.
-        var playerDetailModal = new ContentControl();
+        var playerDetailModal = new PlayerDetailModalControl();
         playerDetailModal.Bind(DataContextProperty, new Binding("SelectedPlayerDetail"));
         modalLayer.Children.Add(playerDetailModal);
 

@@ -7,6 +7,7 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using FenlaNia.Desktop.Controls;
 using FenlaNia.Desktop.ViewModels;
 
 namespace FenlaNia.Desktop.Views;
@@ -54,9 +55,7 @@ public partial class MarketView : UserControl
         page.Children.Add(top);
         page.Children.Add(scrollViewer);
 
-        // PLACEHOLDER (screens-9): PlayerDetailModalControl (issue 7) is not in this build; replace this
-        // ContentControl with "new PlayerDetailModalControl()" (FenlaNia.Desktop.Controls) when it is merged.
-        var playerDetailModal = new ContentControl();
+        var playerDetailModal = new PlayerDetailModalControl();
         playerDetailModal.Bind(DataContextProperty, new Binding("SelectedPlayerDetail"));
         var playerDetailLayer = new Panel();
         playerDetailLayer.Bind(Visual.IsVisibleProperty, new Binding("HasSelectedPlayerDetail"));
