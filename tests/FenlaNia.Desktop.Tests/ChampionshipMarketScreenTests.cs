@@ -53,6 +53,16 @@ public sealed class ChampionshipMarketScreenTests(SessionFixture f) : IClassFixt
         Click(window, Visible<Button>(inspection).Single(b => b.Content as string == "← Voltar"));
         Assert.Empty(Visible<ClubInspectionView>(window));
         Assert.Equal(20, Visible<Button>(window).Count(b => b.Classes.Contains("standings-row")));
+
+        // "Fazer Oferta" on another club's player opens him in the market, where the offer is made.
+        Click(window, Visible<Button>(window).First(b => b.DataContext is StandingsFullRowViewModel { IsPlayerClub: false }));
+        inspection = Visible<ClubInspectionView>(window).Single();
+        Click(window, Visible<Button>(inspection).First(b => b.DataContext is ClubInspectionPlayerItemViewModel));
+        var player = shell.Championship.SelectedClub!.SelectedPlayerDetail!;
+        Click(window, Visible<Button>(inspection).Single(b => b.Content as string == "Fazer Oferta"));
+        Assert.Equal(ShellSection.Mercado, shell.ActiveSection);
+        Assert.Equal(player.PlayerId, shell.Market.SelectedPlayerDetail!.PlayerId);
+        Assert.True(shell.Market.SelectedPlayerDetail.CanMakeOffer);
     }
 
     [AvaloniaFact]

@@ -10,13 +10,15 @@ public sealed partial class ChampionshipViewModel : ObservableObject
 {
     private readonly CareerSessionService _sessionService;
     private readonly string _saveId;
+    private readonly Action<int>? _onMakeOffer;
     private ChampionshipSnapshot _snapshot;
     private bool _hasInitializedRoundSelection;
 
     public ChampionshipViewModel(
         CareerSessionService sessionService,
         string saveId,
-        ChampionshipSnapshot initialSnapshot)
+        ChampionshipSnapshot initialSnapshot,
+        Action<int>? onMakeOffer = null)
     {
         _sessionService = sessionService ?? throw new ArgumentNullException(nameof(sessionService));
         if (string.IsNullOrWhiteSpace(saveId))
@@ -25,6 +27,7 @@ public sealed partial class ChampionshipViewModel : ObservableObject
         }
 
         _saveId = saveId;
+        _onMakeOffer = onMakeOffer;
         _snapshot = initialSnapshot ?? throw new ArgumentNullException(nameof(initialSnapshot));
 
         Competitions = new ObservableCollection<CompetitionOptionViewModel>();
@@ -293,7 +296,7 @@ public sealed partial class ChampionshipViewModel : ObservableObject
             return;
         }
 
-        SelectedClub = new ClubInspectionViewModel(_sessionService, _saveId, club, CloseClubDetail);
+        SelectedClub = new ClubInspectionViewModel(_sessionService, _saveId, club, CloseClubDetail, _onMakeOffer);
     }
 
     [RelayCommand]

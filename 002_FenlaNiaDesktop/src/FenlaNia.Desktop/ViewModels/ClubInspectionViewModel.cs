@@ -19,6 +19,7 @@ public sealed partial class ClubInspectionViewModel : ObservableObject
     private readonly CareerSessionService _sessionService;
     private readonly string _saveId;
     private readonly Action _onBack;
+    private readonly Action<int>? _onMakeOffer;
     private ClubInspectionSnapshot _snapshot;
 
     // ---- Line-up cache (starters listed first in filtered list) ----
@@ -56,13 +57,15 @@ public sealed partial class ClubInspectionViewModel : ObservableObject
         CareerSessionService sessionService,
         string saveId,
         ClubInspectionSnapshot initialSnapshot,
-        Action onBack)
+        Action onBack,
+        Action<int>? onMakeOffer = null)
     {
         _sessionService = sessionService ?? throw new ArgumentNullException(nameof(sessionService));
         if (string.IsNullOrWhiteSpace(saveId)) throw new ArgumentException("Identificador de carreira é obrigatório.", nameof(saveId));
         _saveId = saveId;
         _snapshot = initialSnapshot ?? throw new ArgumentNullException(nameof(initialSnapshot));
         _onBack = onBack ?? throw new ArgumentNullException(nameof(onBack));
+        _onMakeOffer = onMakeOffer;
 
         PositionFilterChips = new ObservableCollection<PositionFilterChipViewModel>();
         FilteredPlayers = new ObservableCollection<ClubInspectionPlayerItemViewModel>();
@@ -174,7 +177,9 @@ public sealed partial class ClubInspectionViewModel : ObservableObject
         SelectedPlayerDetail = new PlayerDetailModalViewModel(
             detail,
             _sessionService.PackDirectory,
-            onClose: () => { SelectedPlayerDetail = null; });
+            onClose: () => { SelectedPlayerDetail = null; },
+            onMakeOffer: _onMakeOffer is null ? null : () => _onMakeOffer(playerId),
+            canMakeOffer: !detail.IsPlayerClub && !detail.IsRetired);
     }
 
     // ---- Rebuild helpers ----

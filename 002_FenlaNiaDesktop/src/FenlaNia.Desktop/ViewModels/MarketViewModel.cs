@@ -472,6 +472,9 @@ public sealed partial class MarketViewModel : ObservableObject
         SelectedPlayerDetail = null;
     }
 
+    public void ShowPlayerDetail(int playerId) =>
+        OpenPlayerDetailCore(playerId, _snapshot?.AvailablePlayers.FirstOrDefault(p => p.PlayerId == playerId));
+
     private void OpenPlayerDetailCore(int playerId, MarketPlayerRowSnapshot marketRow)
     {
         var detail = _sessionService.LoadPlayerDetail(_saveId, playerId);

@@ -48,7 +48,7 @@ public sealed partial class ShellViewModel : ObservableObject
             context.Summary.SaveId,
             _sessionService.LoadSquadAndTactics(context.Summary.SaveId),
             onDataMutated: OnSquadOrTacticsMutated);
-        Championship = new ChampionshipViewModel(_sessionService, context.Summary.SaveId, _sessionService.LoadChampionship(context.Summary.SaveId));
+        Championship = new ChampionshipViewModel(_sessionService, context.Summary.SaveId, _sessionService.LoadChampionship(context.Summary.SaveId), OpenMarketPlayer);
         Market = new MarketViewModel(_sessionService, context.Summary.SaveId, _sessionService.LoadMarket(context.Summary.SaveId), RefreshCareerState, NavigateTo);
         Finances = new FinancesViewModel(_sessionService.LoadFinances(context.Summary.SaveId));
         NewsCenter = new NewsCenterViewModel(_sessionService, context.Summary.SaveId, _sessionService.LoadNewsCenter(context.Summary.SaveId), OnNewsReadChanged);
@@ -396,6 +396,13 @@ public sealed partial class ShellViewModel : ObservableObject
         Dashboard.Refresh(dashboardSnapshot);
         Market.Refresh(marketSnapshot);
         Finances.Refresh(financesSnapshot);
+    }
+
+    /// <summary>"Fazer Oferta" na inspeção de clube: abre o jogador no mercado, onde a proposta é feita.</summary>
+    private void OpenMarketPlayer(int playerId)
+    {
+        NavigateTo(ShellSection.Mercado);
+        Market.ShowPlayerDetail(playerId);
     }
 
     /// <summary>Troca a seção ativa do shell, preservando a barra do clube fixa no topo (Tela 1, CA5/AC4).</summary>
