@@ -17,7 +17,7 @@ public class FinanceMarketTests
 
         var half = FinancialEngine.CalculateMonthlyClosing(input with { PeriodFactor = 0.5 });
         Assert.Equal((2_500_000, 2_300_000), (half.TotalRevenue, half.TotalExpense));
-        Assert.True(FinancialEngine.CalculateMonthlyClosing(input with { Difficulty = DifficultyLevel.Hard }).TotalRevenue < full.TotalRevenue);
+        Assert.True(FinancialEngine.CalculateMonthlyClosing(input with { Difficulty = DifficultyLevel.Easy }).TotalRevenue > full.TotalRevenue);
 
         Assert.True(FinancialEngine.TryGetMonthlyClosingFactor(8, 38, out var f8) && f8 == 1.0);
         Assert.False(FinancialEngine.TryGetMonthlyClosingFactor(9, 38, out _));
@@ -46,11 +46,23 @@ public class FinanceMarketTests
         Assert.Equal(18_000_000, FinancialEngine.CalculateLeaguePrize(1, 20, false, DifficultyLevel.Normal, divisionLevel: 2));
         Assert.Equal(45_000_000, FinancialEngine.CalculateLeaguePrize(1, 10, false, DifficultyLevel.Normal));
         Assert.Equal(6_000_000, FinancialEngine.CalculateLeaguePrize(10, 10, false, DifficultyLevel.Normal));
-        Assert.Equal(38_250_000, FinancialEngine.CalculateLeaguePrize(1, 20, true, DifficultyLevel.Hard));
+        Assert.Equal(56_250_000, FinancialEngine.CalculateLeaguePrize(1, 20, true, DifficultyLevel.Easy));
 
         Assert.Equal(25_000_000, FinancialEngine.CalculateCupPrize(true, false, DifficultyLevel.Hard));
         Assert.Equal(10_000_000, FinancialEngine.CalculateCupPrize(false, true, DifficultyLevel.Normal));
-        Assert.Equal(21_250_000, FinancialEngine.CalculateCupPrize(true, true, DifficultyLevel.Hard));
+        Assert.Equal(31_250_000, FinancialEngine.CalculateCupPrize(true, true, DifficultyLevel.Easy));
+    }
+
+    [Fact]
+    public void Difficulty_moves_initial_cash_and_wages_as_the_wizard_promises()
+    {
+        Assert.Equal(100_000_000, FinancialEngine.CalculateInitialCash(80_000_000, true, DifficultyLevel.Easy));
+        Assert.Equal(68_000_000, FinancialEngine.CalculateInitialCash(80_000_000, true, DifficultyLevel.Hard));
+        Assert.Equal(80_000_000, FinancialEngine.CalculateInitialCash(80_000_000, false, DifficultyLevel.Hard));
+
+        long wage = FinancialEngine.CalculateMonthlySalary(75, 27, true, DifficultyLevel.Normal);
+        Assert.Equal(wage, FinancialEngine.CalculateMonthlySalary(75, 27, true, DifficultyLevel.Easy));
+        Assert.True(FinancialEngine.CalculateMonthlySalary(75, 27, true, DifficultyLevel.Hard) > wage);
     }
 
     [Fact]

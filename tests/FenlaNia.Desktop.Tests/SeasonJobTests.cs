@@ -126,4 +126,37 @@ public sealed class SeasonJobTests(PlayedSeasonFixture f) : IClassFixture<Played
         Assert.Empty(service.DismissJobOffers(f.SaveId).BoardStatus!.PendingJobOffers);
         Assert.NotEqual(career.Summary.PlayerClubId, service.LoadSquadAndTactics(f.SaveId).ClubId);
     }
+
+    [AvaloniaFact]
+    public void JobOffers_TakingTheJobShowsTheNewClubInTheShellsTopBar()
+    {
+        var service = f.CopyCareer();
+        var shell = new ShellViewModel(service, service.LoadCareer(f.SaveId), () => { });
+        var other = service.LoadChampionship(f.SaveId).Standings.First(r => !r.IsPlayerClub).Club;
+        var changed = new List<string?>();
+        shell.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        shell.Dashboard.AcceptJobOfferCommand.Execute(other.ClubId);
+
+        Assert.Equal(other.Name, shell.ClubFullName);
+        Assert.Contains(nameof(ShellViewModel.ClubFullName), changed);
+        Assert.Contains(nameof(ShellViewModel.ClubCrestFile), changed);
+    }
+
+    [Fact]
+    public void MatchDetail_ListsTheMatchsGoals_NotShootoutKicksNorThePenaltyGoalkeeperAsAssister()
+    {
+        var championship = f.Service.LoadChampionship(f.SaveId);
+        var cupId = championship.Competitions.Single(c => c.Type == CompetitionType.Cup).CompetitionId;
+        var details = championship.Rounds.Concat(f.Service.LoadChampionship(f.SaveId, cupId).Rounds)
+            .SelectMany(r => r.Fixtures)
+            .Select(x => (Fixture: x, Detail: f.Service.LoadFixtureDetail(f.SaveId, x.FixtureId)))
+            .ToList();
+
+        Assert.Contains(details, d => d.Fixture.HomePenaltyGoals is not null);
+        Assert.All(details, d => Assert.Equal((d.Detail.HomeGoals, d.Detail.AwayGoals), (d.Detail.HomeGoalsList.Count, d.Detail.AwayGoalsList.Count)));
+        var penaltyGoals = details.SelectMany(d => d.Detail.HomeGoalsList.Concat(d.Detail.AwayGoalsList)).Where(g => g.OriginLabel == "Pênalti").ToList();
+        Assert.NotEmpty(penaltyGoals);
+        Assert.All(penaltyGoals, g => Assert.Null(g.AssisterName));
+    }
 }

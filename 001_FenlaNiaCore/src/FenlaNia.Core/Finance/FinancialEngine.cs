@@ -57,15 +57,15 @@ public static class FinancialEngine
         {
             DifficultyLevel.Easy => new DifficultyModifiers(
                 RevenueMultiplier: DerbyTicketBonusMultiplier,
-                WageMultiplier: DerbyTicketBonusMultiplier,
-                InitialCashMultiplier: 1.0),
+                WageMultiplier: 1.0,
+                InitialCashMultiplier: DerbyTicketBonusMultiplier),
 
             DifficultyLevel.Normal => new DifficultyModifiers(1.0, 1.0, 1.0),
 
             DifficultyLevel.Hard => new DifficultyModifiers(
-                RevenueMultiplier: 0.85,
-                WageMultiplier: 1.0,
-                InitialCashMultiplier: 1.10),
+                RevenueMultiplier: 1.0,
+                WageMultiplier: 1.10,
+                InitialCashMultiplier: 0.85),
 
             _ => throw new ArgumentOutOfRangeException(nameof(difficulty), difficulty, "Dificuldade inválida.")
         };

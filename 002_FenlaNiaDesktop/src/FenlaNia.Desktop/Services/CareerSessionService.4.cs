@@ -59,13 +59,14 @@ public sealed partial class CareerSessionService
                 : string.Empty;
 
             bool isGoal = ev.EventType is MatchEventType.Goal or MatchEventType.PenaltyReboundGoal or MatchEventType.PenaltyScored;
-            if (isGoal)
+            // Shoot-out kicks are saved as PenaltyScored after every goal of the match: a side's goals stop at its score.
+            if (isGoal && (isHome ? homeGoals.Count < fixture.HomeGoals : awayGoals.Count < fixture.AwayGoals))
             {
                 var goal = new MatchGoalSummarySnapshot(
                     ev.Minute,
                     ev.StoppageMinute,
                     ev.PrimaryPlayer?.Name ?? "Jogador",
-                    ev.SecondaryPlayer?.Name,
+                    ev.GoalOrigin == GoalOrigin.Penalty ? null : ev.SecondaryPlayer?.Name,
                     FormatGoalOrigin(ev.GoalOrigin));
                 if (isHome) homeGoals.Add(goal);
                 else awayGoals.Add(goal);

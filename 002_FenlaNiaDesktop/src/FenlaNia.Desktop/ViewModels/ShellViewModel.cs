@@ -282,6 +282,7 @@ public sealed partial class ShellViewModel : ObservableObject
 
     /// <summary>Estado persistido da carreira ativa, do qual derivam a barra do clube e os indicadores do shell.</summary>
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ClubFullName), nameof(ClubShortName), nameof(ClubAbbreviation), nameof(ClubPrimaryColor), nameof(ClubSecondaryColor), nameof(ClubCrestFile))]
     [NotifyPropertyChangedFor(nameof(SeasonAndRoundLabel), nameof(BalanceDisplay), nameof(IsBalanceNegative), nameof(BalanceTextHex), nameof(BalanceTextBrush), nameof(NextMatchLabel), nameof(NextMatchDetailLabel), nameof(IsNextMatchDerby), nameof(IsSeasonTransitionPhase), nameof(PrimaryActionButtonText), nameof(MarketBadgeText), nameof(HasMarketBadge), nameof(IsMarketWindowOpen), nameof(MarketWindowTooltip), nameof(MarketWindowAccessibleName), nameof(MarketWindowIndicatorBrush), nameof(UnreadNewsCount), nameof(HasUnreadNews))]
     private ActiveCareerContext _context;
 
