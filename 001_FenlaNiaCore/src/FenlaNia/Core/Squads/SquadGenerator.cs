@@ -237,6 +237,7 @@ public sealed class SquadGenerator
                             fullName = re.FullName;
                             firstWord = re.FirstWord;
                             isSoloStarter = reSolo;
+                            merged[i] = (player, re);
                             resolvedInPlace = true;
                             break;
                         }
