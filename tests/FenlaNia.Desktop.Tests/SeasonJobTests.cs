@@ -66,6 +66,8 @@ public sealed class SeasonJobTests(PlayedSeasonFixture f) : IClassFixture<Played
         Assert.NotNull(finances.LastMonthlyNetResult);
         Assert.Contains(finances.Transactions, t => t.Category == FinancialCategory.TicketSales && t.CategoryLabel == "Bilheteria" && t.Amount > 0);
         Assert.Contains(finances.Transactions, t => t.Category == FinancialCategory.Wages && t.Amount < 0);
+        var gates = finances.Transactions.Where(t => t.Category == FinancialCategory.TicketSales).Select(t => t.Amount).ToList();
+        Assert.InRange(finances.EstimatedMonthlyTicketRevenue, 2 * gates.Min(), 2 * gates.Max());
 
         var news = service.LoadNewsCenter(f.SaveId);
         var unread = news.Items.Where(n => !n.IsRead).ToList();

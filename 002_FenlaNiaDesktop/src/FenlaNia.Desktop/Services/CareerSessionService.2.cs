@@ -58,7 +58,7 @@ public sealed partial class CareerSessionService
         var lastRoundNumber = latestBatch?.Key;
 
         var latestFinanceEntries = transactions.Where(t => t.Category is
-            FinancialCategory.TicketSales or FinancialCategory.Sponsorship or FinancialCategory.Wages or FinancialCategory.Maintenance or FinancialCategory.TvRights).ToList();
+            FinancialCategory.TicketSales).ToList();
 
         long ticketingRoundEstimate;
         if (latestFinanceEntries.Count > 0)
