@@ -6,7 +6,7 @@ namespace FenlaNia.Desktop.ViewModels;
 /// <summary>
 /// ViewModel for a single team column on the pre-match formation screen.
 /// </summary>
-public partial class PreMatchTeamViewModel : ViewModelBase
+public partial class PreMatchTeamViewModel : ObservableObject
 {
     /// <summary>
     /// Gets whether the team has no recorded recent form.
@@ -37,12 +37,6 @@ public partial class PreMatchTeamViewModel : ViewModelBase
     /// </summary>
     [ObservableProperty]
     private int _attackStrength = 5;
-
-    /// <summary>
-    /// Gets or sets whether the column shows the starters preview side by side.
-    /// </summary>
-    [ObservableProperty]
-    private bool _useSideBySideLayout;
 
     /// <summary>
     /// Gets whether the column is the home team.
