@@ -24,7 +24,7 @@ public partial class ClubDashboardView : UserControl
     {
         if (!e.GetCurrentPoint((Visual?)sender).Properties.IsLeftButtonPressed)
             return;
-        if (DataContext is ClubDashboardWindowViewModel { Session.InfoPanel.OpenSlot: { IsVacant: false } slot } vm)
+        if (SlotFromSenderDataContext(sender) is { IsVacant: false } slot && DataContext is ClubDashboardWindowViewModel vm)
             vm.Session.ToggleInfoPanel(slot);
     }
 
