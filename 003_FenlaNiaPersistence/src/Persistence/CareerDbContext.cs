@@ -146,7 +146,7 @@ public sealed class CareerDbContext : DbContext
     }
 
     /// <summary>
-    /// Phase 35a: the club-rivalry table — one row per unordered neighbour pair, canonical order
+    /// The club-rivalry table — one row per unordered neighbour pair, canonical order
     /// (ClubAId &lt; ClubBId) enforced by a database check constraint. The composite key doubles as
     /// the natural-key unique index; the explicit index covers the per-club lookups from the (B)
     /// half where club id sits second in the pair.

@@ -3,7 +3,7 @@ using System.Globalization;
 namespace FenlaNia.Core.Finance;
 
 /// <summary>
-/// Motor Financeiro puro do Sprint 17.
+/// Motor Financeiro puro.
 /// Centraliza cálculos auditáveis de folha, receitas contínuas, bilheteria,
 /// premiações e formatação de valores monetários sem persistência.
 /// </summary>
@@ -84,7 +84,7 @@ public static class FinancialEngine
 
     /// <summary>
     /// Calcula o valor de mercado auditável de um jogador.
-    /// Regra v1: interpolação por OVR + curvas por idade/potencial/contrato.
+    /// Regra: interpolação por OVR + curvas por idade/potencial/contrato.
     /// </summary>
     public static long CalculateMarketValue(
         int overall,
@@ -121,7 +121,7 @@ public static class FinancialEngine
 
     /// <summary>
     /// Calcula o salário mensal do jogador com base em OVR, idade e dificuldade para o clube controlado.
-    /// Sprint 18.1: regras conservadoras para que folha + manutenção de um clube de Série A
+    /// Regras conservadoras para que folha + manutenção de um clube de Série A
     /// fique dentro de uma faixa controlada (dezenas de milhões de R$/mês para um elenco
     /// completo). O teto de R$ 3,5M é de uma estrela de elite, não uma regra do elenco inteiro.
     /// </summary>
@@ -214,7 +214,7 @@ public static class FinancialEngine
     }
 
     /// <summary>
-    /// Venda de ingressos por partida (Sprint 17.1 — Ticketing v1).
+    /// Venda de ingressos por partida.
     /// </summary>
     public static TicketSalesResult CalculateTicketSales(TicketSalesInput input)
     {

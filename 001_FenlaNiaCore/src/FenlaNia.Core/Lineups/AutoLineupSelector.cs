@@ -13,7 +13,7 @@ public static class AutoLineupSelector
 {
     /// <summary>
     /// Seleciona os melhores de um elenco para uma formação.
-    /// Regras v1:
+    /// Regras:
     /// - Usa apenas jogadores disponíveis (<see cref="LineupCandidate.IsAvailable"/>).
     /// - Maximiza compatibilidade de posição por slot com a mesma heurística canônica do motor de performance.
     /// - Seleciona banco com no máximo <paramref name="maxBench"/>, incluindo GOL no banco quando disponível.

@@ -10,7 +10,7 @@ using FenlaNia.Desktop.Services;
 namespace FenlaNia.Desktop.ViewModels;
 
 /// <summary>
-/// ViewModel raiz da janela única autenticada em <c>v2</c> (TASK-12):
+/// ViewModel raiz da janela única autenticada:
 /// <c>Login → Painel do Clube</c>. A barra superior do clube (Tela 1) cruza todo o
 /// conteúdo central, e o <c>Painel</c> é filho dela — a navegação pelo menu lateral
 /// (Elenco, Mercado, Finanças, Notícias) e o retorno a este Painel acontecem sem nunca

@@ -4,7 +4,7 @@ using FenlaNia.Engine.Contracts;
 namespace FenlaNia.Persistence.Orchestration;
 
 /// <summary>
-/// Entrada da variante "jogo pre-simulado" (Fase 3A): o usuario ajustou o lineup,
+/// Entrada da variante "jogo pre-simulado": o usuario ajustou o lineup,
 /// visualizou o resultado fora de qualquer transacao, e agora o desfecho eh aplicado
 /// como se tivesse acontecido dentro de <see cref="MatchDayRunner.RunMatchDayAsync"/>.
 /// </summary>
@@ -22,7 +22,7 @@ public sealed record PrePlayedMatchInput(
 /// </summary>
 /// <param name="PlayerMatch">
 /// Quando nao-null, jogo do usuario vira "pre-played" (engine nao roda; aplica o resultado
-/// dentro da mesma transacao e dispara o feedback pos-jogo da Fase 1).
+/// dentro da mesma transacao e dispara o feedback pos-jogo).
 /// </param>
 /// <param name="UtcNow">Relogio determinístico (testes). Quando null, usa UtcNow do sistema.</param>
 /// <param name="BeforeCommitHook">

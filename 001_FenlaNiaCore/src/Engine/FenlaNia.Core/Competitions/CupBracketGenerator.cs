@@ -6,7 +6,7 @@ using FenlaNia.Engine.Random;
 namespace FenlaNia.Core.Competitions;
 
 /// <summary>
-/// Sorteio e avanço de rodadas do mata-mata no mesmo seed (ADR-009 fase 5): participantes e chaves independentes do MatchSeed do motor.
+/// Sorteio e avanço de rodadas do mata-mata no mesmo seed: participantes e chaves independentes do MatchSeed do motor.
 /// </summary>
 public static class CupBracketGenerator
 {

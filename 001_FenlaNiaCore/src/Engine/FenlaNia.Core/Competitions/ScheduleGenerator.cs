@@ -5,9 +5,9 @@ using System.Linq;
 namespace FenlaNia.Core.Competitions;
 
 /// <summary>
-/// Tabela pontos corridos ida e volta via round-robin circular (ADR-009 fase 4).
+/// Tabela pontos corridos ida e volta via round-robin circular.
 /// Determinístico; mando alternado na ida e refletido na volta.
-/// Seed opcional embaralha a ordem dos clubes antes do rodízio (aproxima F5: confrontos/mando sorteados).
+/// Seed opcional embaralha a ordem dos clubes antes do rodízio (confrontos/mando sorteados).
 /// </summary>
 public static class ScheduleGenerator
 {

@@ -5,7 +5,7 @@ using System.Linq;
 namespace FenlaNia.Core.Competitions;
 
 /// <summary>
-/// Calendário numérico da temporada (ADR-009 fase 5): rodadas 1..N;
+/// Calendário numérico da temporada: rodadas 1..N;
 /// rodadas de copa são slots virtuais (sem partidas de liga); demais = rodadas de liga em ordem crescente.
 /// </summary>
 public static class SeasonCalendarBuilder
