@@ -268,10 +268,10 @@ public static class SeasonDevelopmentEngine
             Math.Min(MinYouthIntakePerClub, needed),
             Math.Min(MaxYouthIntakePerClub, needed));
         var workingCounts = new Dictionary<Position, int>(input.PositionCountsAfterDepartures);
-        var usedNameKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        var usedShorts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        var usedDisplays = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        BrazilianNameGenerator.SeedExistingClubNames(input.ExistingNames, usedNameKeys, usedShorts, usedDisplays);
+        var usedDisplayNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var usedFirstWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var usedIsolatedFirstWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        BrazilianNameGenerator.SeedExistingClubNames(input.ExistingNames, usedDisplayNames, usedFirstWords, usedIsolatedFirstWords);
 
         var results = new List<YouthIntakePlayer>(count);
 
@@ -304,7 +304,7 @@ public static class SeasonDevelopmentEngine
                 GenerateAttributesForPosition(position, overall, rng);
 
             var preferredFoot = SquadComposition.RollPreferredFoot(position, rng.NextInt(0, 100));
-            var (name, shortName) = BrazilianNameGenerator.ResolveUniqueYouthName(heightCm, usedNameKeys, usedShorts, usedDisplays, rng);
+            var (name, fullName) = BrazilianNameGenerator.ResolveUniqueYouthName(heightCm, usedDisplayNames, usedFirstWords, usedIsolatedFirstWords, rng);
 
             var contractEndSeason = newSeasonNumber + 2;
             var contractSalaryDecile = 3;
@@ -334,7 +334,7 @@ public static class SeasonDevelopmentEngine
                 MarketValue: marketValue,
                 ContractEndSeason: contractEndSeason,
                 PreferredFoot: preferredFoot,
-                FullName: shortName));
+                FullName: fullName));
         }
 
         return results;
