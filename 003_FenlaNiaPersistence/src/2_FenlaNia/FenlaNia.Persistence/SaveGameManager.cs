@@ -364,13 +364,13 @@ namespace FenlaNia.Persistence
 
                 var playerClubEntity = clubEntities.Single(c => c.Id == options.PlayerClubId);
                 int clubsInPlayerDiv = clubEntities.Count(c => c.DivisionLevel == playerClubEntity.DivisionLevel);
-                bool playerHasCup = competitionEntities.Any(c => c.DivisionLevel < playerClubEntity.DivisionLevel);
+                bool hasHigherDivision = competitionEntities.Any(c => c.DivisionLevel < playerClubEntity.DivisionLevel);
 
                 var boardObjective = BoardObjectiveService.GenerateSeasonObjective(
                     playerClubEntity.DivisionLevel,
                     playerClubEntity.Reputation,
                     clubsInPlayerDiv,
-                    playerHasCup,
+                    hasHigherDivision,
                     options.Difficulty);
 
                 db.Fixtures.AddRange(fixtureEntities);
