@@ -57,13 +57,13 @@ public sealed partial class CareerSessionService
         var lastRoundBalanceDelta = latestBatch?.Sum(t => t.Amount);
         var lastRoundNumber = latestBatch?.Key;
 
-        var latestFinanceEntries = transactions.Where(t => t.Category is
+        var ticketSalesEntries = transactions.Where(t => t.Category is
             FinancialCategory.TicketSales).ToList();
 
         long ticketingRoundEstimate;
-        if (latestFinanceEntries.Count > 0)
+        if (ticketSalesEntries.Count > 0)
         {
-            var averageRoundAmount = latestFinanceEntries.Average(t => t.Amount);
+            var averageRoundAmount = ticketSalesEntries.Average(t => t.Amount);
             ticketingRoundEstimate = (long)Math.Round(averageRoundAmount * 2d, MidpointRounding.AwayFromZero);
         }
         else
