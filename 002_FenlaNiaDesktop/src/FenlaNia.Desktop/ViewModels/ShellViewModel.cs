@@ -11,12 +11,12 @@ namespace FenlaNia.Desktop.ViewModels;
 
 /// <summary>
 /// ViewModel raiz da janela única autenticada:
-/// <c>Login → Painel do Clube</c>. A barra superior do clube (Tela 1) cruza todo o
+/// <c>Login → Painel do Clube</c>. A barra superior do clube cruza todo o
 /// conteúdo central, e o <c>Painel</c> é filho dela — a navegação pelo menu lateral
 /// (Elenco, Mercado, Finanças, Notícias) e o retorno a este Painel acontecem sem nunca
 /// sair da janela nem alterar a barra. Da tela do Login só se chega a esta (continuar/nova
 /// carreira), e dela só <em>se volta</em> à tela do Login via botão deliberado "Menu
-/// Principal" na parte inferior do menu lateral (CA1). Substitui o Login autenticado quando
+/// Principal" na parte inferior do menu lateral. Substitui o Login autenticado quando
 /// a tela do clube entra em cena.
 /// </summary>
 public sealed partial class ShellViewModel : ObservableObject
@@ -59,25 +59,25 @@ public sealed partial class ShellViewModel : ObservableObject
     /// <summary>Focus request of the incomplete-bench confirmation (the view focuses "continue" when it opens).</summary>
     public ConfirmationFocusRequest IncompleteBenchConfirmation { get; }
 
-    /// <summary>Aba fixa "Painel do Clube" (Tela 1), a tela inicial desta janela.</summary>
+    /// <summary>Aba fixa "Painel do Clube", a tela inicial desta janela.</summary>
     public ClubDashboardViewModel Dashboard { get; }
 
-    /// <summary>Ecrã "Elenco &amp; Tática" (Tela 2) carregável a partir do menu lateral.</summary>
+    /// <summary>Ecrã "Elenco &amp; Tática" carregável a partir do menu lateral.</summary>
     public SquadAndTacticsViewModel SquadAndTactics { get; }
 
-    /// <summary>Ecrã "Campeonato" (Tela 3) carregável a partir do menu lateral.</summary>
+    /// <summary>Ecrã "Campeonato" carregável a partir do menu lateral.</summary>
     public ChampionshipViewModel Championship { get; }
 
-    /// <summary>Ecrã "Mercado de Transferências" (Tela 4) carregável a partir do menu lateral.</summary>
+    /// <summary>Ecrã "Mercado de Transferências" carregável a partir do menu lateral.</summary>
     public MarketViewModel Market { get; }
 
-    /// <summary>Ecrã "Finanças" (Tela 5) carregável a partir do menu lateral.</summary>
+    /// <summary>Ecrã "Finanças" carregável a partir do menu lateral.</summary>
     public FinancesViewModel Finances { get; }
 
-    /// <summary>Ecrã "Central de Notícias" (Tela 6) carregável a partir do menu lateral.</summary>
+    /// <summary>Ecrã "Central de Notícias" carregável a partir do menu lateral.</summary>
     public NewsCenterViewModel NewsCenter { get; }
 
-    /// <summary>Ecrã "Histórico da carreira" (Tela 9) carregável a partir do menu lateral.</summary>
+    /// <summary>Ecrã "Histórico da carreira" carregável a partir do menu lateral.</summary>
     public CareerHistoryViewModel History { get; }
 
     public string PackDirectory => _sessionService.PackDirectory;
@@ -157,7 +157,7 @@ public sealed partial class ShellViewModel : ObservableObject
 
     public string SackingProtectionLabel => Context.Summary.AllowSacking ? "Demissão ativa" : "Protegido contra demissão";
 
-    /// <summary>Badge do mini-calendário do mercado (CA1/CA3/CA4/CA6) — só existe na temporada regular, enquanto a janela do clube ou a de livres estiver aberta; <c>null</c> nos demais momentos.</summary>
+    /// <summary>Badge do mini-calendário do mercado — só existe na temporada regular, enquanto a janela do clube ou a de livres estiver aberta; <c>null</c> nos demais momentos.</summary>
     public string? MarketBadgeText
     {
         get
@@ -179,7 +179,7 @@ public sealed partial class ShellViewModel : ObservableObject
 
     public bool HasMarketBadge => !string.IsNullOrEmpty(MarketBadgeText);
 
-    /// <summary>CA5/CA6/CA7 — Indicador de estado da janela de mercado visível fora da tela de Mercado.</summary>
+    /// <summary>Indicador de estado da janela de mercado visível fora da tela de Mercado.</summary>
     public bool IsMarketWindowOpen =>
         Context.Summary.Phase == CareerPhase.InSeason &&
         TransferMarketService.IsClubTransferWindowOpen(Context.CurrentLeagueRound);
@@ -192,10 +192,10 @@ public sealed partial class ShellViewModel : ObservableObject
 
     public IBrush MarketWindowIndicatorBrush => new SolidColorBrush(Color.Parse(MarketWindowIndicatorHex));
 
-    /// <summary>CA9 — Contagem de notícias não lidas exposta pelo Envelope.</summary>
+    /// <summary>Contagem de notícias não lidas exposta pelo Envelope.</summary>
     public int UnreadNewsCount => Context.UnreadNewsCount;
 
-    /// <summary>CA9 — Indica se há notícias não lidas.</summary>
+    /// <summary>Indica se há notícias não lidas.</summary>
     public bool HasUnreadNews => UnreadNewsCount > 0;
 
     /// <summary>Seção ativa do conteúdo central do shell.</summary>
@@ -217,7 +217,7 @@ public sealed partial class ShellViewModel : ObservableObject
     [NotifyPropertyChangedFor(nameof(IsShellVisible))]
     private PreMatchViewModel? _activePreMatch;
 
-    /// <summary>Partida ao vivo ativa (Tela 10) — cobre o shell enquanto a partida roda ou é revelada.</summary>
+    /// <summary>Partida ao vivo ativa — cobre o shell enquanto a partida roda ou é revelada.</summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsLiveMatchActive))]
     [NotifyPropertyChangedFor(nameof(IsShellVisible))]
@@ -406,7 +406,7 @@ public sealed partial class ShellViewModel : ObservableObject
         Market.ShowPlayerDetail(playerId);
     }
 
-    /// <summary>Troca a seção ativa do shell, preservando a barra do clube fixa no topo (Tela 1, CA5/AC4).</summary>
+    /// <summary>Troca a seção ativa do shell, preservando a barra do clube fixa no topo.</summary>
     [RelayCommand]
     private void NavigateTo(ShellSection section)
     {
@@ -504,7 +504,7 @@ public sealed partial class ShellViewModel : ObservableObject
 
             var benchCount = playerTeam.Bench.Count;
 
-            // RN1–RN3 — verificar titulares indisponíveis antes de abrir o pré-jogo.
+            // Verificar titulares indisponíveis antes de abrir o pré-jogo.
             var availability = _sessionService.LoadStarterAvailability(SaveId, preMatch);
             if (availability.SavedStarters.Count > 0 || availability.StillUnavailableAfterAutoLineup.Count > 0)
             {
@@ -568,7 +568,7 @@ public sealed partial class ShellViewModel : ObservableObject
         OpenPreMatch(preMatch);
     }
 
-    /// <summary>RN5 — Aviso antes do jogo listando titulares indisponíveis. Quando há cobertura apta para todos,
+    /// <summary>Aviso antes do jogo listando titulares indisponíveis. Quando há cobertura apta para todos,
     /// oferece a substituição automática; caso contrário, exige revisar a escalação. Acrescenta o aviso de banco
     /// de reservas incompleto quando for o caso.</summary>
     private void ShowUnavailableStartersConfirmation(PreMatchSnapshot preMatch, PreMatchTeamSnapshot playerTeam, int benchCount, StarterAvailabilitySnapshot availability)
@@ -649,7 +649,7 @@ public sealed partial class ShellViewModel : ObservableObject
         IncompleteBenchSummary = string.Empty;
     }
 
-    /// <summary>Abre a partida ao vivo (Tela 10) a partir do pré-jogo confirmado.</summary>
+    /// <summary>Abre a partida ao vivo a partir do pré-jogo confirmado.</summary>
     private void StartLiveMatchFromPreMatch(LiveMatchLaunchSnapshot launch)
     {
         // Uma nova partida ao vivo descarta a anterior (liberando seu relógio) antes de abrir a próxima.
@@ -725,7 +725,7 @@ public sealed partial class ShellViewModel : ObservableObject
         }
     }
 
-    /// <summary>Botão deliberado na parte inferior do menu lateral (CA1): única maneira de voltar ao Login sem fechar o app.</summary>
+    /// <summary>Botão deliberado na parte inferior do menu lateral: única maneira de voltar ao Login sem fechar o app.</summary>
     [RelayCommand]
     private void ReturnToMainMenu()
     {

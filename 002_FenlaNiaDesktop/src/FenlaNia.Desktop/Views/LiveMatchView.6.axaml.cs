@@ -3,7 +3,7 @@ using Avalonia.Controls;
 namespace FenlaNia.Desktop.Views;
 
 /// <summary>
-/// Tela responsavel exclusivamente pela partida em andamento (UI.7):
+/// Tela responsavel exclusivamente pela partida em andamento:
 /// intensidade, alertas de transicao, placar, escalacoes e eventos. Nao acessa Engine
 /// diretamente; toda logica esta no LiveMatchViewModel.
 /// </summary>
