@@ -1,5 +1,0 @@
-namespace FenlaNia.Desktop.Services;
-
-public sealed partial class CareerSessionService
-{
-}
