@@ -1,369 +1,315 @@
+using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using FenlaNia.Core;
-using FenlaNia.Core.Market;
+using FenlaNia.Core.Competitions;
+using FenlaNia.Engine;
+using FenlaNia.Core.Packs;
+using FenlaNia.Core.Seasons;
 using FenlaNia.Persistence;
 using FenlaNia.Persistence.Entities;
-using FenlaNia.Persistence.Market;
+using FenlaNia.Persistence.Orchestration;
 
 namespace FenlaNia.Desktop.Services;
 
+/// <summary>
+/// Gerencia a carreira ativa, persistência e carregamento de dados do banco para o backend.
+/// </summary>
 public sealed partial class CareerSessionService
 {
-    /// <summary>Carrega um atleta para a página de detalhe.</summary>
-    public PlayerDetailSnapshot? LoadPlayerDetail(string saveId, int playerId)
+    private readonly SaveGameManager _saveGameManager;
+    private readonly string _packDirectory;
+
+
+    /// <summary>
+    /// Inicializa uma nova instância do <see cref="CareerSessionService"/>.
+    /// </summary>
+    /// <param name="saveGameManager">Gerenciador de persistência.</param>
+    /// <param name="packDirectory">Diretório do pacote de clubes.</param>
+    public CareerSessionService(SaveGameManager saveGameManager, string packDirectory)
     {
-        using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
-
-        CareerMetadataEntity metadata = db.CareerMetadata
-            .AsNoTracking()
-            .Single(m => m.Id == 1);
-
-        PlayerEntity? player = db.Players
-            .AsNoTracking()
-            .Include(p => p.Club)
-            .Include(p => p.LoanOriginClub)
-            .SingleOrDefault(p => p.Id == playerId);
-
-        if (player is null)
+        _saveGameManager = saveGameManager ?? throw new ArgumentNullException(nameof(saveGameManager));
+        if (string.IsNullOrWhiteSpace(packDirectory))
         {
-            return null;
+            throw new ArgumentException("Diretório do pacote é obrigatório.", nameof(packDirectory));
         }
-
-        SeasonEntity? season = db.Seasons
-            .AsNoTracking()
-            .SingleOrDefault(s => s.SeasonNumber == metadata.CurrentSeasonNumber);
-
-        IReadOnlyList<PlayerSeasonStatEntity> seasonStats = season is null
-            ? []
-            : db.PlayerSeasonStats
-                .AsNoTracking()
-                .Where(s => s.SeasonId == season.Id && s.PlayerId == player.Id)
-                .ToList();
-
-        int matches = seasonStats.Sum(s => s.MatchesPlayed);
-        int minutes = seasonStats.Sum(s => s.MinutesPlayed);
-        int goals = seasonStats.Sum(s => s.Goals);
-        int assists = seasonStats.Sum(s => s.Assists);
-        int yellow = seasonStats.Sum(s => s.YellowCards);
-        int red = seasonStats.Sum(s => s.RedCards);
-        int motm = seasonStats.Sum(s => s.ManOfTheMatchAwards);
-        int ratedMatches = seasonStats.Sum(s => s.RatedMatchesCount);
-        double ratingSum = seasonStats.Sum(s => s.RatingSum);
-        double seasonAverageRating = ratedMatches > 0
-            ? ratingSum / ratedMatches
-            : matches > 0
-                ? seasonStats
-                    .Where(s => s.MatchesPlayed > 0 && s.AverageRating > 0)
-                    .Select(s => s.AverageRating)
-                    .DefaultIfEmpty()
-                    .Average()
-                : 0;
-
-        ClubEntity? club = player.Club;
-        bool isFreeAgent = club is null;
-        bool isPlayerClub = club is not null && club.Id == metadata.PlayerClubId;
-
-        return new PlayerDetailSnapshot(
-            player.Id,
-            player.Name,
-            string.IsNullOrWhiteSpace(player.FullName) ? player.Name : player.FullName!,
-            player.Age,
-            player.HeightCm,
-            player.PreferredFoot,
-            player.PrimaryPosition,
-            player.SecondaryPositions,
-            player.Overall,
-            player.Potential,
-            player.Velocity,
-            player.Finishing,
-            player.Passing,
-            player.Technique,
-            player.Defense,
-            player.Strength,
-            player.Stamina,
-            player.Goalkeeping,
-            SquadFormationLayout.CalculateAerialRating(
-                player.PrimaryPosition,
-                player.HeightCm,
-                player.Strength,
-                player.Goalkeeping),
-            player.Energy,
-            player.Morale,
-            player.InjuryRounds,
-            player.YellowCardsAccumulated,
-            player.SuspendedRounds,
-            player.IsRetired,
-            club?.Id,
-            club?.Name ?? "Agente Livre",
-            club?.ShortName ?? "Sem clube",
-            club?.Abbreviation ?? "LIV",
-            club?.PrimaryColor ?? "#334155",
-            club?.SecondaryColor ?? "#94A3B8",
-            club?.CrestFile,
-            isFreeAgent,
-            isPlayerClub,
-            metadata.CurrentSeasonNumber,
-            season?.YearLabel ?? metadata.CurrentSeasonNumber.ToString(System.Globalization.CultureInfo.InvariantCulture),
-            player.MonthlySalary,
-            player.ContractEndSeason,
-            player.MarketValue,
-            player.IsListedForSale,
-            player.LineupSlot,
-            player.LoanOriginClubId,
-            player.LoanOriginClub?.ShortName,
-            player.LoanEndSeason,
-            player.LoanWageSharePercent,
-            matches,
-            minutes,
-            goals,
-            assists,
-            yellow,
-            red,
-            seasonAverageRating,
-            motm);
+        _packDirectory = packDirectory;
     }
 
-    public MarketSnapshot LoadMarket(string saveId)
+    /// <summary>Diretório do pacote de clubes.</summary>
+    public string PackDirectory => _packDirectory;
+
+    /// <summary>
+    /// Cria uma instância padrão do serviço de sessão.
+    /// </summary>
+    public static CareerSessionService CreateDefault()
     {
-        ActiveCareerContext career = LoadCareer(saveId);
+        return new CareerSessionService(
+            new SaveGameManager(AppPaths.GetDefaultSavesBaseDirectory(), 3),
+            AppPaths.ResolvePackDirectory("brasileirao-base"));
+    }
 
+    /// <summary>
+    /// Carrega as configurações de pacote de clubes a partir do diretório.
+    /// </summary>
+    public ClubPack LoadClubPack() => PackLoader.Load(_packDirectory);
+
+    /// <summary>
+    /// Lista todas as carreiras disponíveis.
+    /// </summary>
+    public IReadOnlyList<CareerSaveSummary> ListCareers() => _saveGameManager.ListCareers();
+
+    /// <summary>
+    /// Cria uma nova carreira com base nas opções de configuração.
+    /// </summary>
+    /// <param name="options">Opções de criação da carreira.</param>
+    /// <returns>Contexto da carreira ativa criada.</returns>
+    public ActiveCareerContext CreateCareer(NewCareerOptions options)
+    {
+        ArgumentNullException.ThrowIfNull(options);
+        ClubPack pack = LoadClubPack();
+        CareerSaveSummary summary = _saveGameManager.CreateCareer(options, pack);
+        return ReadActiveContext(summary);
+    }
+
+    /// <summary>
+    /// Carrega a carreira de um save específico.
+    /// </summary>
+    /// <param name="saveId">Identificador do save.</param>
+    public ActiveCareerContext LoadCareer(string saveId)
+    {
+        LoadedCareer loaded = _saveGameManager.LoadCareer(saveId);
+        SyncMissingOfficialCrests(saveId);
+        return ReadActiveContext(loaded.Summary);
+    }
+
+    /// <summary>
+    /// Atualiza o contexto da carreira ativa a partir do banco.
+    /// </summary>
+    /// <param name="saveId">Identificador do save.</param>
+    public ActiveCareerContext RefreshCareerContext(string saveId) => LoadCareer(saveId);
+
+    /// <summary>
+    /// Salva o estado da carreira ativa.
+    /// </summary>
+    /// <param name="saveId">Identificador do save.</param>
+    public DateTime SaveCareer(string saveId)
+    {
         using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
+        SaveGameManager.SaveChangesAndTouch(db);
+        return db.CareerMetadata.AsNoTracking().Single(m => m.Id == 1).LastSavedAtUtc;
+    }
 
-        CareerMetadataEntity metadata = db.CareerMetadata
-            .AsNoTracking()
-            .Single(m => m.Id == 1);
+    /// <summary>
+    /// Exclui permanentemente uma carreira do banco de dados.
+    /// </summary>
+    /// <param name="saveId">Identificador do save a ser excluído.</param>
+    public void DeleteCareer(string saveId) => _saveGameManager.DeleteCareer(saveId, true);
 
+    /// <summary>
+    /// Garante que clubes do save sem emblema recebam o emblema oficial do pacote.
+    /// </summary>
+    private void SyncMissingOfficialCrests(string saveId)
+    {
+        var packById = LoadClubPack().Clubs
+            .Where(c => !string.IsNullOrWhiteSpace(c.CrestFile))
+            .ToDictionary(c => c.Id);
+
+        using var db = _saveGameManager.OpenDbContext(saveId);
+        var changed = false;
+        foreach (ClubEntity club in db.Clubs.Where(c => c.CrestFile == null))
+        {
+            if (!packById.TryGetValue(club.Id, out ClubDefinition? def))
+            {
+                continue;
+            }
+
+            if (!string.Equals(club.Abbreviation, def.Abbreviation, StringComparison.OrdinalIgnoreCase)
+                || !string.Equals(club.ShortName, def.ShortName, StringComparison.OrdinalIgnoreCase))
+            {
+                continue;
+            }
+
+            club.CrestFile = def.CrestFile;
+            changed = true;
+        }
+
+        if (changed)
+        {
+            db.SaveChanges();
+        }
+    }
+
+    /// <summary>
+    /// Constrói a prévia da transição de temporada.
+    /// </summary>
+    /// <param name="saveId">Identificador do save.</param>
+    public SeasonTransitionPreview LoadSeasonTransitionPreview(string saveId)
+    {
+        using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
+        return SeasonTransitionService.BuildPreview(db);
+    }
+
+    /// <summary>
+    /// Executa a transição de temporada com um backup automático de segurança prévio.
+    /// </summary>
+    /// <param name="saveId">Identificador do save.</param>
+    /// <param name="renewPlayerIds">IDs dos jogadores que terão contratos renovados.</param>
+    /// <param name="utcNow">Horário UTC override.</param>
+    public SeasonTransitionResult ExecuteSeasonTransition(string saveId, IReadOnlyCollection<int> renewPlayerIds, DateTime? utcNow = null)
+    {
+        ArgumentNullException.ThrowIfNull(renewPlayerIds);
+        SeasonTransitionOptions options = new SeasonTransitionOptions(renewPlayerIds, utcNow);
+        return SeasonTransitionService.ExecuteTransitionWithBackup(_saveGameManager, saveId, options);
+    }
+
+    /// <summary>
+    /// Constrói o snapshot do dashboard do clube para a tela inicial.
+    /// </summary>
+    /// <param name="saveId">Identificador do save.</param>
+    public ClubDashboardSnapshot LoadClubDashboard(string saveId)
+    {
+        ActiveCareerContext context = LoadCareer(saveId);
+        using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
+        CareerMetadataEntity metadata = db.CareerMetadata.AsNoTracking().Single(m => m.Id == 1);
         List<ClubEntity> clubs = db.Clubs
             .AsNoTracking()
             .Include(c => c.Players)
             .OrderBy(c => c.Id)
             .ToList();
-
-        Dictionary<int, ClubEntity> clubsById = clubs.ToDictionary(c => c.Id);
-
-        Dictionary<int, MarketClubSnapshot> marketClubs = clubs.ToDictionary(
-            c => c.Id,
-            CareerTransferService.ToClubSnapshot);
-
-        ClubEntity playerClub = clubsById[metadata.PlayerClubId];
-
-        HashSet<(int ClubAId, int ClubBId)> rivalries = db.ClubRivalries
-            .AsNoTracking()
-            .Select(r => new ValueTuple<int, int>(r.ClubAId, r.ClubBId))
-            .ToHashSet();
-
-        List<PlayerEntity> listPlayers = db.Players
-            .AsNoTracking()
-            .Where(p => !p.IsRetired && p.ClubId != playerClub.Id)
-            .OrderByDescending(p => p.Overall)
-            .ThenByDescending(p => p.MarketValue)
-            .ThenBy(p => p.Name)
-            .ToList();
-
-        var marketPlayers = new List<MarketPlayerRowSnapshot>(listPlayers.Count);
-
-        foreach (PlayerEntity player in listPlayers)
+        Dictionary<int, ClubEntity> clubById = clubs.ToDictionary(c => c.Id);
+        ClubEntity playerClub = clubById[metadata.PlayerClubId];
+        CompetitionEntity? primaryCompetition = db.Competitions
+                                                    .AsNoTracking()
+                                                    .Where(c => c.Type == CompetitionType.League && c.DivisionLevel == playerClub.DivisionLevel)
+                                                    .OrderBy(c => c.Id)
+                                                    .FirstOrDefault();
+        if (primaryCompetition == null)
         {
-            ClubEntity? club = player.ClubId is not null && clubsById.TryGetValue(player.ClubId.Value, out ClubEntity? c)
-                ? c
-                : null;
-
-            MarketClubSnapshot? sellerClub = club is not null && marketClubs.TryGetValue(club.Id, out MarketClubSnapshot? mc)
-                ? mc
-                : null;
-
-            long marketValue = TransferMarketService.CalculateFairMarketValue(
-                player.Overall,
-                player.Age,
-                player.Potential,
-                metadata.CurrentSeasonNumber,
-                player.ContractEndSeason);
-
-            long expectedSalary = TransferMarketService.CalculateExpectedSalary(
-                player.Overall,
-                player.Age,
-                isBuyerPlayerControlled: true,
-                metadata.Difficulty);
-
-            long loanMinimumFee = 0;
-            int loanWageSharePercent = 70;
-            if (sellerClub is not null)
+            primaryCompetition = db.Competitions
+                                        .AsNoTracking()
+                                        .Where(c => c.Type == CompetitionType.League)
+                                        .OrderBy(c => c.DivisionLevel)
+                                        .ThenBy(c => c.Id)
+                                        .FirstOrDefault();
+        }
+        CompetitionEntity? competition = primaryCompetition;
+        SeasonEntity? season = db.Seasons.AsNoTracking().SingleOrDefault(s => s.SeasonNumber == metadata.CurrentSeasonNumber);
+        List<ClubEntity> competitionClubs = competition != null
+                                                ? clubs.Where(c => c.DivisionLevel == competition.DivisionLevel).ToList()
+                                                : clubs;
+        List<FixtureEntity> fixtures = season != null && competition != null
+                                            ? db.Fixtures
+                                                .AsNoTracking()
+                                                .Where(f => f.SeasonId == season.Id && f.CompetitionId == competition.Id)
+                                                .OrderBy(f => f.RoundNumber)
+                                                .ThenBy(f => f.Id)
+                                                .ToList()
+                                            : [];
+        int currentSeasonRound = season == null
+                                    ? context.TotalRounds
+                                    : db.Fixtures
+                                        .AsNoTracking()
+                                        .Where(f => f.SeasonId == season.Id)
+                                        .Max(f => (int?)f.RoundNumber)
+                                      ?? context.TotalRounds;
+        int relegationSlots = competition?.RelegationSlots ?? 4;
+        List<StandingsRowSnapshot> standingsRows = BuildStandingsRows(
+            competitionClubs,
+            fixtures,
+            playerClub.Id,
+            relegationSlots);
+        int playerIndex = -1;
+        for (int i = 0; i < standingsRows.Count; i++)
+        {
+            if (standingsRows[i].IsPlayerClub)
             {
-                (loanMinimumFee, loanWageSharePercent) = TransferMarketService.CalculateMinimumLoanTerms(
-                    CareerTransferService.ToPlayerSnapshot(player),
-                    sellerClub,
-                    marketValue,
-                    isBorrowerPlayerControlled: true,
-                    metadata.Difficulty);
+                playerIndex = i;
+                break;
             }
-
-            marketPlayers.Add(new MarketPlayerRowSnapshot(
-                player.Id,
-                player.Name,
-                player.Age,
-                player.PrimaryPosition,
-                player.SecondaryPositions,
-                player.Overall,
-                player.Potential,
-                club?.Id,
-                club?.ShortName ?? "Sem clube",
-                club?.Abbreviation ?? "LIV",
-                club?.PrimaryColor ?? "#334155",
-                club?.SecondaryColor ?? "#94A3B8",
-                club?.CrestFile,
-                player.MonthlySalary,
-                player.ContractEndSeason,
-                player.MarketValue,
-                marketValue,
-                expectedSalary,
-                player.IsListedForSale,
-                IsFreeAgent: club is null,
-                IsRivalClub: club is not null && AreRivals(playerClub.Id, club.Id, rivalries),
-                IsOnLoan: player.LoanOriginClubId is not null,
-                loanMinimumFee,
-                loanWageSharePercent,
-                player.PreferredFoot));
         }
 
-        List<IncomingOfferSnapshot> incomingOffers = CareerTransferService
-            .GetIncomingOffersForPlayerClub(db)
-            .Select(MapIncomingOffer)
-            .ToList();
+        int standingsStart = playerIndex >= 0
+                                ? Math.Clamp(playerIndex - 2, 0, Math.Max(0, standingsRows.Count - 5))
+                                : 0;
+        List<StandingsRowSnapshot> standingsPreview = standingsRows
+                                                        .Skip(standingsStart)
+                                                        .Take(5)
+                                                        .ToList();
+        StandingsRowSnapshot? playerRow = playerIndex >= 0 ? standingsRows[playerIndex] : null;
 
-        SeasonEntity? season = db.Seasons
-            .AsNoTracking()
-            .SingleOrDefault(s => s.SeasonNumber == metadata.CurrentSeasonNumber);
+        SeasonRoundDisplayMap? roundMap = season != null
+                                            ? SeasonRoundDisplayMap.Build(db, season.Id)
+                                            : null;
+        int leagueRound = roundMap?.ToLeagueRound(metadata.CurrentRound) ?? Math.Clamp(metadata.CurrentRound, 1, 38);
 
-        List<LeagueTransferSnapshot> leagueTransfers = season is null
+        NextChallengeSnapshot? nextChallenge = null;
+        if (season != null)
+        {
+            FixtureEntity? nextFixture = db.Fixtures
+                                            .AsNoTracking()
+                                            .Include(f => f.Competition)
+                                            .Where(f => f.SeasonId == season.Id
+                                                     && f.RoundNumber == metadata.CurrentRound
+                                                     && f.Status != FixtureStatus.Completed
+                                                     && (f.HomeClubId == playerClub.Id || f.AwayClubId == playerClub.Id))
+                                            .FirstOrDefault();
+            if (nextFixture != null)
+            {
+                nextChallenge = BuildNextChallengeSnapshot(db, nextFixture, playerClub, clubById, roundMap);
+            }
+        }
+
+        FinanceMarketSnapshot financeSnapshot = BuildFinanceMarketSnapshot(playerClub, metadata, currentSeasonRound, leagueRound);
+
+        List<NewsHeadlineSnapshot> newsHeadlines = season == null
             ? []
-            : db.TransferRecords
+            : db.NewsItems
                 .AsNoTracking()
-                .Include(t => t.Player)
-                .Where(t => t.SeasonId == season.Id)
-                .OrderByDescending(t => t.RoundNumber)
-                .ThenByDescending(t => t.Id)
-                .Take(100)
+                .Where(n => n.SeasonId == season.Id)
+                .OrderByDescending(n => n.RoundNumber)
+                .ThenByDescending(n => n.Id)
+                .Take(3)
                 .AsEnumerable()
-                .Select(MapLeagueTransfer)
+                .Select(n => new NewsHeadlineSnapshot(
+                    n.Id,
+                    n.RoundNumber,
+                    n.Category,
+                    FormatNewsCategory(n.Category),
+                    n.Headline,
+                    n.Body,
+                    n.IsRead,
+                    n.RelatedClubId == playerClub.Id,
+                    roundMap?.FormatNewsRoundBadge(n.RoundNumber) ?? $"R{n.RoundNumber}"))
                 .ToList();
 
-        List<PlayerEntity> squadPlayers = playerClub.Players
-            .Where(p => !p.IsRetired)
-            .ToList();
+        var objective = BoardObjectiveService.BuildObjective(metadata.BoardObjectiveType, competitionClubs.Count);
+        var offers = string.IsNullOrWhiteSpace(metadata.PendingJobOffersJson)
+            ? []
+            : JsonSerializer.Deserialize<List<ClubJobOffer>>(metadata.PendingJobOffersJson, JsonOptions) ?? [];
 
-        TransferWindowStatus windowStatus = TransferMarketService.GetWindowStatus(career.CurrentLeagueRound);
-        (TransferWindowStatusKind windowStatusKind, string windowHeadline, string windowDetail) =
-            ResolveTransferWindowStatus(metadata.Phase, career.CurrentLeagueRound);
+        var boardSnapshot = new BoardStatusSnapshot(
+            metadata.BoardObjectiveType,
+            objective.Title,
+            objective.Description,
+            metadata.BoardTargetMaxPosition,
+            playerRow?.Position ?? 1,
+            metadata.BoardConfidence,
+            BoardObjectiveService.GetConfidenceStatusLabel(metadata.BoardConfidence, metadata.AllowSacking),
+            metadata.AllowSacking,
+            metadata.IsSacked,
+            metadata.AllowSacking && metadata.BoardConfidence <= 30,
+            offers);
 
-        return new MarketSnapshot(
-            career,
-            playerClub.Id,
-            playerClub.ShortName,
-            playerClub.Balance,
-            squadPlayers.Count,
-            MaxSquadSize: 28,
-            MinSquadSize: 18,
-            squadPlayers.Count(p => p.PrimaryPosition == Position.GOL),
-            windowStatus,
-            windowStatusKind,
-            windowHeadline,
-            windowDetail,
-            metadata.Difficulty,
-            metadata.CurrentSeasonNumber,
-            marketPlayers,
-            incomingOffers,
-            leagueTransfers);
-
-        IncomingOfferSnapshot MapIncomingOffer(IncomingTransferOffer offer)
-        {
-            ClubEntity buyer = clubsById[offer.BuyerClubId];
-            return new IncomingOfferSnapshot(
-                offer,
-                buyer.Abbreviation,
-                buyer.PrimaryColor,
-                buyer.SecondaryColor,
-                buyer.CrestFile ?? string.Empty,
-                AreRivals(playerClub.Id, buyer.Id, rivalries));
-        }
-
-        LeagueTransferSnapshot MapLeagueTransfer(TransferRecordEntity transfer)
-        {
-            ClubEntity? from = transfer.FromClubId is { } fromId ? clubsById.GetValueOrDefault(fromId) : null;
-            ClubEntity? to = transfer.ToClubId is { } toId ? clubsById.GetValueOrDefault(toId) : null;
-            return new LeagueTransferSnapshot(
-                transfer.Id,
-                transfer.RoundNumber,
-                transfer.PlayerId,
-                transfer.Player.Name,
-                transfer.Player.PrimaryPosition,
-                transfer.Player.Overall,
-                transfer.FromClubId,
-                from?.ShortName ?? "Sem clube",
-                from?.Abbreviation ?? "LIV",
-                transfer.ToClubId,
-                to?.ShortName ?? "Sem clube",
-                to?.Abbreviation ?? "LIV",
-                transfer.Fee,
-                transfer.MonthlySalary,
-                InvolvesPlayerClub: transfer.FromClubId == playerClub.Id || transfer.ToClubId == playerClub.Id,
-                transfer.Kind);
-        }
-    }
-
-    private static bool AreRivals(int clubId, int otherClubId, HashSet<(int ClubAId, int ClubBId)> rivalries) =>
-        rivalries.Contains((clubId, otherClubId)) || rivalries.Contains((otherClubId, clubId));
-
-    public FenlaNia.Persistence.Market.CareerTransferOutcome SubmitMarketOffer(
-        string saveId,
-        TransferOffer offer,
-        int attemptNumber = 1)
-    {
-        ArgumentNullException.ThrowIfNull(offer);
-
-        using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
-        return CareerTransferService.SubmitPlayerOffer(db, offer, attemptNumber: attemptNumber);
-    }
-
-    public FenlaNia.Persistence.Market.CareerLoanOutcome SubmitLoanOffer(
-        string saveId,
-        LoanOffer offer,
-        int attemptNumber = 1)
-    {
-        ArgumentNullException.ThrowIfNull(offer);
-
-        using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
-        return CareerTransferService.SubmitLoanOffer(db, offer, attemptNumber);
-    }
-
-    public FenlaNia.Persistence.Market.CareerTransferOutcome AcceptIncomingMarketOffer(
-        string saveId,
-        IncomingTransferOffer offer)
-    {
-        ArgumentNullException.ThrowIfNull(offer);
-
-        using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
-        return CareerTransferService.AcceptIncomingOffer(db, offer);
-    }
-
-    public FenlaNia.Persistence.Market.CareerIncomingCounterOutcome CounterIncomingMarketOffer(
-        string saveId,
-        IncomingTransferOffer offer,
-        long counterFee,
-        int attemptNumber = 1)
-    {
-        ArgumentNullException.ThrowIfNull(offer);
-
-        using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
-        return CareerTransferService.CounterIncomingOffer(db, offer, counterFee, attemptNumber);
-    }
-    public FenlaNia.Persistence.Market.CareerContractRenewalOutcome SubmitContractRenewal(
-        string saveId,
-        ContractRenewalOffer offer,
-        int attemptNumber = 1)
-    {
-        ArgumentNullException.ThrowIfNull(offer);
-
-        using CareerDbContext db = _saveGameManager.OpenDbContext(saveId);
-        return CareerTransferService.SubmitContractRenewal(db, offer, attemptNumber);
+        return new ClubDashboardSnapshot(
+            context,
+            nextChallenge,
+            standingsPreview,
+            playerRow?.Position ?? 1,
+            playerRow?.Points ?? 0,
+            playerRow?.Played ?? 0,
+            playerRow?.RecentForm ?? Array.Empty<MatchOutcome>(),
+            financeSnapshot,
+            newsHeadlines,
+            boardSnapshot);
     }
 }
