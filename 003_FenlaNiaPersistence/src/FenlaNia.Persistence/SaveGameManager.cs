@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using FenlaNia.Core;
+using FenlaNia.Engine.Contracts;
 using FenlaNia.Core.Packs;
 using FenlaNia.Core.Competitions;
 using FenlaNia.Core.Seasons;
@@ -323,7 +324,7 @@ namespace FenlaNia.Persistence
                             HomeClubId = fixture.HomeClubId,
                             AwayClubId = fixture.AwayClubId,
                             MatchSeed = SeedDerivation.DeriveMatchSeed(options.CareerSeed, initialSeason.SeasonNumber, calendarRound, rIdx),
-                            EngineVersion = "1.8.0",
+                            EngineVersion = EngineConstants.CurrentVersion,
                             Status = FixtureStatus.Scheduled
                         });
                     }
@@ -356,7 +357,7 @@ namespace FenlaNia.Persistence
                             AwayClubId = matchup.AwayClubId,
                             StageLabel = stageLabel,
                             MatchSeed = SeedDerivation.DeriveMatchSeed(options.CareerSeed, initialSeason.SeasonNumber, cupCalendarRound, rIdx),
-                            EngineVersion = "1.8.0",
+                            EngineVersion = EngineConstants.CurrentVersion,
                             Status = FixtureStatus.Scheduled
                         });
                     }
@@ -381,7 +382,7 @@ namespace FenlaNia.Persistence
                     ManagerName = options.ManagerName.Trim(),
                     PlayerClubId = options.PlayerClubId,
                     CareerSeed = options.CareerSeed,
-                    EngineVersion = "1.8.0",
+                    EngineVersion = EngineConstants.CurrentVersion,
                     SchemaVersion = 7,
                     Difficulty = options.Difficulty,
                     AllowSacking = options.AllowSacking,

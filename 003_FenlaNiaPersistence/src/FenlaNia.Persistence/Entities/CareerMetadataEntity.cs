@@ -1,5 +1,6 @@
 using System;
 using FenlaNia.Core;
+using FenlaNia.Engine.Contracts;
 using FenlaNia.Core.Seasons;
 using FenlaNia.Core.Squads;
 
@@ -21,7 +22,7 @@ public sealed class CareerMetadataEntity
     public int PlayerClubId { get; set; }
 
     /// <summary>Versão do motor FenlaNia.Engine usada na criação (para migração de carreiras antigas).</summary>
-    public string EngineVersion { get; set; } = "1.8.0";
+    public string EngineVersion { get; set; } = EngineConstants.CurrentVersion;
 
     /// <summary>Versão do schema EF Core aplicada.</summary>
     public int SchemaVersion { get; set; } = 7;

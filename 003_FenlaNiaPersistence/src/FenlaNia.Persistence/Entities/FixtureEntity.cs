@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using FenlaNia.Core;
+using FenlaNia.Engine.Contracts;
 
 namespace FenlaNia.Persistence.Entities;
 
@@ -21,7 +22,7 @@ public sealed class FixtureEntity
     public FixtureStatus Status { get; set; }
 
     /// <summary>Versão do motor no momento da simulação.</summary>
-    public string EngineVersion { get; set; } = "1.8.0";
+    public string EngineVersion { get; set; } = EngineConstants.CurrentVersion;
 
     public int? HomeGoals { get; set; }
     public int? AwayGoals { get; set; }

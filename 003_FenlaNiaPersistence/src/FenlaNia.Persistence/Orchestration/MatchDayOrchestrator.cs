@@ -489,7 +489,7 @@ public sealed class MatchDayOrchestrator
                             AwayClubId = m.AwayClubId,
                             StageLabel = stageLabel,
                             MatchSeed = SeedDerivation.DeriveMatchSeed(metadata.CareerSeed, season.SeasonNumber, nextCupRound, mi),
-                            EngineVersion = "1.8.0",
+                            EngineVersion = EngineConstants.CurrentVersion,
                             Status = FixtureStatus.Scheduled
                         });
                     }

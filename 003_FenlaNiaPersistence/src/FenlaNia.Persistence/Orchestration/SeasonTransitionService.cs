@@ -7,6 +7,7 @@ using FenlaNia.Core.Lineups;
 using FenlaNia.Core.Market;
 using FenlaNia.Core.Seasons;
 using FenlaNia.Persistence.Entities;
+using FenlaNia.Engine.Contracts;
 using FenlaNia.Engine.Random;
 
 namespace FenlaNia.Persistence.Orchestration;
@@ -728,7 +729,7 @@ public static class SeasonTransitionService
                     HomeClubId = scheduled.HomeClubId,
                     AwayClubId = scheduled.AwayClubId,
                     MatchSeed = SeedDerivation.DeriveMatchSeed(metadata.CareerSeed, newSeason.SeasonNumber, calendarRound, matchIndex),
-                    EngineVersion = "1.8.0",
+                    EngineVersion = EngineConstants.CurrentVersion,
                     Status = FixtureStatus.Scheduled
                 });
             }
@@ -758,7 +759,7 @@ public static class SeasonTransitionService
                     AwayClubId = matchup.AwayClubId,
                     StageLabel = stageLabel,
                     MatchSeed = SeedDerivation.DeriveMatchSeed(metadata.CareerSeed, newSeason.SeasonNumber, cupRound, matchIndex),
-                    EngineVersion = "1.8.0",
+                    EngineVersion = EngineConstants.CurrentVersion,
                     Status = FixtureStatus.Scheduled
                 });
             }
