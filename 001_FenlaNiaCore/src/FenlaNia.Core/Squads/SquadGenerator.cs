@@ -29,7 +29,7 @@ public sealed class SquadGenerator
     {
         return pack.Clubs.ToDictionary(
             c => c.Id,
-            c => (IReadOnlyList<Player>)Generate(c, pack.Players.Where(p => p.ClubId == c.Id).ToList()));
+            c => Generate(c, pack.Players.Where(p => p.ClubId == c.Id).ToList()));
     }
 
     /// <summary>

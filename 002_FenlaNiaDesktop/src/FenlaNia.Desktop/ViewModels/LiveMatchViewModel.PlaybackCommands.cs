@@ -581,7 +581,7 @@ public sealed partial class LiveMatchViewModel : ObservableObject, IDisposable
             return;
         }
 
-        _resumeSpeedAfterModal = CurrentSpeed != LiveMatchSpeed.Paused ? CurrentSpeed : (LiveMatchSpeed?)null;
+        _resumeSpeedAfterModal = CurrentSpeed != LiveMatchSpeed.Paused ? CurrentSpeed : null;
         ApplySpeed(LiveMatchSpeed.Paused);
 
         var tactics = _session.GetCurrentTactics(PlayerSide);

@@ -471,7 +471,7 @@ public partial class LiveMatchView
         score.Children.Add(Crest("Away", 52));
         foreach (var child in score.Children)
         {
-            ((Layoutable)child).VerticalAlignment = VerticalAlignment.Center;
+            child.VerticalAlignment = VerticalAlignment.Center;
         }
 
         var header = new StackPanel { Spacing = 6 };

@@ -859,7 +859,7 @@ public sealed class MatchDayOrchestrator
 
                 foreach (var p in active)
                 {
-                    p.LineupSlot = slotsByPlayerId.TryGetValue(p.Id, out var val) ? val : (int?)null;
+                    p.LineupSlot = slotsByPlayerId.TryGetValue(p.Id, out var val) ? val : null;
                 }
             }
         }
