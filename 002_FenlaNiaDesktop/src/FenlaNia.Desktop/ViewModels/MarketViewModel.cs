@@ -390,8 +390,7 @@ public sealed partial class MarketViewModel : ObservableObject
             }
 
             var remainingAfterBuy = _snapshot.Balance - permanentFee;
-            var remainingText = "Saldo após compra: " + FinancialEngine.FormatCurrency(remainingAfterBuy);
-            return remainingText;
+            return "Saldo após compra: " + FinancialEngine.FormatCurrency(remainingAfterBuy);
         }
     }
 

@@ -869,8 +869,7 @@ public sealed class MatchDayOrchestrator
                 .OrderBy(s => s.SlotIndex)
                 .Select(s =>
                 {
-                    var snap = ToPlayerSnapshot(s.Player, slots[s.SlotIndex]);
-                    return snap;
+                    return ToPlayerSnapshot(s.Player, slots[s.SlotIndex]);
                 }));
 
         var benchSnapshots = ImmutableArray.ToImmutableArray(
