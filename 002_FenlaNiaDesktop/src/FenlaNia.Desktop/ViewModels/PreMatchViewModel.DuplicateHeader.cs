@@ -6,7 +6,7 @@ namespace FenlaNia.Desktop.ViewModels;
 /// <summary>
 /// ViewModel for the pre-match formation analysis screen.
 /// </summary>
-public partial class PreMatchViewModel : ViewModelBase
+public partial class PreMatchViewModel : ObservableObject
 {
     /// <summary>
     /// Gets the vertical club stripe brush shown in the pre-match header.

@@ -13,7 +13,7 @@ public sealed partial class SeasonTransitionOtherClubsViewModel : ViewModelBase
 /// <summary>
 /// Informa a mudança de temporada e, quando houver, o sorteio de jovens e a vitrine dos troféus.
 /// </summary>
-public sealed partial class SeasonTransitionViewModel : ViewModelBase
+public sealed partial class SeasonTransitionViewModel : ObservableObject
 {
     public SeasonTransitionViewModel()
     {
